@@ -5,7 +5,9 @@
  * $DISPLAY names:
  *   window handles are X window ids; the foreground window is the top-level window holding the input
  *   focus (or, when none does, the one under the pointer); its text is _NET_WM_NAME or WM_NAME, its
- *   process _NET_WM_PID;
+ *   process _NET_WM_PID or else the X server's record of the client (X-Resource extension);
+ *   with no window manager running, SetForegroundWindow also sets _NET_ACTIVE_WINDOW on the root, as
+ *   one would (mono's WinForms takes its active form from there);
  *   key input goes out as XTest key events (X keycode = set-1 scan code + 8, as on Xvfb's and evdev's
  *   keymaps; E0 keys through a table), mouse input as XTest pointer events;
  *   key state comes from XQueryKeymap/XQueryPointer; virtual keys, scan codes and characters follow
@@ -13,12 +15,14 @@
  * There is no sound device: the sound calls only tell whether the file is there. No device
  * notification ever arrives. Parameters are laid out as the project's C# declarations marshal them
  * on 64 bits; strings of the ...A entry points are UTF-8, those of the ...W ones UTF-16.
- * Build: gcc -shared -fPIC -O2 -o libuser32.so user32.c -lX11 -lXtst
+ * Build: gcc -shared -fPIC -O2 -o libuser32.so user32.c -lX11 -lXtst -lXRes
  */
 #include <X11/Xlib.h>
 #include <X11/Xutil.h>
+#include <X11/Xatom.h>
 #include <X11/XKBlib.h>
 #include <X11/extensions/XTest.h>
+#include <X11/extensions/XRes.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
@@ -265,6 +269,9 @@ BOOL SetForegroundWindow(HWND hWnd)
         e.xclient.format = 32;
         e.xclient.data.l[0] = 2;
         XSendEvent(dpy, DefaultRootWindow(dpy), False, SubstructureRedirectMask | SubstructureNotifyMask, &e);
+        if (!has_property(DefaultRootWindow(dpy), "_NET_SUPPORTING_WM_CHECK"))
+            XChangeProperty(dpy, DefaultRootWindow(dpy), e.xclient.message_type, XA_WINDOW, 32, PropModeReplace,
+                            (unsigned char *)&w, 1);
         result = 1;
     }
     release();
@@ -341,6 +348,16 @@ UINT GetWindowThreadProcessId(HWND hWnd, UINT *lpdwProcessId)
         if ((data = property(client(w), "_NET_WM_PID", NULL))) {
             pid = ((long *)data)[0];
             XFree(data);
+        } else {
+            XResClientIdSpec spec = { w, XRES_CLIENT_ID_PID_MASK };
+            XResClientIdValue *ids = NULL;
+            long n = 0, i;
+            if (XResQueryClientIds(dpy, 1, &spec, &n, &ids) == Success) {
+                for (i = 0; i < n; i++)
+                    if (XResGetClientPid(&ids[i]) > 0)
+                        pid = XResGetClientPid(&ids[i]);
+                XResClientIdsDestroy(n, ids);
+            }
         }
         thread = pid ? pid : 1;
     }
@@ -374,13 +391,13 @@ BOOL ShowWindow(HWND hWnd, int nCmdShow)
         was = viewable(w);
         switch (nCmdShow) {
         case 0: /* SW_HIDE */
-            XUnmapWindow(dpy, w);
+            XUnmapWindow(dpy, client(w));
             break;
         case 2: case 6: case 7: case 11: /* SW_SHOWMINIMIZED, SW_MINIMIZE, SW_SHOWMINNOACTIVE, SW_FORCEMINIMIZE */
             XIconifyWindow(dpy, client(w), DefaultScreen(dpy));
             break;
         default:
-            XMapRaised(dpy, w);
+            XMapRaised(dpy, client(w));
             break;
         }
     }
@@ -719,7 +736,8 @@ static void key(int keycode, int down)
 }
 
 /* Types one UTF-16 character: through the US keys where it is on one, else through a spare keycode
-   given the character's keysym. */
+   given the character's keysym (X clients that follow keymap changes get it; mono's WinForms, which
+   keeps its own layout table, does not). */
 static void type_char(int ch)
 {
     static int spare;
