@@ -24,8 +24,8 @@ namespace MWLib
         }
 
         /// <summary>
-        /// Open handles of the scripts in use, by full path. A locked script can still be read,
-        /// and ScriptFileWrite writes it through its handle.
+        /// Open handles of the scripts in use, by full path. A locked script can still be read by
+        /// anyone but written only by ScriptFileWrite.
         /// </summary>
         private static Dictionary<string, FileStream> lockedScripts = new Dictionary<string, FileStream>();
 
@@ -41,7 +41,7 @@ namespace MWLib
             lock (lockedScripts)
             {
                 if (!lockedScripts.ContainsKey(key))
-                    lockedScripts.Add(key, new FileStream(key, FileMode.Open, FileAccess.ReadWrite, FileShare.Read));
+                    lockedScripts.Add(key, new FileStream(key, FileMode.Open, FileAccess.Read, FileShare.Read));
             }
         }
 
@@ -109,28 +109,25 @@ namespace MWLib
             if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                 Directory.CreateDirectory(dir);
 
-            FileStream locked = null;
             lock (lockedScripts)
             {
-                lockedScripts.TryGetValue(fullPath, out locked);
-                if (locked != null)
+                // A locked script is released for the write and locked again after it.
+                FileStream locked;
+                bool wasLocked = lockedScripts.TryGetValue(fullPath, out locked);
+                if (wasLocked)
+                    locked.Dispose();
+                try
                 {
-                    // A locked script is rewritten through the handle that holds it.
-                    if (!append)
+                    using (StreamWriter sw = new StreamWriter(fullPath, append, encoding))
                     {
-                        locked.SetLength(0);
-                        locked.Write(encoding.GetPreamble(), 0, encoding.GetPreamble().Length);
+                        sw.Write(text);
                     }
-                    locked.Seek(0, SeekOrigin.End);
-                    byte[] bytes = encoding.GetBytes(text);
-                    locked.Write(bytes, 0, bytes.Length);
-                    locked.Flush();
-                    return;
                 }
-            }
-            using (StreamWriter sw = new StreamWriter(fullPath, append, encoding))
-            {
-                sw.Write(text);
+                finally
+                {
+                    if (wasLocked)
+                        lockedScripts[fullPath] = new FileStream(fullPath, FileMode.Open, FileAccess.Read, FileShare.Read);
+                }
             }
         }
 
