@@ -123,18 +123,17 @@ namespace MWLib
 
     /// <summary>
     /// Output reports. ToString() of a value is the element name of that report under Output in
-    /// the device definition, so every name is its own value. SetUnitID is the SetUID report
-    /// (that report is taken from Device.output.SetUID, never by name).
+    /// the device definition. Where the runtime's device APIs pass one name and its report
+    /// builder tests another for the same report, the two names are one value: SetUnitID is
+    /// SetUID, OPENLED is SetLed, mouse is Absolute, keyboard is KeyAction. As ToString() of such
+    /// a value may give either name, a device definition carries the report under both names.
     /// </summary>
     public enum OutputReport
     {
         Absolute,
-        mouse,
         keyboard,
         command,
-        KeyAction,
         SetLed,
-        OPENLED,
         DEFAULT,
         LED_BITMAP_GREEN,
         LED_BITMAP_RED,
@@ -167,7 +166,10 @@ namespace MWLib
         SendDescriptor,
         Descriptor_Request,
         SetUID,
-        SetUnitID = SetUID
+        SetUnitID = SetUID,
+        OPENLED = SetLed,
+        mouse = Absolute,
+        KeyAction = keyboard
     }
 
     /// <summary>
