@@ -15,7 +15,6 @@ using System.IO;
 using System.Xml;
 using PIEHid32Net;
 using MWLib;
-using MW3r.Properties;
 using Interfaces;
 using System.ServiceModel;
 using System.Linq;
@@ -354,6 +353,7 @@ namespace MW3r
             binding.MaxReceivedMessageSize     = int.MaxValue;
             binding.MaxBufferPoolSize          = int.MaxValue;
             binding.MaxBufferSize              = int.MaxValue;
+            binding.TransferMode               = TransferMode.Streamed;
 
             pipeFactory = new ChannelFactory<IMacroWorks3g>(
             binding,

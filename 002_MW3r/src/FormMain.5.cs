@@ -13,10 +13,8 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using PIEHid32Net;
-using CustomAttribute;
 using System.CodeDom.Compiler;
 using ControlLib;
-using HWLib;
 using System.Xml.Serialization;
 using System.Xml.Linq;
 using Interfaces;
@@ -140,7 +138,7 @@ namespace MW3r
                         Environment.NewLine + device.Name;
                     // This message box blocks until the user closes it. The drain and switch check
                     // then run again.
-                    ControlLib.MyMessageBox.ShowBox(error, "Program Switch Error");
+                    ControlLib.MyMessageBox.ShowBox(error, "Program Switch Error", "", "", "", "&OK");
                 }
             }
             // Stops the flashing once the switch is on. Clearing ignoreMe afterwards also makes
@@ -214,6 +212,12 @@ namespace MW3r
         }
         #endregion
         #region Build Device Data
+        //all device items: the non-GUI ones first, then the GUI ones
+        private void LoadDeviceElements(ref MWLib.XKDevice xkd, MWLib.Device device)
+        {
+            LoadDeviceElements_1(ref xkd, device);
+            LoadDeviceElements_2(ref xkd, device);
+        }
         //items that do not have to be GUI created
         private void LoadDeviceElements_1(ref MWLib.XKDevice xkd, MWLib.Device device)
         {

@@ -85,7 +85,6 @@ namespace MW3r
         #endregion
 
         private delegate void ArbitrateFormCallback(string uid, string message, string deviceName, string suggestedUID, SortedList<string, string> conflictingUID);
-        private delegate void ClearDeviceNamesDelegate();
         private delegate void SetCursorCallback(Control c, Cursor cur);
         private delegate void SetTextCallback(string text);
 
@@ -620,6 +619,7 @@ namespace MW3r
             bind.MaxReceivedMessageSize = 2147483647;
             bind.MaxBufferPoolSize = 2147483647;
             bind.MaxBufferSize = Int32.MaxValue;
+            bind.TransferMode = TransferMode.Streamed;
 
             FormMain.MW3rHost.AddServiceEndpoint(typeof(IMacroWorks3r), bind, "PipeMW3r");
             FormMain.MW3rHost.Open();

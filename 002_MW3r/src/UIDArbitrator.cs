@@ -339,7 +339,7 @@ namespace MW3r
         private ColumnHeader columnHeaderConflicting;
         private TextBox textBoxUID;
         private Label labelUID;
-        private Button buttonOK;
+        private System.Windows.Forms.Button buttonOK;
         private Label label1;
         private ToolTip toolTip1;
 
