@@ -437,7 +437,7 @@ namespace MW3r
             string scriptPath = null;
             // Only the last folder name is kept, so the script lands under
             // MyScriptsPath\<dirName>\Script_<pid>_<uid>.mw3.
-            string dirName = devFolderPath.Substring(devFolderPath.LastIndexOf("\\") + 1);
+            string dirName = devFolderPath.Substring(devFolderPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             string file = "Script_" + pid.ToString() + "_" + uid.ToString() + ".mw3";
             
             string devScriptPath = MWLib.Util.BuildFilePath(MWLib.MW.MyScriptsPath, dirName, file);
@@ -850,7 +850,7 @@ namespace MW3r
                     // relative to the Devices folder. For example "C:\X\Devices\QB\a.xml" becomes
                     // "QB\a.xml". If ConfigPath has no "\Devices\", IndexOf gives -1 and the +9
                     // cuts off the first 8 characters.
-                    string devConfigPath = xkd.ConfigPath.Substring(xkd.ConfigPath.IndexOf("\\Devices\\") + 9);//storedconfigname
+                    string devConfigPath = xkd.ConfigPath.Substring(xkd.ConfigPath.IndexOf(Path.DirectorySeparatorChar + "Devices" + Path.DirectorySeparatorChar) + 9);//storedconfigname
                     string scriptConfigPath = m1.Groups[1].Value;//scriptconfigpath
                     if (scriptConfigPath != devConfigPath)//if names/paths differ update the tag
                     {
@@ -867,7 +867,7 @@ namespace MW3r
             //this script has no config file path (was generated with 3.01), insert it
             if (!configFileWasFound)
             {
-                string newConfigPath = xkd.ConfigPath.Substring(xkd.ConfigPath.IndexOf("\\Devices\\") + 9);//storedconfigname
+                string newConfigPath = xkd.ConfigPath.Substring(xkd.ConfigPath.IndexOf(Path.DirectorySeparatorChar + "Devices" + Path.DirectorySeparatorChar) + 9);//storedconfigname
                 // Inserting at index2 puts the new tag just inside the closing [/MWTAG1] line.
                 lines.Insert(index2, "' Config Path: " + newConfigPath + " [MWTAG18]");
                 xkd.ScriptSource = MWLib.MW.ScriptLinesToString(lines);
@@ -908,7 +908,7 @@ namespace MW3r
                         if (!m1.Success)
                             break;
 
-                        string devConfigPath = xkd.ConfigPath.Substring(xkd.ConfigPath.IndexOf("\\Devices\\") + 9);//find the subpath in the configpath property
+                        string devConfigPath = xkd.ConfigPath.Substring(xkd.ConfigPath.IndexOf(Path.DirectorySeparatorChar + "Devices" + Path.DirectorySeparatorChar) + 9);//find the subpath in the configpath property
                         string scriptConfigPath = m1.Groups[1].Value;
 
                         if (scriptConfigPath != devConfigPath)
@@ -925,7 +925,7 @@ namespace MW3r
 
                 if (!configFileWasFound)
                 {
-                    string newConfigPath = xkd.ConfigPath.Substring(xkd.ConfigPath.IndexOf("\\Devices\\") + 9);
+                    string newConfigPath = xkd.ConfigPath.Substring(xkd.ConfigPath.IndexOf(Path.DirectorySeparatorChar + "Devices" + Path.DirectorySeparatorChar) + 9);
                     lines.Insert(index2, "' Config Path: " + newConfigPath + " [MWTAG18]");
                     xkd.ScriptSource = MWLib.MW.ScriptLinesToString(lines);
                     MWLib.MW.ScriptFileWrite(xkd.ScriptPath, false, System.Text.Encoding.Unicode, xkd.ScriptSource);
