@@ -31,29 +31,37 @@ namespace Tests
 			return target;
 		}
 
+		/// <summary>
+		/// The runtime as Program.Main starts it, on a copy of tests/data/devices (DevicesDir), with
+		/// the program folder as working directory and the scripts in a new folder. FormMain keeps its
+		/// state in statics, so one is started per test run and shared by the tests that need it.
+		/// </summary>
+		internal static FormMain Runtime
+		{
+			get { return runtime.Value; }
+		}
+
+		internal static string DevicesDir;
+
+		static readonly Lazy<FormMain> runtime = new Lazy<FormMain>(() =>
+		{
+			Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+			DevicesDir = CopyDevices();
+			Environment.SetEnvironmentVariable("PIEHID_STUB_DIR", DevicesDir);
+			MW.MyScriptsPath = Path.Combine(Path.GetTempPath(), "runtimetests-" + Guid.NewGuid().ToString("N"));
+			return new FormMain(new string[0]);
+		});
+
 		[Fact]
 		public void StartListsTheStubDeviceAndLoadsItsScriptFromTheTemplate()
 		{
-			// As from the README's start command: the program folder is the working directory.
-			Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-			Environment.SetEnvironmentVariable("PIEHID_STUB_DIR", CopyDevices());
-			MW.MyScriptsPath = Path.Combine(Path.GetTempPath(), "runtimetests-" + Guid.NewGuid().ToString("N"));
-			FormMain form = new FormMain(new string[0]);
-			try
-			{
-				XKDevice xkd = MW.GetXKDevice(FormMain.XKdevices, 1300, 1, true);
-				Assert.NotNull(xkd);
-				Assert.Equal(Path.Combine(MW.MyScriptsPath, "KP-12", "Script_1300_1.mw3"), xkd.ScriptPath);
-				Assert.NotNull(xkd.ScriptInterface);
-				Assert.Contains("XKDevice|KP-12|1300|1|0|OpenMode| (Open Mode)", FormMain.GetDevicesFromSysTray());
-				Assert.Equal(CommunicationState.Opened, FormMain.MW3rHost.State);
-			}
-			finally
-			{
-				FormMain.MW3rHost.Abort();
-				FormMain.CloseInterfaceAll();
-				form.Dispose();
-			}
+			Assert.NotNull(Runtime);
+			XKDevice xkd = MW.GetXKDevice(FormMain.XKdevices, 1300, 1, true);
+			Assert.NotNull(xkd);
+			Assert.Equal(Path.Combine(MW.MyScriptsPath, "KP-12", "Script_1300_1.mw3"), xkd.ScriptPath);
+			Assert.NotNull(xkd.ScriptInterface);
+			Assert.Contains("XKDevice|KP-12|1300|1|0|OpenMode| (Open Mode)", FormMain.GetDevicesFromSysTray());
+			Assert.Equal(CommunicationState.Opened, FormMain.MW3rHost.State);
 		}
 
 		[Fact]
