@@ -9,7 +9,7 @@ using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Text.RegularExpressions;
 
-using PIETools.UI.Input;
+using MW3r.Tools;
 
 using Microsoft.Win32;
 using System.Windows.Forms;
@@ -1078,11 +1078,11 @@ namespace MW3g
                                 tempBuilder = new StringBuilder();
                             }
 
-                            PIKeyVirtualCodes keyVirtural = PISendInput.ScanCodeToVK(Convert.ToInt32(keyScanCode));//virtual code
+                            PIKeyVirtualCodes keyVirtural = (PIKeyVirtualCodes)PISendInput.ScanCodeToVK(Convert.ToInt32(keyScanCode));//virtual code
 
                             string keyString = string.Empty;
 
-                            string strTempKeyChar = PIETools.UI.Input.KeyboardHelper.VKCodeToUnicode(Convert.ToUInt32(keyVirtural), Convert.ToUInt32(keyScanCode));
+                            string strTempKeyChar = MW3r.Utilities.KeyboardHelper.VKCodeToUnicode(Convert.ToUInt32(keyVirtural), Convert.ToUInt32(keyScanCode));
 
                             // A single printable character is shown as is. Whitespace and control
                             // characters use the virtual-key name instead.

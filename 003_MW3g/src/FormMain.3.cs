@@ -8,10 +8,7 @@ using Ini;
 using MWLib;
 using ControlLib;
 using System.Linq;
-using XKeys;
 using System.ServiceModel;
-using MW3Lib;
-using MW3;
 using System.Text.RegularExpressions;
 
 namespace MW3g
@@ -531,7 +528,7 @@ namespace MW3g
                         return;
                     }
                 }
-                xd.DeviceWasConverted = 0;
+                xd.DeviceWasConverted = false;
                 WriteDeviceDatas(xd, pData);
                 this.CloseToolStripMenuItem_Click(this, null);
             }

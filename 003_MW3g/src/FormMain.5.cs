@@ -229,7 +229,7 @@ namespace MW3g {
                 for (int key_index = 0; key_index < xd.XKControl.XKbutton.Count; key_index++) {
                     if (panellabels[0].labelexisits[key_index] == false) {
                         if (xd.XKControl.XKbutton[key_index].MacroSW == null) {
-                            string tmp = xd.XKControl.XKbutton[key_index].MacroHW_scr;
+                            List<Macro> tmp = xd.XKControl.XKbutton[key_index].MacroHW_scr;
                         }
 
                         // main_key is the key that receives the size. It stays -1 when a group has
@@ -292,7 +292,7 @@ namespace MW3g {
                 for (int key_index = 0; key_index < xd.XKControl.XKbutton.Count; key_index++) {
                     if (panellabels[0].labelexisits[key_index] == false) {
                         if (xd.XKControl.XKbutton[key_index].MacroSW == null) {
-                            string tmp = xd.XKControl.XKbutton[key_index].MacroHW_scr;
+                            List<Macro> tmp = xd.XKControl.XKbutton[key_index].MacroHW_scr;
                         }
                         panellabels[0].alignments[0, key_index] = ContentAlignment.TopCenter;
                         panellabels[0].alignments[1, key_index] = ContentAlignment.MiddleCenter;

@@ -122,7 +122,6 @@ namespace MW3g
         private delegate void SetCursorCallback(Control c, Cursor cur);
         private delegate void SetProgressBarCallback(int min, int max, int val, bool visible);
         private delegate void SetStripBarTextCallback(ToolStripLabel toolStripLabel, string text, string tooltiptext);
-        private delegate void SetTextCallback(string text);
 #pragma warning restore CS0169, CS0414
 
         #endregion

@@ -10,21 +10,11 @@ using System.Windows.Forms;
 using System.IO;
 using System.IO.Ports;
 using System.Resources;
-using MW3Lib;
-using MW3Lib.Properties;
-using MW3Lib.LUA;
-using MW3Lib.StaticUtils;
-using MW3Lib.AppSettings;
-using MW3Lib.ScriptAnalyzer;
-using MW3Lib.Command;
-using DeviceList;
-using MW3DataManager;
 using Microsoft.Win32;
 
 using ControlLib;
 using Path = System.IO.Path;
 using System.ServiceModel;
-using MW3G;
 public partial class FormMain : Form
 {
     /// <summary>

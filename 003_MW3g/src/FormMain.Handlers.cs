@@ -1,0 +1,319 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using MWLib;
+
+namespace MW3g
+{
+    /// <summary>
+    /// Menu, context menu, list and key handlers of the editor's later jobs, and the members they
+    /// share.
+    /// </summary>
+    public partial class FormMain : Form
+    {
+        #region File menu and scripts
+
+        private void newToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void openToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void SaveToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void saveAsToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void AppytoolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void CloseToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void exitToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void LorvarioLoadScript(string path)
+        {
+        }
+
+        private void UpdateScriptInfo()
+        {
+        }
+
+        private void EnableHWMode(bool enable)
+        {
+        }
+
+        private void LoadMacros_SW()
+        {
+        }
+
+        private void LoadMacros_HW_Script()
+        {
+        }
+
+        private void GenerateScriptFromTemplate()
+        {
+        }
+
+        private void TerminateApp()
+        {
+        }
+
+        private void SaveFilePathToDelete(string filePath)
+        {
+        }
+
+        #endregion
+
+        #region Device menu
+
+        private void ReadDevicetoolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void WriteTotoolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void hWMacrosToFileToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void disableSetLEDToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void getDeviceFoldersToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void ReadDevice(bool a, bool b, bool c, bool d)
+        {
+        }
+
+        private void WriteDevice(bool b)
+        {
+        }
+
+        #endregion
+
+        #region Legends
+
+        private void toolStripMenuItemPrintPreview_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemPrintLegends_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void singleprintWithPreviewToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void singleprintToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void wideprintWithPreviewToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void tallprintWithPreviewToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void quadprintWithPreviewToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void importLegendsToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void exportLegendsToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void clearAllLegendsToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        public Bitmap PrintKey()
+        {
+            return null;
+        }
+
+        #endregion
+
+        #region Key programming
+
+        public static void OpenProgInterface(int cid)
+        {
+        }
+
+        private static void SaveMacros(ProgramInterfaces.iProgram program)
+        {
+        }
+
+        private IEnumerable<string> GetScripletCode(MacroElement me, MacroState ms, bool swmode)
+        {
+            return new List<string>();
+        }
+
+        private string BuildScanCodeStr(List<int[]> scanCodes, bool swmode)
+        {
+            return "";
+        }
+
+        #endregion
+
+        #region Keys, key context menu and macro list
+
+        private void IM_RegionClick(int cid, MouseEventArgs e)
+        {
+        }
+
+        private void IM_RegionDoubleClick(int cid, MouseEventArgs e)
+        {
+        }
+
+        private void IM_RegionDragDrop(int cid, DragEventArgs e)
+        {
+        }
+
+        private void IM_RegionMouseMove(int cid, MouseEventArgs e)
+        {
+        }
+
+        private void IMFull_RegionDoubleClick(int cid, MouseEventArgs e)
+        {
+        }
+
+        private void IMFull_RegionMouseMove(int cid, MouseEventArgs e)
+        {
+        }
+
+        private void contextMenuStripIM_Opening(object sender, CancelEventArgs e)
+        {
+        }
+
+        private void contextMenuStripIM_Closing(object sender, ToolStripDropDownClosingEventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemCut_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemCopy_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemPaste_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemRestrict_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemUnrestrict_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemDelete_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemDelAll_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemDelSW_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemDelHW_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemDelLabels_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemApplyLK_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemRemoveLK_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemBlocker_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void toolStripMenuItemUnblocker_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void dgwList_CellMouseDoubleClick(object sender, DataGridViewCellMouseEventArgs e)
+        {
+        }
+
+        private void dgwList_RowHeaderMouseDoubleClick(object sender, DataGridViewCellMouseEventArgs e)
+        {
+        }
+
+        private void dgwList_CurrentCellChanged(object sender, EventArgs e)
+        {
+        }
+
+        private void ClearMultikeyFromScript(ref XKDevice xkd, ushort cid)
+        {
+        }
+
+        #endregion
+
+        #region Script code view, tools, help, update, about
+
+        private void advancedToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void xkeysBacklightUtilityToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void HelpMeToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void advancedHelpToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void CheckUpdateStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        private void aboutMacroworks3ToolStripMenuItem_Click(object sender, EventArgs e)
+        {
+        }
+
+        #endregion
+    }
+}
