@@ -100,6 +100,8 @@ namespace MW3g
                 items.Add(new DevItem(split[1], Convert.ToInt32(split[2]), Convert.ToInt32(split[3]), Convert.ToInt32(split[4]), split[6]));
             }
             UpdateDevList(items);
+            // The tab pages have their size once the form shows: the pictures are fitted again.
+            Shown += FormMain_SizeChanged;
             timerMain.Start();
         }
 
