@@ -213,31 +213,6 @@ static int to_utf16(const char *s, WCHAR *out, int max)
     return n;
 }
 
-/* UTF-16 to UTF-8 (to be freed). */
-static char *to_utf8(const WCHAR *s)
-{
-    size_t n = 0, i = 0;
-    char *out;
-    while (s[n])
-        n++;
-    out = malloc(n * 3 + 1);
-    for (; *s; s++) {
-        uint32_t c = *s;
-        if (c < 0x80) {
-            out[i++] = c;
-        } else if (c < 0x800) {
-            out[i++] = 0xC0 | (c >> 6);
-            out[i++] = 0x80 | (c & 0x3F);
-        } else {
-            out[i++] = 0xE0 | (c >> 12);
-            out[i++] = 0x80 | ((c >> 6) & 0x3F);
-            out[i++] = 0x80 | (c & 0x3F);
-        }
-    }
-    out[i] = 0;
-    return out;
-}
-
 HWND GetForegroundWindow(void)
 {
     Window focus = 0, root, child;
@@ -278,27 +253,6 @@ BOOL SetForegroundWindow(HWND hWnd)
     return result;
 }
 
-int GetWindowTextA(HWND hWnd, char *lpString, int nMaxCount)
-{
-    int n = 0;
-    char *text;
-    if (nMaxCount <= 0)
-        return 0;
-    if (take() && (text = title(WINDOW(hWnd)))) {
-        n = strlen(text);
-        if (n > nMaxCount - 1) {
-            n = nMaxCount - 1;
-            while (n > 0 && (text[n] & 0xC0) == 0x80)
-                n--;
-        }
-        memcpy(lpString, text, n);
-        free(text);
-    }
-    lpString[n] = 0;
-    release();
-    return n;
-}
-
 int GetWindowTextW(HWND hWnd, WCHAR *lpString, int nMaxCount)
 {
     int n = 0;
@@ -310,18 +264,6 @@ int GetWindowTextW(HWND hWnd, WCHAR *lpString, int nMaxCount)
         free(text);
     }
     lpString[n] = 0;
-    release();
-    return n;
-}
-
-int GetWindowTextLengthA(HWND hWnd)
-{
-    int n = 0;
-    char *text;
-    if (take() && (text = title(WINDOW(hWnd)))) {
-        n = strlen(text);
-        free(text);
-    }
     release();
     return n;
 }
@@ -652,14 +594,7 @@ short GetAsyncKeyState(int vKey)
     return (state[vKey & 0xFF] & 0x80) ? (short)0x8000 : 0;
 }
 
-short GetKeyState(int nVirtKey)
-{
-    BYTE state[256];
-    key_state(state);
-    return (short)(((state[nVirtKey & 0xFF] & 0x80) ? 0xFF80 : 0) | (state[nVirtKey & 0xFF] & 0x01));
-}
-
-UINT MapVirtualKeyEx(UINT uCode, UINT uMapType, void *dwhkl)
+UINT MapVirtualKey(UINT uCode, UINT uMapType)
 {
     int code;
     switch (uMapType) {
@@ -676,21 +611,6 @@ UINT MapVirtualKeyEx(UINT uCode, UINT uMapType, void *dwhkl)
         return vk_scan[uCode & 0xFF];
     }
     return 0;
-}
-
-UINT MapVirtualKey(UINT uCode, UINT uMapType)
-{
-    return MapVirtualKeyEx(uCode, uMapType, NULL);
-}
-
-short VkKeyScanA(unsigned char ch)
-{
-    return key_of_char(ch);
-}
-
-short VkKeyScanW(WCHAR ch)
-{
-    return key_of_char(ch);
 }
 
 void *GetKeyboardLayout(UINT idThread)
@@ -851,20 +771,6 @@ UINT SendInput(UINT cInputs, const BYTE *pInputs, int cbSize)
     return cInputs;
 }
 
-void keybd_event(BYTE bVk, BYTE bScan, UINT dwFlags, uintptr_t dwExtraInfo)
-{
-    if (take())
-        key_input(bVk, bScan, dwFlags & (KEYEVENTF_EXTENDEDKEY | KEYEVENTF_KEYUP));
-    release();
-}
-
-void mouse_event(UINT dwFlags, UINT dx, UINT dy, UINT dwData, uintptr_t dwExtraInfo)
-{
-    if (take())
-        mouse_input((int)dx, (int)dy, (int)dwData, dwFlags);
-    release();
-}
-
 /* ---- the rest ---- */
 
 BOOL MessageBeep(UINT uType)
@@ -875,25 +781,12 @@ BOOL MessageBeep(UINT uType)
     return 1;
 }
 
-static UINT register_message(const char *name)
+UINT RegisterWindowMessageA(const char *lpString)
 {
     UINT message = 0;
     if (take())
-        message = 0xC000 | (XInternAtom(dpy, name, False) & 0x3FFF);
+        message = 0xC000 | (XInternAtom(dpy, lpString, False) & 0x3FFF);
     release();
-    return message;
-}
-
-UINT RegisterWindowMessageA(const char *lpString)
-{
-    return register_message(lpString);
-}
-
-UINT RegisterWindowMessageW(const WCHAR *lpString)
-{
-    char *name = to_utf8(lpString);
-    UINT message = register_message(name);
-    free(name);
     return message;
 }
 
