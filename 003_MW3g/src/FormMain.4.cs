@@ -352,6 +352,12 @@ namespace MW3g
                                 pagewidth = e.PageSettings.PrintableArea.Height / 100;
                                 pageheight = e.PageSettings.PrintableArea.Width / 100;
                         }
+                        // Mono gives no printable area: there the whole page is printable.
+                        if (pagewidth == 0)
+                        {
+                                pagewidth = e.PageBounds.Width / 100f;
+                                pageheight = e.PageBounds.Height / 100f;
+                        }
 
                         int MAXKEYS = panellabels[0].buttonname.Count();
                         if (!nofillprintpanel)
@@ -792,21 +798,27 @@ namespace MW3g
                                         printpanellayouts[0].left[41] = printpanellayouts[0].left[40] + printpanellayouts[0].width[40] + borderwidth; printpanellayouts[0].top[41] = printpanellayouts[0].top[34];
                         }
                         break;
-                        // On pre-cut card sheets, only existing labels measuring 14 × 13 mm are
-                        // printed. They all get the fixed card-cell size, and every other key
-                        // keeps -1 and is skipped.
+                        // On pre-cut card sheets, only existing labels of the sheet's key size
+                        // are printed (1 single, 2 wide, 3 tall, 4 quad: the order of keynames;
+                        // a single is 14 × 13 mm). They all get the card-cell size, half a
+                        // millimetre larger, and every other key keeps -1 and is skipped.
                         case 1:
+                        case 2:
+                        case 3:
+                        case 4:
                         {
                                 int numcardkeys=0;
-                                double newwidth = 0.57086614115*scale;
-                                double newheight  = 0.53149606245*scale;
+                                int cardwidth = Convert.ToInt32(keywidths[precutsheets - 1]);
+                                int cardheight = Convert.ToInt32(keyheights[precutsheets - 1]);
+                                double newwidth = (cardwidth + 0.5) * .0393700787*scale;
+                                double newheight  = (cardheight + 0.5) * .0393700787*scale;
                                 for (index = 0; index < MAXKEYS; index++)
                                 {
                                         printpanellayouts[0].width[index] = -1;
                                         printpanellayouts[0].height[index] = -1;
                                         printpanellayouts[0].left[index] = -1;
                                         printpanellayouts[0].top[index] = -1;
-                                        if((panellabels[0].keywidth[index] == 14) && (panellabels[0].keyheight[index] == 13) && (panellabels[0].labelexisits[index]))
+                                        if((panellabels[0].keywidth[index] == cardwidth) && (panellabels[0].keyheight[index] == cardheight) && (panellabels[0].labelexisits[index]))
                                         {
                                                 numcardkeys+=1;
                                                 printpanellayouts[0].width[index] = (float)newwidth;
@@ -816,7 +828,7 @@ namespace MW3g
                                 float left=0;
                                 float top=0;
                                 int prev=0;
-                                int numrows=12;
+                                int numrows=FindMaxCols((float)newwidth);
                                 int numcols=0;
                                 float borderhorizoffset=0.055511810966999996f*scale;
                                 float borderverticoffset=0.033070866107999995f*scale;
@@ -827,10 +839,11 @@ namespace MW3g
                                 float prototypeofanykeyheight=1028;
                                 for (index = 0; index < MAXKEYS; index++)
                                 {
-                                        if((panellabels[0].keywidth[index] == 14) && (panellabels[0].keyheight[index] == 13) && (panellabels[0].labelexisits[index]))
+                                        if((panellabels[0].keywidth[index] == cardwidth) && (panellabels[0].keyheight[index] == cardheight) && (panellabels[0].labelexisits[index]))
                                         {
-                                                // numrows is used as the column count: after 12
-                                                // cells the row wraps, and the next row is moved
+                                                // numrows is used as the column count: after as
+                                                // many cells as fit across 7 in (12 singles) the
+                                                // row wraps, and the next row is moved
                                                 // down by one cell height plus printtobacks.
                                                 if(numcols == numrows)
                                                 {

@@ -650,11 +650,11 @@ namespace MW3g {
 
         /// <summary>
         /// Builds a name from the product and unit ids, e.g. PID 5 and UID 2 give
-        /// "&lt;ScriptPath&gt;\Legends_5_2.lgd". Returns "" when no device is loaded.
+        /// "&lt;script folder&gt;\Legends_5_2.lgd". Returns "" when no device is loaded.
         /// </summary>
         private string GetLegendFilename() {
             if (xd == null) { return ""; }
-            string filename_test = xd.ScriptPath + "\\Legends_" + xd.PID + "_" + xd.UID + ".lgd";
+            string filename_test = Path.GetDirectoryName(xd.ScriptPath) + "\\Legends_" + xd.PID + "_" + xd.UID + ".lgd";
             return filename_test;
         }
 

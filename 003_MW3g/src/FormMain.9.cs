@@ -102,6 +102,7 @@ namespace MW3g
             UpdateDevList(items);
             // The tab pages have their size once the form shows: the pictures are fitted again.
             Shown += FormMain_SizeChanged;
+            IMFull.Paint += IMFull_Paint;
             timerMain.Start();
         }
 
@@ -189,6 +190,7 @@ namespace MW3g
                 ImageMapsRefresh();
                 ReadDefaultMode();
                 ReadRotation();
+                LoadLegends();
                 UpdateScriptInfo();
             }
             SetMouseCursor(this, Cursors.Default);

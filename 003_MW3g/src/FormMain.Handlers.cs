@@ -109,55 +109,6 @@ namespace MW3g
 
         #endregion
 
-        #region Legends
-
-        private void toolStripMenuItemPrintPreview_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void toolStripMenuItemPrintLegends_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void singleprintWithPreviewToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void singleprintToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void wideprintWithPreviewToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void tallprintWithPreviewToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void quadprintWithPreviewToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void importLegendsToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void exportLegendsToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void clearAllLegendsToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        public Bitmap PrintKey()
-        {
-            return null;
-        }
-
-        #endregion
-
         #region Key programming
 
         public static void OpenProgInterface(int cid)
