@@ -263,6 +263,14 @@ namespace MW3r
 					else continue;
 				}
 			}
+			// The values follow the command bytes, one byte each.
+			else if (r == OutputReport.LEDINTENSITY || r == OutputReport.INCREMENTALINTENSITY)
+			{
+				foreach (int value in CID)
+				{
+					OutputData.Add((byte)(OutputData.Keys.Last() + 1), (byte)value);
+				}
+			}
 			return OutputData;
 		}
 
@@ -343,6 +351,19 @@ namespace MW3r
 								OutputData[ByteAddress] = val;
 							}
 						}
+					}
+				}
+				return OutputData;
+			}
+			// The backlight's index (Val) and the state follow the command bytes.
+			else if (r == OutputReport.BACKLIGHT_INT)
+			{
+				foreach (XKBacklight backlight in xkd.XKControl.XKbacklight)
+				{
+					if (CID.Contains((int)backlight.CID))
+					{
+						OutputData.Add((byte)(OutputData.Keys.Last() + 1), (byte)backlight.Val);
+						OutputData.Add((byte)(OutputData.Keys.Last() + 1), state);
 					}
 				}
 				return OutputData;
@@ -434,6 +455,12 @@ namespace MW3r
 						}
 					}
 				}
+			}
+			// The bank (color) and the rows (AllON, a bit a row) follow the command bytes.
+			else if (r == OutputReport.LEDBACKLIGHTROWS)
+			{
+				OutputData.Add((byte)(OutputData.Keys.Last() + 1), color);
+				OutputData.Add((byte)(OutputData.Keys.Last() + 1), AllON);
 			}
 			return OutputData;
 		}
@@ -578,6 +605,11 @@ namespace MW3r
 				{
 					OutputData.Add(Convert.ToByte(item.Attribute("Byte").Value), val);
 				}
+			}
+			// The value follows the command bytes.
+			else if (r == OutputReport.CONTROLBEEP || r == OutputReport.SHOWPRESAVEDMESSAGE || r == OutputReport.DISABLEENABLEREADER)
+			{
+				OutputData.Add((byte)(OutputData.Keys.Last() + 1), val);
 			}
 			return OutputData;
 		}

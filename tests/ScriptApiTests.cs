@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using MW3r;
+using MW3r.Tools;
+using MWLib;
+using Button = System.Windows.Forms.Button;
+using ButtonState = MWLib.ButtonState;
+using Xunit;
+
+namespace Tests
+{
+	public class ScriptApiTests
+	{
+		static string Output
+		{
+			get { return Path.Combine(RuntimeTests.DevicesDir, "KP-12", "output"); }
+		}
+
+		/// <summary>
+		/// The stub device's script made from the shipped template, with lines added on the press of
+		/// keys 1001, 1002, 1003 and in ScriptLoad, compiled and loaded through FormMain's own path.
+		/// </summary>
+		static XKDevice Load(string key1, string key2 = "", string key3 = "", string load = "")
+		{
+			FormMain runtime = RuntimeTests.Runtime;
+			XKDevice xkd = MW.GetXKDevice(FormMain.XKdevices, 1300, 1, true);
+			string source = File.ReadAllText(Path.Combine(MW.DEVDIRPATH, "KP-12", "Script_1300_template.mw3"), Encoding.Unicode)
+				.Replace("%PID%", "1300").Replace("%UID%", "1");
+			source = Regex.Replace(source, "Sub ScriptLoad.*\r\n", "$0" + load + "\r\n");
+			source = Regex.Replace(source, "Case 1001 .*\r\n.*\r\n", "$0" + key1 + "\r\n");
+			source = Regex.Replace(source, "Case 1002 .*\r\n.*\r\n", "$0" + key2 + "\r\n");
+			source = Regex.Replace(source, "Case 1003 .*\r\n.*\r\n", "$0" + key3 + "\r\n");
+			Assert.Null(FormMain.BuildDeviceScript(ref xkd, source));
+			return xkd;
+		}
+
+		/// <summary>
+		/// Presses key cid of the script; returns the reports the device got meanwhile.
+		/// </summary>
+		static List<string> Press(XKDevice xkd, int cid)
+		{
+			int before = File.Exists(Output) ? File.ReadAllLines(Output).Length : 0;
+			xkd.ScriptInterface.XKEvent(cid, true, 0, 0, 0);
+			return File.ReadAllLines(Output).Skip(before).Select(r => r.Substring(0, 26)).ToList();
+		}
+
+		[Fact]
+		public void LedBacklightLcdAndBeeperCallsWriteTheirReports()
+		{
+			XKDevice xkd = Load("HW.SetRedLED(0)\r\nHW.SetGreenLED(1)\r\nHW.SetBacklightIntensity(10, 20)\r\nHW.WriteLCD(\"Hi\", 0, 0)\r\nMW3.ControlBeep(MyDevice, \"1\")\r\n" +
+				"HW.SetSingleBacklightLED(3, 1, 1)\r\nHW.SetRowsBacklightLED(0, 5)\r\nHW.SetLED(\"red\")");
+			Assert.Equal(new[] {
+				"00 B3 07 00 00 00 00 00 00",	// red LED off
+				"00 B3 06 01 00 00 00 00 00",	// green LED on
+				"00 BB 0A 14 00 00 00 00 00",	// backlight intensity of the two banks
+				"00 ED 06 02 59 30 48 69 03",	// "Hi" on the LCD's first page
+				"00 A7 01 00 00 00 00 00 00",	// beeper
+				"00 B5 22 01 00 00 00 00 00",	// red backlight of key 3 (index 34)
+				"00 B6 00 05 00 00 00 00 00",	// rows 1 and 3 of bank 0
+				"00 BA 00 00 00 00 00 00 00",	// green off,
+				"00 BA 80 00 00 00 00 00 00" },	// red on
+				Press(xkd, 1001));
+		}
+
+		[Fact]
+		public void KeysSentThroughTheDeviceGoAsKeyboardReports()
+		{
+			XKDevice xkd = Load("MW3.sendReflectorHidCode(MyDevice, \"4:1,4:0\")");
+			Assert.Equal(new[] { "00 C9 00 00 04 00 00 00 00", "00 C9 00 00 00 00 00 00 00" }, Press(xkd, 1001));
+		}
+
+		[Fact]
+		public void GameControllerCallsSendItsReports()
+		{
+			XKDevice xkd = Load("MW3.sendJoystickReset(MyDevice)\r\nHW.sendJoystickButton(2, 1)\r\nHW.sendJoystickXY(5, -5)\r\nHW.sendJoystickHat(3)");
+			Assert.Equal(new[] {
+				"00 CB 00 00 00 00 00 08 00",
+				"00 CB 00 00 00 00 00 08 02",
+				"00 CB 05 00 00 00 00 08 02",
+				"00 CB 05 FB 00 00 00 08 02",
+				"00 CB 05 FB 00 00 00 02 02" },
+				Press(xkd, 1001));
+		}
+
+		[Fact]
+		public void MouseAndTextCallsActOnTheDisplay()
+		{
+			string touched = Path.Combine(Path.GetTempPath(), "scriptapitests-" + Guid.NewGuid().ToString("N"));
+			using (Form form = new Form() { StartPosition = FormStartPosition.Manual, Location = new Point(0, 0) })
+			{
+				Button button = new Button() { Location = new Point(10, 10) };
+				TextBox text = new TextBox() { Location = new Point(10, 60) };
+				int clicks = 0;
+				button.Click += (sender, e) => clicks++;
+				form.Controls.AddRange(new Control[] { button, text });
+				form.Show();
+				Point center = button.PointToScreen(new Point(button.Width / 2, button.Height / 2));
+				XKDevice xkd = Load("HW.MouseMoveAbsoluteHW(" + (center.X - 5) + ", " + (center.Y - 5) + ")\r\nHW.MouseMoveRelative(5, 5)\r\n" +
+						"HW.sendMouseClick(\"Left\", True)\r\nHW.sendMouseClick(\"Left\", False)",
+					"HW.SaveBuffer(\"\", \"abc\", 0)\r\nHW.BackspaceBuffer(1)\r\nHW.SendBuffer()\r\nMW3.sendUnicodeString(\"!\")",
+					"MW3.RunApp(\"touch\", \"" + touched + "\")");
+
+				Press(xkd, 1001);
+				for (int i = 0; i < 50 && clicks == 0; i++)
+				{
+					Application.DoEvents();
+					Thread.Sleep(20);
+				}
+				Assert.Equal(center, PIMouse.Position);
+				Assert.Equal(1, clicks);
+
+				text.Focus();
+				Press(xkd, 1002);
+				for (int i = 0; i < 50 && text.Text != "ab!"; i++)
+				{
+					Application.DoEvents();
+					Thread.Sleep(20);
+				}
+				Assert.Equal("ab!", text.Text);
+			}
+			Press(MW.GetXKDevice(FormMain.XKdevices, 1300, 1, true), 1003);
+			for (int i = 0; i < 50 && !File.Exists(touched); i++)
+			{
+				Thread.Sleep(20);
+			}
+			Assert.True(File.Exists(touched));
+			File.Delete(touched);
+		}
+
+		[Fact]
+		public void TimersRaiseTheScriptsKeyEventsLater()
+		{
+			XKDevice xkd = Load("MW3.SendPieMsg(MyDevice, 1002, 0, True, 10)",
+				"HW.SetRedLED(1)",
+				"MW3.CreateTimer(MyDevice, 1003, Nothing, 10, 10)\r\nHW.SetFlashFrequency(TimerCounter)");
+			Assert.Empty(Press(xkd, 1001));
+			for (int i = 0; i < 50 && File.ReadAllLines(Output).Last().StartsWith("00 B3 07 01") == false; i++)
+			{
+				Thread.Sleep(20);
+			}
+			Assert.StartsWith("00 B3 07 01", File.ReadAllLines(Output).Last());
+
+			// While the key stays pressed its press comes again, counted.
+			XKButton key = MW.GetXKButton(xkd, (ushort)1003);
+			key.BS = ButtonState.Pressed;
+			Assert.Equal(new[] { "00 B4 00 00 00 00 00 00 00" }, Press(xkd, 1003));
+			for (int i = 0; i < 50 && File.ReadAllLines(Output).Last().StartsWith("00 B4 02") == false; i++)
+			{
+				Thread.Sleep(20);
+			}
+			key.BS = ButtonState.Released;
+			Assert.StartsWith("00 B4 02", File.ReadAllLines(Output).Last());
+		}
+
+		[Fact]
+		public void LoadAssemblyAddsThePluginAndReloadsTheScript()
+		{
+			string plugin = typeof(Interfaces.HW).Assembly.Location;
+			XKDevice xkd = Load("MW3.LoadAssembly(MyDevice, \"" + plugin + "\")", "MW3.UnloadAssembly(MyDevice, \"" + plugin + "\")", "", "HW.SetGreenLED(2)");
+			Assert.Equal(new[] { "00 B3 06 02 00 00 00 00 00" }, Press(xkd, 1001));
+			Assert.Contains(plugin, FormMain.Plugins.Select(p => p.AssemblyPath));
+			Assert.Empty(Press(xkd, 1002));
+			Assert.DoesNotContain(plugin, FormMain.Plugins.Select(p => p.AssemblyPath));
+		}
+
+		[Fact]
+		public void OldScriptsAreConvertedIntoTheDeviceFolderAndCompile()
+		{
+			FormMain runtime = RuntimeTests.Runtime;
+			string source = File.ReadAllText(Path.Combine(MW.DEVDIRPATH, "KP-12", "Script_1300_template.mw3"), Encoding.Unicode)
+				.Replace("%PID%", "1300").Replace("%UID%", "7");
+			source = Regex.Replace(source, "Case 1001 .*\r\n.*\r\n", "$0'<\"a\">\r\nMW3.sendScanCode(\"30:1,30:0\")\r\n'</\"a\">\r\nMW3.RunApp(\"xterm\",Switch)\r\n");
+			string old = Path.Combine(MW.MyScriptsPath, "Script_1300_7.mw3");
+			File.WriteAllText(old, source, Encoding.Unicode);
+
+			// As the runtime does at start.
+			typeof(FormMain).Assembly.GetType("MW3r.ScrConvert").GetMethod("ConvertMW30Scripts").Invoke(null, null);
+
+			Assert.False(File.Exists(old));
+			string converted = File.ReadAllText(Path.Combine(MW.MyScriptsPath, "KP-12", "Script_1300_7.mw3"), Encoding.Unicode);
+			Assert.Contains("'<Keys[a↓a↑]>\r\nMW3.sendScanCode(\"30:1,30:0\")\r\n'</Keys[a↓a↑]>\r\nMW3.RunApp(\"xterm\",\"\")", converted);
+			Assert.Empty(FormMain.CompileScript(converted).Errors);
+		}
+	}
+}
