@@ -105,7 +105,7 @@ namespace Tests
 				Point center = button.PointToScreen(new Point(button.Width / 2, button.Height / 2));
 				XKDevice xkd = Load("HW.MouseMoveAbsoluteHW(" + (center.X - 5) + ", " + (center.Y - 5) + ")\r\nHW.MouseMoveRelative(5, 5)\r\n" +
 						"HW.sendMouseClick(\"Left\", True)\r\nHW.sendMouseClick(\"Left\", False)",
-					"HW.SaveBuffer(\"\", \"abc\", 0)\r\nHW.BackspaceBuffer(1)\r\nHW.SendBuffer()\r\nMW3.sendUnicodeString(\"!\")",
+					"HW.SaveBuffer(\"\", \"abc\", 0)\r\nHW.BackspaceBuffer(1)\r\nHW.SendBuffer()\r\nMW3.sendUnicodeString(\"!\")\r\nHW.RawHWMacro(\"FC 02 B4 01 06 FE 06\")",
 					"MW3.RunApp(\"touch\", \"" + touched + "\")");
 
 				Press(xkd, 1001);
@@ -119,12 +119,12 @@ namespace Tests
 
 				text.Focus();
 				Press(xkd, 1002);
-				for (int i = 0; i < 50 && text.Text != "ab!"; i++)
+				for (int i = 0; i < 50 && text.Text != "ab!c"; i++)
 				{
 					Application.DoEvents();
 					Thread.Sleep(20);
 				}
-				Assert.Equal("ab!", text.Text);
+				Assert.Equal("ab!c", text.Text);
 			}
 			Press(MW.GetXKDevice(FormMain.XKdevices, 1300, 1, true), 1003);
 			for (int i = 0; i < 50 && !File.Exists(touched); i++)

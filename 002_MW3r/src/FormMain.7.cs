@@ -582,11 +582,11 @@ namespace MW3r
                         }
                         else if (xka != null)
                         {
-                            xkdev.ScriptInterface.XKAnalogEvent(xka.CID, (int[])(piemsg._StateVal), Environment.TickCount, -1, piemsg._Val); 
+                            xkdev.ScriptInterface.XKAnalogEvent(xka.CID, (int[])(piemsg._StateVal), -1, Environment.TickCount, piemsg._Val); 
                         }
                         else if (xks != null)
                         {
-                            xkdev.ScriptInterface.XKStringEvent(xks.CID, (string)(piemsg._StateVal), Environment.TickCount, -1, piemsg._Val);
+                            xkdev.ScriptInterface.XKStringEvent(xks.CID, (string)(piemsg._StateVal), -1, Environment.TickCount, piemsg._Val);
                         }
                     }
            

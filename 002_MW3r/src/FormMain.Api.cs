@@ -10,8 +10,8 @@ using MWLib;
 namespace MW3r
 {
     /// <summary>
-    /// The members of the script host API (Interfaces.MW3) that the helpers of the other parts
-    /// lack: a script names its device by its DevInfo {PID, -1, UID}, the helpers take the device.
+    /// Script host API (Interfaces.MW3): the device outputs, timers and desktop output a script
+    /// calls. A script names its device by its DevInfo {PID, -1, UID}; the helpers take the device.
     /// </summary>
     public partial class FormMain
     {
