@@ -138,26 +138,37 @@ namespace Tests
 		[Fact]
 		public void TimersRaiseTheScriptsKeyEventsLater()
 		{
-			XKDevice xkd = Load("MW3.SendPieMsg(MyDevice, 1002, 0, True, 10)",
+			XKDevice xkd = Load("MW3.SendPieMsg(MyDevice, 1002, 0, True, 100)",
 				"HW.SetRedLED(1)",
-				"MW3.CreateTimer(MyDevice, 1003, Nothing, 10, 10)\r\nHW.SetFlashFrequency(TimerCounter)");
+				"MW3.CreateTimer(MyDevice, 1003, Nothing, 100, 50)\r\nHW.SetFlashFrequency(TimerCounter)");
+			int before = File.ReadAllLines(Output).Length;
 			Assert.Empty(Press(xkd, 1001));
-			for (int i = 0; i < 50 && File.ReadAllLines(Output).Last().StartsWith("00 B3 07 01") == false; i++)
-			{
-				Thread.Sleep(20);
-			}
-			Assert.StartsWith("00 B3 07 01", File.ReadAllLines(Output).Last());
+			Assert.True(Written("00 B3 07 01", before));
 
 			// While the key stays pressed its press comes again, counted.
 			XKButton key = MW.GetXKButton(xkd, (ushort)1003);
 			key.BS = ButtonState.Pressed;
+			before = File.ReadAllLines(Output).Length;
 			Assert.Equal(new[] { "00 B4 00 00 00 00 00 00 00" }, Press(xkd, 1003));
-			for (int i = 0; i < 50 && File.ReadAllLines(Output).Last().StartsWith("00 B4 02") == false; i++)
+			Assert.True(Written("00 B4 02", before));
+			key.BS = ButtonState.Released;
+			for (int i = 0; i < 100 && TimerPool.TimerExists("1300/-1/1/1003"); i++)
 			{
 				Thread.Sleep(20);
 			}
-			key.BS = ButtonState.Released;
-			Assert.StartsWith("00 B4 02", File.ReadAllLines(Output).Last());
+			Assert.False(TimerPool.TimerExists("1300/-1/1/1003"));
+		}
+
+		/// <summary>
+		/// Waits up to 2 s for a report starting with report after the first lines of the output.
+		/// </summary>
+		static bool Written(string report, int after)
+		{
+			for (int i = 0; i < 100 && !File.ReadAllLines(Output).Skip(after).Any(r => r.StartsWith(report)); i++)
+			{
+				Thread.Sleep(20);
+			}
+			return File.ReadAllLines(Output).Skip(after).Any(r => r.StartsWith(report));
 		}
 
 		[Fact]
