@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -30,7 +29,7 @@ namespace Tests
 		/// </summary>
 		static XKDevice Load(string key1, string key2 = "", string key3 = "", string load = "")
 		{
-			FormMain runtime = RuntimeTests.Runtime;
+			Assert.NotNull(RuntimeTests.Runtime);
 			XKDevice xkd = MW.GetXKDevice(FormMain.XKdevices, 1300, 1, true);
 			string source = File.ReadAllText(Path.Combine(MW.DEVDIRPATH, "KP-12", "Script_1300_template.mw3"), Encoding.Unicode)
 				.Replace("%PID%", "1300").Replace("%UID%", "1");
@@ -185,7 +184,7 @@ namespace Tests
 		[Fact]
 		public void OldScriptsAreConvertedIntoTheDeviceFolderAndCompile()
 		{
-			FormMain runtime = RuntimeTests.Runtime;
+			Assert.NotNull(RuntimeTests.Runtime);
 			string source = File.ReadAllText(Path.Combine(MW.DEVDIRPATH, "KP-12", "Script_1300_template.mw3"), Encoding.Unicode)
 				.Replace("%PID%", "1300").Replace("%UID%", "7");
 			source = Regex.Replace(source, "Case 1001 .*\r\n.*\r\n", "$0'<\"a\">\r\nMW3.sendScanCode(\"30:1,30:0\")\r\n'</\"a\">\r\nMW3.RunApp(\"xterm\",Switch)\r\n");
