@@ -21,6 +21,8 @@ namespace Tests
 			string[] args = { Process.GetCurrentProcess().Id.ToString() };
 			ui = new Thread(() => typeof(MW3g.FormMain).Assembly.EntryPoint.Invoke(null, new object[] { args }));
 			ui.SetApartmentState(ApartmentState.STA);
+			// An editor a failing test leaves open must not keep the test run from ending.
+			ui.IsBackground = true;
 			ui.Start();
 			DateTime end = DateTime.Now.AddSeconds(60);
 			while (DateTime.Now < end)

@@ -358,7 +358,8 @@ namespace MW3r
             pipeFactory = new ChannelFactory<IMacroWorks3g>(
             binding,
             new EndpointAddress("net.pipe://localhost/MW3g/PipeMW3g"));
-            MW3gProxy = pipeFactory.CreateChannel();
+            // PipeChannel tries a call again whose connection mono resets (see PipeChannel).
+            MW3gProxy = PipeChannel.Create(pipeFactory.CreateChannel());
 
             ((IClientChannel)MW3gProxy).Faulted += Channel_Faulted;
         }

@@ -2,6 +2,7 @@ using System;
 using System.ServiceModel;
 using System.Windows.Forms;
 using System.Xml;
+using MWLib;
 
 namespace MW3g
 {
@@ -21,13 +22,13 @@ namespace MW3g
             ServiceHost host = new ServiceHost(typeof(MW3gPipe), new Uri("net.pipe://localhost/MW3g"));
             host.AddServiceEndpoint(typeof(IMacroWorks3g), PipeBinding(), "PipeMW3g");
             host.Open();
-            FormMain.MW3rProxy = new ChannelFactory<IMacroWorks3r>(PipeBinding(), new EndpointAddress("net.pipe://localhost/MW3r/PipeMW3r")).CreateChannel();
+            FormMain.MW3rProxy = PipeChannel.Create(new ChannelFactory<IMacroWorks3r>(PipeBinding(), new EndpointAddress("net.pipe://localhost/MW3r/PipeMW3r")).CreateChannel());
 
             Application.EnableVisualStyles();
             main = new FormMain(args);
             form1 = main;
             Application.Run(main);
-            host.Abort();
+            PipeChannel.CloseHost(host);
         }
 
         /// <summary>
