@@ -653,6 +653,7 @@ namespace MW3g
                     fl.state = 1;
                     iniG.IniWriteValue("PSetLED", "state", "1");
                 }
+                MW3rProxy.PSetLED(dev, fl.CID, (byte)fl.state);
             }
             else
             {

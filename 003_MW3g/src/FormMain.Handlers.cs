@@ -77,38 +77,6 @@ namespace MW3g
 
         #endregion
 
-        #region Device menu
-
-        private void ReadDevicetoolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void WriteTotoolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void hWMacrosToFileToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void disableSetLEDToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void getDeviceFoldersToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void ReadDevice(bool a, bool b, bool c, bool d)
-        {
-        }
-
-        private void WriteDevice(bool b)
-        {
-        }
-
-        #endregion
-
         #region Legends
 
         private void toolStripMenuItemPrintPreview_Click(object sender, EventArgs e)

@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using MWLib;
+using Xunit;
+using Button = System.Windows.Forms.Button;
+
+namespace Tests
+{
+	/// <summary>
+	/// The editor's device menu jobs, clicked in the editor started on the runtime's stub device
+	/// KP-12, whose replies file holds the device's memory (see tests/data/devices/KP-12/replies).
+	/// </summary>
+	public class EditorDeviceTests : IClassFixture<EditorDeviceTests.Editor>
+	{
+		static string Output
+		{
+			get { return Path.Combine(RuntimeTests.DevicesDir, "KP-12", "output"); }
+		}
+
+		/// <summary>
+		/// One editor for the tests of this class: under mono the runtime's pipe now and then
+		/// refuses a call that follows another too closely, as the calls of an editor's start do.
+		/// </summary>
+		public class Editor : IDisposable
+		{
+			Form form;
+			Thread ui;
+
+			/// <summary>
+			/// Runs the step on the editor's window thread with the device's output emptied first;
+			/// starts the editor when there is none (changing the unit ID or endpoints closes it).
+			/// </summary>
+			internal void Run(Action<Form> step)
+			{
+				if (form == null || form.IsDisposed)
+					form = EditorTests.StartEditor(out ui);
+				File.WriteAllText(Output, "");
+				form.Invoke(step, form);
+			}
+
+			public void Dispose()
+			{
+				if (form != null && !form.IsDisposed)
+					form.Invoke(new Action(form.Close));
+				if (ui != null)
+					Assert.True(ui.Join(10000));
+			}
+		}
+
+		readonly Editor fixture;
+
+		public EditorDeviceTests(Editor fixture)
+		{
+			this.fixture = fixture;
+		}
+
+		static T Field<T>(Form editor, string name)
+		{
+			return (T)typeof(MW3g.FormMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+		}
+
+		static ToolStripMenuItem Item(Form editor, string name)
+		{
+			return MenuItems(EditorTests.Find<MenuStrip>(editor, "menuStripTop").Items).First(i => i.Name == name);
+		}
+
+		static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripItemCollection items)
+		{
+			return items.OfType<ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(MenuItems(i.DropDownItems)));
+		}
+
+		/// <summary>
+		/// Answers the next window titled title once it shows (on this thread's message loop), by
+		/// clicking its button reading text, after an optional step on the window.
+		/// </summary>
+		static void Answer(string title, string text, Action<Form> before = null)
+		{
+			var timer = new System.Windows.Forms.Timer { Interval = 100 };
+			timer.Tick += (s, e) =>
+			{
+				Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Text == title);
+				if (box == null)
+					return;
+				timer.Stop();
+				before?.Invoke(box);
+				Buttons(box).First(b => b.Text.Replace("&", "") == text).PerformClick();
+			};
+			timer.Start();
+		}
+
+		static IEnumerable<Button> Buttons(Control control)
+		{
+			return control.Controls.OfType<Button>().Concat(control.Controls.Cast<Control>().SelectMany(Buttons));
+		}
+
+		/// <summary>
+		/// The software macros as the editor's script loading leaves them (none here), which the
+		/// script's key sections are built from with the hardware macros.
+		/// </summary>
+		static void SoftwareMacrosLoaded(XKDevice xd)
+		{
+			foreach (XKButton xkb in xd.XKControl.XKbutton)
+				xkb.MacroSW = xkb.MacroSW ?? new List<Macro>();
+		}
+
+		/// <summary>
+		/// Puts the script back as it was before the read (its backup) and has the runtime load it.
+		/// </summary>
+		static void RestoreScript(XKDevice xd)
+		{
+			MW.ScriptFileWrite(xd.ScriptPath, false, System.Text.Encoding.Unicode, MW.GetScriptSource(xd.ScriptPath + "bk"));
+			MW3g.FormMain.MW3rProxy.UpdateSelectedDevice(xd, true);
+		}
+
+		/// <summary>
+		/// Device memory by address from hex reports: the address at bytes at, at + 1 (low byte
+		/// first), the data from at + 2 (count bytes, or up to the end).
+		/// </summary>
+		static byte[] Memory(IEnumerable<string> reports, int at, bool counted)
+		{
+			byte[] memory = new byte[4096];
+			foreach (string report in reports)
+			{
+				byte[] b = report.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(h => Convert.ToByte(h, 16)).ToArray();
+				int count = counted ? b[at - 1] : b.Length - at - 2;
+				Array.Copy(b, at + 2, memory, b[at] + (b[at + 1] << 8), count);
+			}
+			return memory;
+		}
+
+		static byte[] DeviceMemory()
+		{
+			IEnumerable<string> replies = File.ReadAllLines(Path.Combine(RuntimeTests.DevicesDir, "KP-12", "replies"))
+				.Where(l => l.StartsWith("00 BF")).Select(l => l.Substring(l.IndexOf("=>") + 2));
+			return Memory(replies, 4, true);
+		}
+
+		[Fact]
+		public void ReadDeviceMakesTheDevicesMacrosBlockersAndLargeKeysTheScriptsAndListsThem()
+		{
+			XKDevice xd = null;
+			string script = null;
+			string[] press = null;
+			fixture.Run(editor =>
+			{
+				xd = Field<XKDevice>(editor, "xd");
+				SoftwareMacrosLoaded(xd);
+				Answer("Confirm", "Read Device");
+				Item(editor, "ReadDevicetoolStripMenuItem").PerformClick();
+				script = File.ReadAllText(xd.ScriptPath, System.Text.Encoding.Unicode);
+				try
+				{
+					Item(editor, "hwResidentModeToolStripMenuItem").PerformClick();
+					press = EditorTests.Find<DataGridView>(editor, "dgwList").Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[1].Value).ToArray();
+				}
+				finally
+				{
+					RestoreScript(xd);
+				}
+			});
+
+			List<Macro> key1 = xd.XKControl.XKbutton[0].MacroHW_scr;
+			Assert.Equal("04 FE 04 05 FE 05", Assert.Single(key1).Hex);
+			Assert.Equal("Layer_1", key1[0].Layer.DisplayName);
+			Assert.Equal(MacroState.Press, key1[0].MacroState);
+			Assert.Equal("ab", key1[0].MacroElements[0].Description);
+			Assert.Equal(new[] { "1", "Device LED Green" }, xd.XKControl.XKbutton[1].MacroHW_scr.Select(m => m.MacroElements[0].Description));
+			Assert.Equal(new[] { "", "-m1m-", "-m1-", "" }, xd.XKControl.XKbutton.Skip(7).Take(4).Select(b => b.MultiKey));
+			Assert.Equal(11, xd.XKControl.XKbutton.FindIndex(b => b.Blocked && b.BlockedHW));
+			Assert.Contains("'<ab>", script);
+			Assert.Contains("HW.SetLED(\"green\")", script);
+			Assert.Contains("Case 1012 'Button 12 -blocked-", script);
+			Assert.Contains("Case 1009 'Button 9 -m1m-", script);
+			Assert.Equal(new[] { "ab", "1", "", "" }, press.Take(4));
+		}
+
+		[Fact]
+		public void WriteToDeviceWritesTheScriptsMacrosBackIntoTheDeviceMemory()
+		{
+			fixture.Run(editor =>
+			{
+				XKDevice xd = Field<XKDevice>(editor, "xd");
+				SoftwareMacrosLoaded(xd);
+				Answer("Confirm", "Read Device");
+				Item(editor, "ReadDevicetoolStripMenuItem").PerformClick();
+				RestoreScript(xd);
+				File.WriteAllText(Output, "");
+				Answer("Write to Device", "OK");
+				Item(editor, "WriteTotoolStripMenuItem").PerformClick();
+			});
+
+			string[] output = File.ReadAllLines(Output);
+			Assert.Contains(output, l => l.StartsWith("00 F8 00 00 00"));
+			Assert.Equal(DeviceMemory(), Memory(output.Where(l => l.StartsWith("00 BC")), 2, false));
+		}
+
+		[Fact]
+		public void HWMacrosToFileSavesTheDecodedMacrosOfTheDevice()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "editordevicetests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			fixture.Run(editor =>
+			{
+				Field<SaveFileDialog>(editor, "saveFileDialog1").InitialDirectory = folder;
+				Answer("Save As", "Save");
+				Item(editor, "hWMacrosToFileToolStripMenuItem").PerformClick();
+			});
+
+			string[] lines = File.ReadAllLines(Path.Combine(folder, "HWMacros_1300_1.txt"));
+			Assert.Equal("Button 1\tLayer_1\tPress\tab\t04 FE 04 05 FE 05", lines[0]);
+			Assert.Equal("Button 2\tLayer_1\tRelease\tDevice LED Green\tFC 02 BA 40", lines[2]);
+			Assert.Equal(new[] { "Button 9\tLarge key -m1m-", "Button 10\tLarge key -m1-", "Button 12\tBlocked" }, lines.Skip(3));
+		}
+
+		[Fact]
+		public void ResetToFactoryDefaultsWritesTheDeviceAnewWithoutBlockersAndLargeKeys()
+		{
+			XKDevice xd = null;
+			fixture.Run(editor =>
+			{
+				xd = Field<XKDevice>(editor, "xd");
+				xd.XKControl.XKbutton[11].Blocked = true;
+				xd.XKControl.XKbutton[8].MultiKey = "-m1m-";
+				Answer("Reset To Factory Defaults", "OK");
+				Item(editor, "resetToFactoryDefaultsToolStripMenuItem").PerformClick();
+			});
+
+			string[] output = File.ReadAllLines(Output);
+			Assert.Contains(output, l => l.StartsWith("00 F8 00 00 00"));
+			// The whole address table: 256 entries of 2 bytes, 16 a report.
+			Assert.Equal(16, output.Count(l => l.StartsWith("00 BC") && Convert.ToInt32(l.Substring(9, 2) + l.Substring(6, 2), 16) < 512));
+			Assert.DoesNotContain(xd.XKControl.XKbutton, b => b.Blocked || b.BlockedHW || b.MultiKey != "" || b.MultiKeyHW != "");
+		}
+
+		[Fact]
+		public void UnitIDChangerWritesTheChosenUnitIDAndRestartsTheDevice()
+		{
+			fixture.Run(editor =>
+			{
+				Answer("Change Unit ID", "OK", box => ((ComboBox)box.Controls.Find("comboBox1", true)[0]).SelectedItem = "5");
+				Item(editor, "unitIDChangerToolStripMenuItem").PerformClick();
+			});
+
+			string[] output = File.ReadAllLines(Output);
+			Assert.StartsWith("00 BD 05 00", output[0]);
+			Assert.StartsWith("00 EE 00", output[1]);
+		}
+
+		[Fact]
+		public void EndpointsPIDChangerWritesTheIndexOfTheChosenMode()
+		{
+			fixture.Run(editor =>
+			{
+				Answer("Change PID & Endpoints", "OK");
+				Item(editor, "endpointsPIDChangerToolStripMenuItem").PerformClick();
+			});
+
+			// Modes sorted by PID: 1300 (the device's), 1301 (the only other, offered).
+			Assert.StartsWith("00 CC 01 00", File.ReadAllLines(Output)[0]);
+		}
+
+		[Fact]
+		public void BlinkDeviceSwitchesTheGreenLedUntilStoppedOrSetLEDDisabled()
+		{
+			bool blinkEnabled = true;
+			fixture.Run(editor =>
+			{
+				Item(editor, "BlinkDevicetoolStripMenuItem").PerformClick();
+				Thread.Sleep(1500);
+				Item(editor, "disableSetLEDToolStripMenuItem").PerformClick();
+				blinkEnabled = Item(editor, "BlinkDevicetoolStripMenuItem").Enabled;
+			});
+
+			List<string> leds = File.ReadAllLines(Output).Select(l => l.Substring(0, 8)).ToList();
+			Assert.False(blinkEnabled);
+			Assert.Contains("00 BA 40", leds);
+			Assert.Contains("00 BA 00", leds);
+			Thread.Sleep(600);
+			Assert.Equal(leds.Count, File.ReadAllLines(Output).Length);
+		}
+
+		[Fact]
+		public void GetDeviceFoldersCopiesTheDeviceFoldersIntoTheChosenFolder()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "editordevicetests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			fixture.Run(editor =>
+			{
+				Field<FolderBrowserDialog>(editor, "folderBrowserDialog1").SelectedPath = folder;
+				Answer("Browse For Folder", "OK");
+				Item(editor, "getDeviceFoldersToolStripMenuItem").PerformClick();
+			});
+
+			Assert.True(File.Exists(Path.Combine(folder, "Devices", "KP-12", "KP-12.xml")));
+			Assert.True(File.Exists(Path.Combine(folder, "Devices", "KP-12", "device.png")));
+		}
+	}
+}
