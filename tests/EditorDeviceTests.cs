@@ -99,16 +99,6 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The software macros as the editor's script loading leaves them (none here), which the
-		/// script's key sections are built from with the hardware macros.
-		/// </summary>
-		static void SoftwareMacrosLoaded(XKDevice xd)
-		{
-			foreach (XKButton xkb in xd.XKControl.XKbutton)
-				xkb.MacroSW = xkb.MacroSW ?? new List<Macro>();
-		}
-
-		/// <summary>
 		/// Puts the script back as it was before the read (its backup) and has the runtime load it.
 		/// </summary>
 		static void RestoreScript(XKDevice xd)
@@ -149,7 +139,6 @@ namespace Tests
 			fixture.Run(editor =>
 			{
 				xd = Field<XKDevice>(editor, "xd");
-				SoftwareMacrosLoaded(xd);
 				Answer("Confirm", "Read Device");
 				Item(editor, "ReadDevicetoolStripMenuItem").PerformClick();
 				script = File.ReadAllText(xd.ScriptPath, System.Text.Encoding.Unicode);
@@ -185,7 +174,6 @@ namespace Tests
 			fixture.Run(editor =>
 			{
 				XKDevice xd = Field<XKDevice>(editor, "xd");
-				SoftwareMacrosLoaded(xd);
 				Answer("Confirm", "Read Device");
 				Item(editor, "ReadDevicetoolStripMenuItem").PerformClick();
 				RestoreScript(xd);

@@ -573,7 +573,7 @@ namespace MW3g
         /// <summary>
         /// Ends the pending step of a decoded hardware macro: its text alone, or for a script
         /// "&lt;text&gt;", its command and "&lt;/text&gt;". Keys without a command of their own
-        /// become MW3.sendScanCode (the script host call) with their "scancode:state" list.
+        /// become HW.sendScanCode with their "scancode:state" list.
         /// </summary>
         void AddtoMacros(ref StringBuilder display, ref StringBuilder keys, ref string command, bool forScript, ref List<string> steps)
         {
@@ -582,7 +582,7 @@ namespace MW3g
                 if (forScript)
                 {
                     if (command == null && keys != null)
-                        command = "MW3.sendScanCode(\"" + keys.ToString().TrimEnd(',') + "\")";
+                        command = "HW.sendScanCode(\"" + keys.ToString().TrimEnd(',') + "\")";
                     steps.Add("<" + display + ">");
                     steps.Add(command);
                     steps.Add("</" + display + ">");

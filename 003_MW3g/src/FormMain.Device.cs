@@ -150,6 +150,8 @@ namespace MW3g
                 {
                     XKButton xkb = xd.XKControl.XKbutton[i];
                     if (!xkb.HWModeProgrammable) continue;
+                    if (xkb.MacroSW == null)
+                        xkb.MacroSW = new List<Macro>();
                     xkb.MacroHW_scr = CopyMacros(xkb.MacroHW_dev);
                     if (blockers) xkb.Blocked = xkb.BlockedHW;
                     if (largeKeys) xkb.MultiKey = xkb.MultiKeyHW;

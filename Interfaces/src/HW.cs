@@ -137,6 +137,14 @@ namespace Interfaces
         #endregion
 
         #region Macro steps
+        /// <summary>
+        /// Keys: "scancode:state" pairs, 1 press and 0 release.
+        /// </summary>
+        public void sendScanCode(string ScanCodeAndKeyState)
+        {
+            host.sendScanCode(ScanCodeAndKeyState);
+        }
+
         public void insertDelay(int Milliseconds)
         {
             Thread.Sleep(Milliseconds);
