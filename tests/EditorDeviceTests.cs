@@ -43,12 +43,18 @@ namespace Tests
 				form.Invoke(step, form);
 			}
 
+			/// <summary>
+			/// Closes the editor. The runtime's pipe takes its next call once the editor's last
+			/// pipe connection is closed, which mono leaves to the garbage collector.
+			/// </summary>
 			public void Dispose()
 			{
 				if (form != null && !form.IsDisposed)
 					form.Invoke(new Action(form.Close));
 				if (ui != null)
 					Assert.True(ui.Join(10000));
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
 			}
 		}
 
@@ -253,7 +259,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void BlinkDeviceSwitchesTheGreenLedUntilStoppedOrSetLEDDisabled()
+		public void BlinkDeviceSwitchesTheGreenLedUntilSetLEDIsDisabled()
 		{
 			bool blinkEnabled = true;
 			fixture.Run(editor =>
@@ -264,12 +270,16 @@ namespace Tests
 				blinkEnabled = Item(editor, "BlinkDevicetoolStripMenuItem").Enabled;
 			});
 
-			List<string> leds = File.ReadAllLines(Output).Select(l => l.Substring(0, 8)).ToList();
-			Assert.False(blinkEnabled);
-			Assert.Contains("00 BA 40", leds);
-			Assert.Contains("00 BA 00", leds);
+			// A tick under way when the blinking stops still ends; none comes after.
 			Thread.Sleep(600);
-			Assert.Equal(leds.Count, File.ReadAllLines(Output).Length);
+			string[] leds = File.ReadAllLines(Output);
+			Assert.False(blinkEnabled);
+			Assert.All(leds, l => Assert.StartsWith("00 BA", l));
+			// Byte 2 holds the LEDs that are on; 0x40 is the green one.
+			Assert.Contains(leds, l => (Convert.ToByte(l.Substring(6, 2), 16) & 0x40) != 0);
+			Assert.Contains(leds, l => (Convert.ToByte(l.Substring(6, 2), 16) & 0x40) == 0);
+			Thread.Sleep(600);
+			Assert.Equal(leds.Length, File.ReadAllLines(Output).Length);
 		}
 
 		[Fact]

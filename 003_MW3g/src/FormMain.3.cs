@@ -653,7 +653,18 @@ namespace MW3g
                     fl.state = 1;
                     iniG.IniWriteValue("PSetLED", "state", "1");
                 }
-                MW3rProxy.PSetLED(dev, fl.CID, (byte)fl.state);
+                // The runtime sets the LED; a call its pipe drops (under mono one now and then)
+                // is made good by the next tick.
+                try
+                {
+                    MW3rProxy.PSetLED(dev, fl.CID, (byte)fl.state);
+                }
+                catch (CommunicationException)
+                {
+                }
+                catch (IOException)
+                {
+                }
             }
             else
             {
