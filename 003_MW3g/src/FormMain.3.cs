@@ -107,7 +107,9 @@ namespace MW3g
 
             string msgText1 = "This action will overwrite the current script and legends.  Click OK to continue, Save Copy to save a copy of the current script and legends and continue or Cancel to abort.";
             string btnChoice1 = MyMessageBox.ShowBox(msgText1, "Load Script and Legends", "", "&OK", "&Save Copy", "&Cancel");
-            if (btnChoice1.Equals("2"))
+            if (btnChoice1.Equals("3"))
+                saveAsToolStripMenuItem_Click(this, null);
+            if (btnChoice1.Equals("2") || btnChoice1.Equals("3"))
             {
                 OpenFileDialog fbd = new OpenFileDialog();
                 fbd.Filter = "MW3 Script|*.mw3";
@@ -118,12 +120,6 @@ namespace MW3g
                 {
                     LorvarioLoadScript(fbd.FileName);
                 }
-                return;
-            }
-
-            if (btnChoice1.Equals("3"))
-            {
-                saveAsToolStripMenuItem_Click(this, null);
                 return;
             }
 

@@ -487,6 +487,11 @@ namespace MW3g
 
         private void FormMain_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (!AskSaveScript())
+            {
+                e.Cancel = true;
+                return;
+            }
             timerMain.Stop();
             StopThread();
             if (FlashLedTimer != null)
