@@ -280,6 +280,10 @@ namespace MW3r
 
             //Set ui data here
             Plugins = PluginServices.FindPlugins(Path.Combine(MW.STARTDIR, "Plugins"));
+            // The watcher rescans this folder on every change; it can only watch a folder that
+            // exists.
+            if (Directory.Exists(Path.Combine(MW.STARTDIR, "Plugins")))
+                fsw_plugin.Path = Path.Combine(MW.STARTDIR, "Plugins");
             OSKeyboardRepeatData = GetOSKeyboardRepeatData();
             AppInfoDisplay();
 

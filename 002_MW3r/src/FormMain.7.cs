@@ -722,8 +722,12 @@ namespace MW3r
             {
                 // NotifyIcon opens its menu only on right click. Invoking the non-public
                 // ShowContextMenu through reflection opens it on left click too.
+                // Where NotifyIcon has no such method (mono), the menu is shown at the pointer.
                 System.Reflection.MethodInfo mi = typeof(NotifyIcon).GetMethod("ShowContextMenu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-                mi.Invoke(sysTrayIcon, null);
+                if (mi != null)
+                    mi.Invoke(sysTrayIcon, null);
+                else
+                    contextMenuStripSysTray.Show(Cursor.Position);
             }
            
         }

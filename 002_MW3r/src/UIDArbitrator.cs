@@ -199,6 +199,11 @@ namespace MW3r
 
             DialogResult dr;
 
+            // Mono raises FormClosing for the OK button (DialogResult OK) before its Click
+            // handler, so the submission is taken from the dialog result as well.
+            if (DialogResult == DialogResult.OK)
+                IsValSubmitted = true;
+
             // If the user attempts to close the form without samitting the selection:
             //  - Ask if they wish to continue, use the suggested UID or stop
 
