@@ -29,7 +29,12 @@ namespace Tests
 			public void Initialize(Interfaces.MW3 host) { }
 			public void ScriptLoad() { }
 			public bool ScriptUnload() { return false; }
-			public void DeviceChange(int[] DevInfo, bool Arrived) { Heard.Add((Arrived ? "arrived " : "removed ") + string.Join(",", DevInfo)); }
+			public int Thread;
+			public void DeviceChange(int[] DevInfo, bool Arrived)
+			{
+				Heard.Add((Arrived ? "arrived " : "removed ") + string.Join(",", DevInfo));
+				Thread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+			}
 			public void ActiveAppChange(string WindowCaption, string ProcessName) { }
 			public void XKEvent(int CID, bool State, int TimerCounter, long TimeStamp, int Val) { }
 			public void XKAnalogEvent(int CID, int[] Value, int TimerCounter, long TimeStamp, int Val) { }
@@ -139,19 +144,31 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Unplugs the unit and calls the runtime's removal handler, as its error handler does when
-		/// the stub reports the device gone (307). The unit's interface is closed first so that the
-		/// stub's own report, made on the stub's thread, does not run the handler a second time
-		/// there.
+		/// Unplugs the unit: the stub reports it gone (307) to the runtime's error handler, which
+		/// hands the removal to the form's thread (this one, pumping here), as in the running
+		/// program, where the form has its window.
 		/// </summary>
 		static void Unplug(string folder, int uid)
 		{
-			FormMain.PIEdevices[MW.GetXKDevice(FormMain.XKdevices, 1300, uid, true).DevID].CloseInterface();
-			Directory.Delete(folder, true);
-			RuntimeTests.Runtime.OnDeviceRemoved2(1300);
-			HideBalloonTip();
-			Assert.True(Listed(1));
-			Assert.False(Listed(uid));
+			Assert.NotEqual(IntPtr.Zero, RuntimeTests.Runtime.Handle);
+			try
+			{
+				Directory.Delete(folder, true);
+				WaitFor(() => !Listed(uid) && Listed(1));
+				HideBalloonTip();
+			}
+			finally
+			{
+				DestroyHandle();
+			}
+		}
+
+		/// <summary>
+		/// Takes the window the test gave the runtime's form away again.
+		/// </summary>
+		static void DestroyHandle()
+		{
+			typeof(Control).GetMethod("DestroyHandle", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(RuntimeTests.Runtime, null);
 		}
 
 		static bool Listed(int uid)
@@ -405,7 +422,7 @@ namespace Tests
 			finally
 			{
 				File.Delete(plugin);
-				typeof(Control).GetMethod("DestroyHandle", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(runtime, null);
+				DestroyHandle();
 			}
 
 			XKDevice xkd = MW.GetXKDevice(FormMain.XKdevices, 1300, 1, true);
@@ -443,6 +460,8 @@ namespace Tests
 				Assert.True(Listed(3));
 				Unplug(folder, 3);
 				Assert.Equal(new[] { "arrived 1300,-1,3", "removed 1300,-1,3" }, listener.Heard);
+				// The removal was handled on the form's thread.
+				Assert.Equal(Thread.CurrentThread.ManagedThreadId, listener.Thread);
 			}
 			finally
 			{

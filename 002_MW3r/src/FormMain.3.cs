@@ -873,7 +873,9 @@ namespace MW3r
             // InvokeRequired required compares the thread ID of the 
             // calling thread to the thread ID of the creating thread. 
             // If these threads are different, it returns true. 
-            if (this.c.InvokeRequired)
+            // Mono answers false for a control that has no window of its own (the hidden text
+            // box) instead of asking its form, so the form is asked as well.
+            if (this.c.InvokeRequired || this.InvokeRequired)
             {
                 SetTextCallback d = new SetTextCallback(this.SetText);
                 this.Invoke(d, new object[] { text });
