@@ -336,7 +336,7 @@ namespace Tests
 					finally
 					{
 						File.Delete("started");
-						FormMain.MW3gProc.Kill();
+						FormMain.MW3gProc?.Kill();
 					}
 					WaitFor(() => FormMain.MW3gProc == null);
 				}
