@@ -815,8 +815,11 @@ namespace MW3r
             if (processexited)
             {
                 System.Diagnostics.Debug.WriteLine("Terminating app");
-                // Shutdown order: interfaces, tray icon, pipe, trace listener, then the process
-                // exit.
+                // Shutdown order: scripts, interfaces, tray icon, pipe, trace listener, then the
+                // process exit.
+                foreach (XKDevice xkd in XKdevices)
+                    if (xkd.ScriptInterface != null)
+                        xkd.ScriptInterface.ScriptUnload();
                 CloseInterfaceAll();
                 _formMain.sysTrayIcon.Dispose();
                 AbortPipe();
