@@ -158,35 +158,9 @@ namespace MW3g
 
         #endregion
 
-        #region Key programming
-
-        public static void OpenProgInterface(int cid)
-        {
-        }
-
-        private static void SaveMacros(ProgramInterfaces.iProgram program)
-        {
-        }
-
-        private IEnumerable<string> GetScripletCode(MacroElement me, MacroState ms, bool swmode)
-        {
-            return new List<string>();
-        }
-
-        private string BuildScanCodeStr(List<int[]> scanCodes, bool swmode)
-        {
-            return "";
-        }
-
-        #endregion
-
         #region Keys, key context menu and macro list
 
         private void IM_RegionClick(int cid, MouseEventArgs e)
-        {
-        }
-
-        private void IM_RegionDoubleClick(int cid, MouseEventArgs e)
         {
         }
 
