@@ -26,8 +26,13 @@ namespace Tests
 			Editor = EditorTests.StartEditor(out ui);
 		}
 
+		/// <summary>
+		/// The editor first handles the X events of the windows the tests closed: once its thread
+		/// has ended, mono would hand them to the next thread that handles messages.
+		/// </summary>
 		public void Dispose()
 		{
+			Thread.Sleep(1000);
 			Editor.Invoke(new Action(Editor.Close));
 			Assert.True(ui.Join(10000));
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -88,9 +89,9 @@ namespace MW3g
         /// <summary>
         /// A key pressed (or released) in the keystroke box goes on the step being recorded.
         /// </summary>
-        internal void RecordKey(int scanCode, bool press)
+        private void RecordKey(int scanCode, bool press)
         {
-            if (recording == null || !Current.MacroElements.Contains(recording))
+            if (recording == null)
             {
                 recording = new MacroElement() { isKeycaptureMacro = true };
                 Current.MacroElements.Add(recording);
@@ -137,7 +138,7 @@ namespace MW3g
         {
             if (textBoxProgram.Text.Length == 0)
                 return;
-            AddElement(new MacroElement() { isShortcutMacro = true, ShortcutPath = textBoxProgram.Text, Description = textBoxProgram.Text });
+            AddElement(new MacroElement() { isShortcutMacro = true, ShortcutPath = textBoxProgram.Text, Description = Path.GetFileName(textBoxProgram.Text) });
             textBoxProgram.Clear();
         }
 
