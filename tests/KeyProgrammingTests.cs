@@ -28,13 +28,16 @@ namespace Tests
 
 		/// <summary>
 		/// The editor first handles the X events of the windows the tests closed: once its thread
-		/// has ended, mono would hand them to the next thread that handles messages.
+		/// has ended, mono would hand them to the next thread that handles messages. The runtime's
+		/// pipe takes its next call once the editor's last pipe connection is collected.
 		/// </summary>
 		public void Dispose()
 		{
 			Thread.Sleep(1000);
 			Editor.Invoke(new Action(Editor.Close));
 			Assert.True(ui.Join(10000));
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 		}
 	}
 
