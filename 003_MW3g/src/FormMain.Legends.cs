@@ -50,7 +50,7 @@ namespace MW3g
                 return;
             string file = filename;
             if (file == "")
-                file = Path.GetDirectoryName(xd.ScriptPath) + "\\Legends_" + Path.GetFileNameWithoutExtension(xd.ScriptPath) + ".lgd";
+                file = LegendFilePath(xd.ScriptPath);
 
             PANEL_LABELS pl = panellabels[0];
             using (StreamWriter writer = new StreamWriter(file))
