@@ -746,15 +746,17 @@ namespace ControlLib
 		private void btn1_Click(object sender, EventArgs e)
 		{
 			// Button_id must be set before Dispose, because ShowBox reads it as soon as ShowDialog
-			// returns; disposing the form ends the modal loop. The values "1" to "4" match btn1 to
-			// btn4.
+			// returns; closing the form ends the modal loop (under mono, Dispose alone leaves the
+			// other windows disabled). The values "1" to "4" match btn1 to btn4.
 			Button_id = "1";
+			newMessageBox.Close();
 			newMessageBox.Dispose();
 		}
 
 		private void btn2_Click(object sender, EventArgs e)
 		{
 			Button_id = "2";
+			newMessageBox.Close();
 			newMessageBox.Dispose();
 		}
 
@@ -762,12 +764,14 @@ namespace ControlLib
 		{
 			// btn3 is the form's CancelButton, so pressing Esc also lands here and reports "3".
 			Button_id = "3";
+			newMessageBox.Close();
 			newMessageBox.Dispose();
 		}
 
 		private void btn4_Click(object sender, EventArgs e)
 		{
 			Button_id = "4";
+			newMessageBox.Close();
 			newMessageBox.Dispose();
 		}
 

@@ -193,7 +193,8 @@ namespace MW3g
 
                 private void labelApp_Click(object sender, EventArgs e)
                 {
-
+                        comboBoxApp.Focus();
+                        comboBoxApp.DroppedDown = true;
                 }
 
                 delegate void SetTextCallback(string text);

@@ -238,33 +238,5 @@ namespace MW3g
         }
 
         #endregion
-
-        #region Script code view, tools, help, update, about
-
-        private void advancedToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void xkeysBacklightUtilityToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void HelpMeToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void advancedHelpToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void CheckUpdateStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        private void aboutMacroworks3ToolStripMenuItem_Click(object sender, EventArgs e)
-        {
-        }
-
-        #endregion
     }
 }

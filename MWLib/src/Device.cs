@@ -30,6 +30,11 @@ namespace MWLib
         public int MemoryCapacity;
         [XmlAttribute]
         public bool StaticUID;
+        /// <summary>
+        /// The model's help file, in the definition's folder ("" when it has none).
+        /// </summary>
+        [XmlAttribute]
+        public string Help = "";
 
         [XmlArray("Modes"), XmlArrayItem("Mode")]
         public List<Mode> modes = new List<Mode>();
