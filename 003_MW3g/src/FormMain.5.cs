@@ -484,10 +484,10 @@ namespace MW3g {
         /// </summary>
         private void OpenMyScriptstoolStripMenuItem_Click(object sender, EventArgs e) {
             if (xd == null) {
-                System.Diagnostics.Process.Start(Path.GetDirectoryName(MWLib.MW.MyScriptsPath));
+                OpenFolder(Path.GetDirectoryName(MWLib.MW.MyScriptsPath));
             }
             else {
-                System.Diagnostics.Process.Start(Path.GetDirectoryName(xd.ScriptPath));
+                OpenFolder(Path.GetDirectoryName(xd.ScriptPath));
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Net;
@@ -105,6 +106,18 @@ namespace MW3g
         private void xkeysBacklightUtilityToolStripMenuItem_Click(object sender, EventArgs e)
         {
             buttonSaveBacklighting_Click(sender, e);
+        }
+
+        /// <summary>
+        /// Opens the folder in the file manager: through the shell on Windows, elsewhere with
+        /// xdg-open (mono's shell start opens no folder).
+        /// </summary>
+        private static void OpenFolder(string path)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                Process.Start(path);
+            else
+                Process.Start("xdg-open", "\"" + path + "\"");
         }
 
         #endregion
