@@ -15,34 +15,14 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// One editor, started as in EditorTests on the shared runtime, for the tests of
-	/// EditorToolsTests; closed (with the windows it owns) after them.
+	/// The editor's View > Script Code and Rotate, Tools, Help and the two labels, on one editor
+	/// (EditorFixture) for the class.
 	/// </summary>
-	public class EditorToolsFixture : IDisposable
-	{
-		public readonly Form Editor;
-		readonly Thread ui;
-
-		public EditorToolsFixture()
-		{
-			Editor = EditorTests.StartEditor(out ui);
-		}
-
-		public void Dispose()
-		{
-			Editor.Invoke(new Action(() => Editor.Close()));
-			ui.Join(10000);
-		}
-	}
-
-	/// <summary>
-	/// The editor's View > Script Code and Rotate, Tools, Help and the two labels.
-	/// </summary>
-	public class EditorToolsTests : IClassFixture<EditorToolsFixture>
+	public class EditorToolsTests : IClassFixture<EditorFixture>
 	{
 		readonly Form editor;
 
-		public EditorToolsTests(EditorToolsFixture fixture)
+		public EditorToolsTests(EditorFixture fixture)
 		{
 			editor = fixture.Editor;
 		}
