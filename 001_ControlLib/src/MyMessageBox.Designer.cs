@@ -51,7 +51,6 @@ namespace ControlLib
 			// btn2
 			// 
 			this.btn2.Anchor = ((System.Windows.Forms.AnchorStyles) ((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-			this.btn2.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.btn2.Location = new System.Drawing.Point(95, 138);
 			this.btn2.Name = "btn2";
 			this.btn2.Size = new System.Drawing.Size(74, 25);
@@ -73,7 +72,6 @@ namespace ControlLib
 			// btn1
 			// 
 			this.btn1.Anchor = ((System.Windows.Forms.AnchorStyles) ((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-			this.btn1.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.btn1.Location = new System.Drawing.Point(12, 138);
 			this.btn1.Name = "btn1";
 			this.btn1.Size = new System.Drawing.Size(74, 25);
