@@ -34,13 +34,27 @@ namespace Tests
 			/// <summary>
 			/// Runs the step on the editor's window thread with the device's output emptied first;
 			/// starts the editor when there is none (changing the unit ID or endpoints closes it).
+			/// With hw the step runs in hardware resident mode, which the device memory items serve.
 			/// </summary>
-			internal void Run(Action<Form> step)
+			internal void Run(Action<Form> step, bool hw = false)
 			{
 				if (form == null || form.IsDisposed)
 					form = EditorTests.StartEditor(out ui);
 				File.WriteAllText(Output, "");
-				form.Invoke(step, form);
+				form.Invoke(new Action(() =>
+				{
+					if (hw)
+						Item(form, "hwResidentModeToolStripMenuItem").PerformClick();
+					try
+					{
+						step(form);
+					}
+					finally
+					{
+						if (hw)
+							Item(form, "swModeToolStripMenuItem").PerformClick();
+					}
+				}));
 			}
 
 			/// <summary>
@@ -105,11 +119,13 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// Puts the script back as it was before the read (its backup) and has the runtime load it.
+		/// Puts the script back as it was before the read (its backup), in the editor too, and has
+		/// the runtime load it.
 		/// </summary>
 		static void RestoreScript(XKDevice xd)
 		{
-			MW.ScriptFileWrite(xd.ScriptPath, false, System.Text.Encoding.Unicode, MW.GetScriptSource(xd.ScriptPath + "bk"));
+			xd.ScriptSource = MW.GetScriptSource(xd.ScriptPath + "bk");
+			MW.ScriptFileWrite(xd.ScriptPath, false, System.Text.Encoding.Unicode, xd.ScriptSource);
 			MW3g.FormMain.MW3rProxy.UpdateSelectedDevice(xd, true);
 		}
 
@@ -157,7 +173,7 @@ namespace Tests
 				{
 					RestoreScript(xd);
 				}
-			});
+			}, true);
 
 			List<Macro> key1 = xd.XKControl.XKbutton[0].MacroHW_scr;
 			Assert.Equal("04 FE 04 05 FE 05", Assert.Single(key1).Hex);
@@ -186,7 +202,7 @@ namespace Tests
 				File.WriteAllText(Output, "");
 				Answer("Write to Device", "OK");
 				Item(editor, "WriteTotoolStripMenuItem").PerformClick();
-			});
+			}, true);
 
 			string[] output = File.ReadAllLines(Output);
 			Assert.Contains(output, l => l.StartsWith("00 F8 00 00 00"));
@@ -203,7 +219,7 @@ namespace Tests
 				Field<SaveFileDialog>(editor, "saveFileDialog1").InitialDirectory = folder;
 				Answer("Save As", "Save");
 				Item(editor, "hWMacrosToFileToolStripMenuItem").PerformClick();
-			});
+			}, true);
 
 			string[] lines = File.ReadAllLines(Path.Combine(folder, "HWMacros_1300_1.txt"));
 			Assert.Equal("Button 1\tLayer_1\tPress\tab\t04 FE 04 05 FE 05", lines[0]);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
@@ -6,20 +7,36 @@ using System.Windows.Forms;
 using ControlLib;
 using MWLib;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("Tests.EditorTestsFirst", "Tests")]
 
 namespace Tests
 {
 	public class EditorTests
 	{
 		/// <summary>
-		/// Starts the editor through its entry point, as the runtime does, with this process (which
-		/// hosts the runtime) as its parent, and returns its window once it shows.
+		/// Starts the editor as the runtime does, with this process (which hosts the runtime) as its
+		/// parent, and returns its window once it shows. The first start runs program.Main; mono
+		/// frees the pipe Main hosts only when the process ends, so later starts build the window as
+		/// Main does, on Main's channel to the runtime.
 		/// </summary>
 		internal static Form StartEditor(out Thread ui)
 		{
 			Assert.NotNull(RuntimeTests.Runtime);
 			string[] args = { Process.GetCurrentProcess().Id.ToString() };
-			ui = new Thread(() => typeof(MW3g.FormMain).Assembly.EntryPoint.Invoke(null, new object[] { args }));
+			ui = new Thread(() =>
+			{
+				if (MW3g.FormMain.MW3rProxy == null)
+				{
+					typeof(MW3g.FormMain).Assembly.EntryPoint.Invoke(null, new object[] { args });
+					return;
+				}
+				MW3g.FormMain main = new MW3g.FormMain(args);
+				foreach (string field in new[] { "main", "form1" })
+					typeof(MW3g.FormMain).Assembly.GetType("MW3g.program").GetField(field).SetValue(null, main);
+				Application.Run(main);
+			});
 			ui.SetApartmentState(ApartmentState.STA);
 			// An editor a failing test leaves open must not keep the test run from ending.
 			ui.IsBackground = true;
@@ -40,45 +57,66 @@ namespace Tests
 			return (T)form.Controls.Find(name, true)[0];
 		}
 
+		/// <summary>
+		/// Runs first (EditorTestsFirst), so its editor is the one program.Main starts. Calls in a
+		/// row cross both pipes: the runtime's call to the editor runs on a thread of its own, as
+		/// a call mono's pipe never answered would not end.
+		/// </summary>
 		[Fact]
-		public void StartShowsTheRuntimesDeviceWithItsKeyRegionsAndStartsAgainAfterClosing()
+		public void StartShowsTheRuntimesDeviceWithItsKeyRegionsAndBothPipesAnswer()
 		{
-			for (int start = 0; start < 2; start++)
+			Thread ui;
+			Form editor = StartEditor(out ui);
+			string device = null, layer = null, app = null;
+			int[] keys = null;
+			bool macroListChecked = false;
+			int rows = 0;
+			bool? programming = null;
+			try
 			{
-				Thread ui;
-				Form editor = StartEditor(out ui);
-				string device = null, layer = null, app = null;
-				int[] keys = null;
-				bool macroListChecked = false;
-				int rows = 0;
 				editor.Invoke(new Action(() =>
 				{
-					try
-					{
-						device = ((DevItem)Find<ComboBoxEx>(editor, "comboBoxDevice").SelectedItem).Display;
-						layer = ((Layer)Find<ComboBoxEx>(editor, "comboBoxLayer").SelectedItem).DisplayName;
-						app = ((App)Find<ComboBoxEx>(editor, "comboBoxApp").SelectedItem).DisplayName;
-						ImageMap im = Find<ImageMap>(editor, "IM");
-						keys = im.Image == null ? null : im.DeviceLayout.Select(bl => bl.CID).ToArray();
-						Find<TabControl>(editor, "tabControlDevice").SelectedIndex = 2;
-						ToolStripMenuItem view = (ToolStripMenuItem)Find<MenuStrip>(editor, "menuStripTop").Items["viewToolStripMenuItem"];
-						macroListChecked = ((ToolStripMenuItem)view.DropDownItems["MacroListViewToolStripMenuItem"]).Checked;
-						rows = Find<DataGridView>(editor, "dgwList").Rows.Count;
-					}
-					finally
-					{
-						editor.Close();
-					}
+					device = ((DevItem)Find<ComboBoxEx>(editor, "comboBoxDevice").SelectedItem).Display;
+					layer = ((Layer)Find<ComboBoxEx>(editor, "comboBoxLayer").SelectedItem).DisplayName;
+					app = ((App)Find<ComboBoxEx>(editor, "comboBoxApp").SelectedItem).DisplayName;
+					ImageMap im = Find<ImageMap>(editor, "IM");
+					keys = im.Image == null ? null : im.DeviceLayout.Select(bl => bl.CID).ToArray();
+					Find<TabControl>(editor, "tabControlDevice").SelectedIndex = 2;
+					ToolStripMenuItem view = (ToolStripMenuItem)Find<MenuStrip>(editor, "menuStripTop").Items["viewToolStripMenuItem"];
+					macroListChecked = ((ToolStripMenuItem)view.DropDownItems["MacroListViewToolStripMenuItem"]).Checked;
+					rows = Find<DataGridView>(editor, "dgwList").Rows.Count;
 				}));
-				Assert.True(ui.Join(10000));
-
-				Assert.Equal("KP-12 (Open Mode) | ID: 1", device);
-				Assert.Equal(Enumerable.Range(1001, 12).ToArray(), keys);
-				Assert.Equal("Default", layer);
-				Assert.Equal("All Applications", app);
-				Assert.True(macroListChecked);
-				Assert.Equal(12, rows);
+				for (int i = 0; i < 30; i++)
+					Assert.Contains("XKDevice|KP-12|1300|1|0|OpenMode| (Open Mode)", MW3g.FormMain.MW3rProxy.GetAllDeviceInfo());
+				Thread call = new Thread(() => programming = MW3r.FormMain.MW3gProxy.isProgramming());
+				call.IsBackground = true;
+				call.Start();
+				Assert.True(call.Join(10000));
 			}
+			finally
+			{
+				editor.Invoke(new Action(editor.Close));
+				Assert.True(ui.Join(10000));
+			}
+
+			Assert.Equal("KP-12 (Open Mode) | ID: 1", device);
+			Assert.Equal(Enumerable.Range(1001, 12).ToArray(), keys);
+			Assert.Equal("Default", layer);
+			Assert.Equal("All Applications", app);
+			Assert.True(macroListChecked);
+			Assert.Equal(12, rows);
+			Assert.False(programming);
+		}
+	}
+
+	/// <summary>
+	/// Runs the editor's start test before the other test classes.
+	/// </summary>
+	public class EditorTestsFirst : ITestCollectionOrderer
+	{
+		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+		{
+			return testCollections.OrderBy(c => !c.DisplayName.EndsWith("EditorTests"));
 		}
 	}
 }

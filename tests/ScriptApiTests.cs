@@ -186,16 +186,16 @@ namespace Tests
 		{
 			Assert.NotNull(RuntimeTests.Runtime);
 			string source = File.ReadAllText(Path.Combine(MW.DEVDIRPATH, "KP-12", "Script_1300_template.mw3"), Encoding.Unicode)
-				.Replace("%PID%", "1300").Replace("%UID%", "7");
+				.Replace("%PID%", "1300").Replace("%UID%", "42");
 			source = Regex.Replace(source, "Case 1001 .*\r\n.*\r\n", "$0'<\"a\">\r\nMW3.sendScanCode(\"30:1,30:0\")\r\n'</\"a\">\r\nMW3.RunApp(\"xterm\",Switch)\r\n");
-			string old = Path.Combine(MW.MyScriptsPath, "Script_1300_7.mw3");
+			string old = Path.Combine(MW.MyScriptsPath, "Script_1300_42.mw3");
 			File.WriteAllText(old, source, Encoding.Unicode);
 
 			// As the runtime does at start.
 			typeof(FormMain).Assembly.GetType("MW3r.ScrConvert").GetMethod("ConvertMW30Scripts").Invoke(null, null);
 
 			Assert.False(File.Exists(old));
-			string converted = File.ReadAllText(Path.Combine(MW.MyScriptsPath, "KP-12", "Script_1300_7.mw3"), Encoding.Unicode);
+			string converted = File.ReadAllText(Path.Combine(MW.MyScriptsPath, "KP-12", "Script_1300_42.mw3"), Encoding.Unicode);
 			Assert.Contains("'<Keys[a↓a↑]>\r\nMW3.sendScanCode(\"30:1,30:0\")\r\n'</Keys[a↓a↑]>\r\nMW3.RunApp(\"xterm\",\"\")", converted);
 			Assert.Empty(FormMain.CompileScript(converted).Errors);
 		}

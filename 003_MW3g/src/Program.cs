@@ -28,7 +28,7 @@ namespace MW3g
             main = new FormMain(args);
             form1 = main;
             Application.Run(main);
-            PipeChannel.CloseHost(host);
+            host.Abort();
         }
 
         /// <summary>

@@ -1,12 +1,7 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
-using System.ServiceModel;
-using System.ServiceModel.Channels;
-using System.ServiceModel.Dispatcher;
 
 namespace MWLib
 {
@@ -62,30 +57,5 @@ namespace MWLib
         }
 
         public string TypeName { get; set; }
-
-        /// <summary>
-        /// Aborts the host and closes the pipe instance its listeners still wait on: mono's listener
-        /// closes nothing when it closes, so in the same process a host opened again on that pipe
-        /// (the editor started again) cannot make its own instance ("All pipe instances are busy")
-        /// and tries again every 100 ms for as long as it is open.
-        /// </summary>
-        public static void CloseHost(ServiceHost host)
-        {
-            List<IChannelListener> listeners = new List<IChannelListener>();
-            foreach (ChannelDispatcherBase dispatcher in host.ChannelDispatchers)
-            {
-                listeners.Add(dispatcher.Listener);
-            }
-            host.Abort();
-            foreach (IChannelListener listener in listeners)
-            {
-                FieldInfo field = listener.GetType().GetField("active_server", BindingFlags.Instance | BindingFlags.NonPublic);
-                IDisposable server = field == null ? null : (IDisposable)field.GetValue(listener);
-                if (server != null)
-                {
-                    server.Dispose();
-                }
-            }
-        }
     }
 }
