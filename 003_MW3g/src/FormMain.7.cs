@@ -712,7 +712,14 @@ namespace MW3g
 
         private void IM_RegionPaint(int cid, ref string controlType)
         {
-
+            XKButton xkb = MW.GetXKButton(xd, (ushort)cid);
+            if (xkb == null)
+                return;
+            bool hw = HWMacrosShown;
+            if (MacrosOf(xkb, hw).Any(m => m.Layer.Equals(scope_active.Layer) && (hw || m.App.Equals(scope_active.App))))
+                controlType += "Macro";
+            if (keysSelected.Contains(cid))
+                controlType += "Selected";
         }
 
         #endregion
