@@ -492,15 +492,7 @@ namespace MW3g
 						xd.XKControl.XKbutton[i].MultiKeyHW = "";
 					}
 					ClearAllGraphics();
-					PopulateLayersCombobox();
-					PopulateAppsCombobox();
-					SelectDefaultScope();
-					LoadDeviceGUI(xd, true);
-					LoadMacros_SW();
-					LoadMacros_HW_Script();
-					ImageMapsRefresh();
-					ReadDefaultMode();
-					ReadRotation();
+					ShowDevice();
 					WriteDevice(true);
 				}
 			}

@@ -181,15 +181,7 @@ namespace MW3g
                 MW3rProxy.SetSelectedDevice(xd);
                 if (xd.DevID >= 0 && xd.DevID < PIdevices.Length)
                     PIdevices[xd.DevID].SetupInterface();
-                PopulateLayersCombobox();
-                PopulateAppsCombobox();
-                SelectDefaultScope();
-                LoadDeviceGUI(xd, true);
-                LoadMacros_SW();
-                LoadMacros_HW_Script();
-                ImageMapsRefresh();
-                ReadDefaultMode();
-                ReadRotation();
+                ShowDevice();
                 LoadLegends();
                 UpdateScriptInfo();
             }

@@ -158,6 +158,16 @@ namespace MW3g
             InitializeRestrictedKeys(ref xd);
             InitializeKeyBlockers(ref xd);
             ClearAllGraphics();
+            ShowDevice();
+            UpdateScriptInfo();
+        }
+
+        /// <summary>
+        /// Fills the layer and application lists for the device and shows its picture, macros, mode
+        /// and rotation.
+        /// </summary>
+        private void ShowDevice()
+        {
             PopulateLayersCombobox();
             PopulateAppsCombobox();
             SelectDefaultScope();
@@ -167,7 +177,6 @@ namespace MW3g
             ImageMapsRefresh();
             ReadDefaultMode();
             ReadRotation();
-            UpdateScriptInfo();
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ using System.Runtime.Remoting.Proxies;
 namespace MWLib
 {
     /// <summary>
-    /// Works around two faults of mono's named pipe transport (NetNamedPipeBinding, streamed), which
+    /// Works around a fault of mono's named pipe transport (NetNamedPipeBinding, streamed), which
     /// the runtime and the editor talk over. Mono's listener serves one pipe instance at a time and
     /// makes the next one only after the last call's channel closed; the instances of a pipe name
     /// share one listening socket, which closes when the last instance closes.
