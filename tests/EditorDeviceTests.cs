@@ -44,7 +44,7 @@ namespace Tests
 				form.Invoke(new Action(() =>
 				{
 					if (hw)
-						Item(form, "hwResidentModeToolStripMenuItem").PerformClick();
+						EditorTests.Item(form, "hwResidentModeToolStripMenuItem").PerformClick();
 					try
 					{
 						step(form);
@@ -52,7 +52,7 @@ namespace Tests
 					finally
 					{
 						if (hw)
-							Item(form, "swModeToolStripMenuItem").PerformClick();
+							EditorTests.Item(form, "swModeToolStripMenuItem").PerformClick();
 					}
 				}));
 			}
@@ -82,16 +82,6 @@ namespace Tests
 		static T Field<T>(Form editor, string name)
 		{
 			return (T)typeof(MW3g.FormMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
-		}
-
-		static ToolStripMenuItem Item(Form editor, string name)
-		{
-			return MenuItems(EditorTests.Find<MenuStrip>(editor, "menuStripTop").Items).First(i => i.Name == name);
-		}
-
-		static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripItemCollection items)
-		{
-			return items.OfType<ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(MenuItems(i.DropDownItems)));
 		}
 
 		/// <summary>
@@ -162,11 +152,11 @@ namespace Tests
 			{
 				xd = Field<XKDevice>(editor, "xd");
 				Answer("Confirm", "Read Device");
-				Item(editor, "ReadDevicetoolStripMenuItem").PerformClick();
+				EditorTests.Item(editor, "ReadDevicetoolStripMenuItem").PerformClick();
 				script = File.ReadAllText(xd.ScriptPath, System.Text.Encoding.Unicode);
 				try
 				{
-					Item(editor, "hwResidentModeToolStripMenuItem").PerformClick();
+					EditorTests.Item(editor, "hwResidentModeToolStripMenuItem").PerformClick();
 					press = EditorTests.Find<DataGridView>(editor, "dgwList").Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[1].Value).ToArray();
 				}
 				finally
@@ -197,11 +187,11 @@ namespace Tests
 			{
 				XKDevice xd = Field<XKDevice>(editor, "xd");
 				Answer("Confirm", "Read Device");
-				Item(editor, "ReadDevicetoolStripMenuItem").PerformClick();
+				EditorTests.Item(editor, "ReadDevicetoolStripMenuItem").PerformClick();
 				RestoreScript(xd);
 				File.WriteAllText(Output, "");
 				Answer("Write to Device", "OK");
-				Item(editor, "WriteTotoolStripMenuItem").PerformClick();
+				EditorTests.Item(editor, "WriteTotoolStripMenuItem").PerformClick();
 			}, true);
 
 			string[] output = File.ReadAllLines(Output);
@@ -218,7 +208,7 @@ namespace Tests
 			{
 				Field<SaveFileDialog>(editor, "saveFileDialog1").InitialDirectory = folder;
 				Answer("Save As", "Save");
-				Item(editor, "hWMacrosToFileToolStripMenuItem").PerformClick();
+				EditorTests.Item(editor, "hWMacrosToFileToolStripMenuItem").PerformClick();
 			}, true);
 
 			string[] lines = File.ReadAllLines(Path.Combine(folder, "HWMacros_1300_1.txt"));
@@ -237,7 +227,7 @@ namespace Tests
 				xd.XKControl.XKbutton[11].Blocked = true;
 				xd.XKControl.XKbutton[8].MultiKey = "-m1m-";
 				Answer("Reset To Factory Defaults", "OK");
-				Item(editor, "resetToFactoryDefaultsToolStripMenuItem").PerformClick();
+				EditorTests.Item(editor, "resetToFactoryDefaultsToolStripMenuItem").PerformClick();
 			});
 
 			string[] output = File.ReadAllLines(Output);
@@ -253,7 +243,7 @@ namespace Tests
 			fixture.Run(editor =>
 			{
 				Answer("Change Unit ID", "OK", box => ((ComboBox)box.Controls.Find("comboBox1", true)[0]).SelectedItem = "5");
-				Item(editor, "unitIDChangerToolStripMenuItem").PerformClick();
+				EditorTests.Item(editor, "unitIDChangerToolStripMenuItem").PerformClick();
 			});
 
 			string[] output = File.ReadAllLines(Output);
@@ -267,7 +257,7 @@ namespace Tests
 			fixture.Run(editor =>
 			{
 				Answer("Change PID & Endpoints", "OK");
-				Item(editor, "endpointsPIDChangerToolStripMenuItem").PerformClick();
+				EditorTests.Item(editor, "endpointsPIDChangerToolStripMenuItem").PerformClick();
 			});
 
 			// Modes sorted by PID: 1300 (the device's), 1301 (the only other, offered).
@@ -280,10 +270,10 @@ namespace Tests
 			bool blinkEnabled = true;
 			fixture.Run(editor =>
 			{
-				Item(editor, "BlinkDevicetoolStripMenuItem").PerformClick();
+				EditorTests.Item(editor, "BlinkDevicetoolStripMenuItem").PerformClick();
 				Thread.Sleep(1500);
-				Item(editor, "disableSetLEDToolStripMenuItem").PerformClick();
-				blinkEnabled = Item(editor, "BlinkDevicetoolStripMenuItem").Enabled;
+				EditorTests.Item(editor, "disableSetLEDToolStripMenuItem").PerformClick();
+				blinkEnabled = EditorTests.Item(editor, "BlinkDevicetoolStripMenuItem").Enabled;
 			});
 
 			// A tick under way when the blinking stops still ends; none comes after.
@@ -307,7 +297,7 @@ namespace Tests
 			{
 				Field<FolderBrowserDialog>(editor, "folderBrowserDialog1").SelectedPath = folder;
 				Answer("Browse For Folder", "OK");
-				Item(editor, "getDeviceFoldersToolStripMenuItem").PerformClick();
+				EditorTests.Item(editor, "getDeviceFoldersToolStripMenuItem").PerformClick();
 			});
 
 			Assert.True(File.Exists(Path.Combine(folder, "Devices", "KP-12", "KP-12.xml")));

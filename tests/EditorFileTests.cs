@@ -103,16 +103,9 @@ namespace Tests
 			}
 		}
 
-		static ToolStripItem MenuItem(Form editor, string name)
-		{
-			Func<ToolStripItemCollection, IEnumerable<ToolStripItem>> all = null;
-			all = items => items.Cast<ToolStripItem>().SelectMany(i => new[] { i }.Concat(i is ToolStripMenuItem ? all(((ToolStripMenuItem)i).DropDownItems) : new ToolStripItem[0]));
-			return all(EditorTests.Find<MenuStrip>(editor, "menuStripTop").Items).Single(i => i.Name == name);
-		}
-
 		static void Click(Form editor, string menuItem)
 		{
-			MenuItem(editor, menuItem).PerformClick();
+			EditorTests.Item(editor, menuItem).PerformClick();
 		}
 
 		/// <summary>
@@ -401,7 +394,7 @@ namespace Tests
 				{
 					Click(editor, "hwResidentModeToolStripMenuItem");
 					layer = ((Layer)EditorTests.Find<ComboBoxEx>(editor, "comboBoxLayer").SelectedItem).DisplayName;
-					readDevice = MenuItem(editor, "ReadDevicetoolStripMenuItem").Enabled;
+					readDevice = EditorTests.Item(editor, "ReadDevicetoolStripMenuItem").Enabled;
 				}));
 				Assert.Contains("' Default Mode: HWresident\r\n", MW.GetScriptSource(RuntimeDevice.ScriptPath));
 				Assert.Equal("Layer_1", layer);
@@ -410,7 +403,7 @@ namespace Tests
 				editor.Invoke(new Action(() =>
 				{
 					Click(editor, "swModeToolStripMenuItem");
-					readDevice = MenuItem(editor, "ReadDevicetoolStripMenuItem").Enabled;
+					readDevice = EditorTests.Item(editor, "ReadDevicetoolStripMenuItem").Enabled;
 				}));
 				Assert.Contains("' Default Mode: Software\r\n", MW.GetScriptSource(RuntimeDevice.ScriptPath));
 				Assert.False(readDevice);

@@ -69,22 +69,9 @@ namespace Tests
 			}));
 		}
 
-		static ToolStripMenuItem Item(ToolStripItemCollection items, string name)
-		{
-			foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
-			{
-				if (item.Name == name)
-					return item;
-				ToolStripMenuItem found = Item(item.DropDownItems, name);
-				if (found != null)
-					return found;
-			}
-			return null;
-		}
-
 		void Click(string item)
 		{
-			Item(EditorTests.Find<MenuStrip>(editor, "menuStripTop").Items, item).PerformClick();
+			EditorTests.Item(editor, item).PerformClick();
 		}
 
 		/// <summary>

@@ -58,6 +58,16 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// The item of the editor's menu of that name, at any depth.
+		/// </summary>
+		internal static ToolStripMenuItem Item(Form editor, string name)
+		{
+			Func<ToolStripItemCollection, IEnumerable<ToolStripMenuItem>> all = null;
+			all = items => items.OfType<ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(all(i.DropDownItems)));
+			return all(Find<MenuStrip>(editor, "menuStripTop").Items).Single(i => i.Name == name);
+		}
+
+		/// <summary>
 		/// Runs first (EditorTestsFirst), so its editor is the one program.Main starts. Calls in a
 		/// row cross both pipes: the runtime's call to the editor runs on a thread of its own, as
 		/// a call mono's pipe never answered would not end.

@@ -28,16 +28,6 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The menu item of that name, at any depth of the editor's menu.
-		/// </summary>
-		static ToolStripMenuItem Item(Form editor, string name)
-		{
-			Func<ToolStripItemCollection, IEnumerable<ToolStripMenuItem>> all = null;
-			all = items => items.OfType<ToolStripMenuItem>().SelectMany(i => new[] { i }.Concat(all(i.DropDownItems)));
-			return all(EditorTests.Find<MenuStrip>(editor, "menuStripTop").Items).Single(i => i.Name == name);
-		}
-
-		/// <summary>
 		/// The open form that matches, once it shows.
 		/// </summary>
 		static Form WaitForForm(Func<Form, bool> match)
@@ -74,7 +64,7 @@ namespace Tests
 		[Fact]
 		public void ScriptCodeListsTheErrorAtItsLineAndSaveHasTheRuntimeLoadTheFixedScript()
 		{
-			editor.BeginInvoke(new Action(() => Item(editor, "ScrCodeToolStripMenuItem").PerformClick()));
+			editor.BeginInvoke(new Action(() => EditorTests.Item(editor, "ScrCodeToolStripMenuItem").PerformClick()));
 			Form window = WaitForForm(f => f.Text.StartsWith("Script Code - KP-12"));
 			string original = null;
 			string listed = null;
@@ -110,11 +100,11 @@ namespace Tests
 			editor.Invoke(new Action(() =>
 			{
 				before = im.Image.Size;
-				Item(editor, "RotatetoolStripMenuItem").PerformClick();
+				EditorTests.Item(editor, "RotatetoolStripMenuItem").PerformClick();
 				turned = im.Image.Size;
 				angle = Util.SplitScrLines(MW.GetXKDevice(MW3r.FormMain.XKdevices, 1300, 1, true).ScriptSource).Single(l => l.Contains("Image Rotation:"));
 				for (int i = 0; i < 3; i++)
-					Item(editor, "RotatetoolStripMenuItem").PerformClick();
+					EditorTests.Item(editor, "RotatetoolStripMenuItem").PerformClick();
 				back = im.Image.Size;
 			}));
 			Assert.Equal(new Size(before.Height, before.Width), turned);
@@ -141,7 +131,7 @@ namespace Tests
 			};
 			foreach (string[] tool in tools)
 			{
-				editor.Invoke(new Action(() => Item(editor, tool[0]).PerformClick()));
+				editor.Invoke(new Action(() => EditorTests.Item(editor, tool[0]).PerformClick()));
 				MW3r.Tools.PIWindow window = null;
 				DateTime end = DateTime.Now.AddSeconds(30);
 				while (window == null && DateTime.Now < end)
@@ -157,9 +147,9 @@ namespace Tests
 		[Fact]
 		public void HelpShowsTheHelpPageAndAdvancedHelpTheDevicesHelp()
 		{
-			editor.Invoke(new Action(() => Item(editor, "HelpMeToolStripMenuItem").PerformClick()));
+			editor.Invoke(new Action(() => EditorTests.Item(editor, "HelpMeToolStripMenuItem").PerformClick()));
 			Form help = WaitForForm(f => f.Text == "Help");
-			editor.Invoke(new Action(() => Item(editor, "advancedHelpToolStripMenuItem").PerformClick()));
+			editor.Invoke(new Action(() => EditorTests.Item(editor, "advancedHelpToolStripMenuItem").PerformClick()));
 			Form device = WaitForForm(f => f.Text == "Help - KP-12");
 			string helpText = null, deviceText = null;
 			editor.Invoke(new Action(() =>
@@ -189,7 +179,7 @@ namespace Tests
 			{
 				File.WriteAllText(Path.Combine(dir, "update.txt"), MW.APPVERSION + "\r\nupdate-setup.exe\r\n");
 				Func<string> message = AnswerBox(editor, "btn2");
-				editor.Invoke(new Action(() => Item(editor, "CheckUpdateStripMenuItem").PerformClick()));
+				editor.Invoke(new Action(() => EditorTests.Item(editor, "CheckUpdateStripMenuItem").PerformClick()));
 				Assert.Equal("No updates available", message());
 				// The check has ended before the next one starts.
 				Thread check = (Thread)typeof(MW3g.FormMain).GetField("updateThread", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(editor);
@@ -198,7 +188,7 @@ namespace Tests
 				Version version = new Version(MW.APPVERSION);
 				File.WriteAllText(Path.Combine(dir, "update.txt"), new Version(version.Major + 1, 0) + "\r\nupdate-setup.exe\r\n");
 				message = AnswerBox(editor, "btn2");
-				editor.Invoke(new Action(() => Item(editor, "CheckUpdateStripMenuItem").PerformClick()));
+				editor.Invoke(new Action(() => EditorTests.Item(editor, "CheckUpdateStripMenuItem").PerformClick()));
 				Assert.Equal("Download new version?", message());
 				// Not installed: the second box is answered No.
 				message = AnswerBox(editor, "btn4");
@@ -215,7 +205,7 @@ namespace Tests
 		[Fact]
 		public void AboutShowsTheAboutBox()
 		{
-			editor.BeginInvoke(new Action(() => Item(editor, "aboutMacroworks3ToolStripMenuItem").PerformClick()));
+			editor.BeginInvoke(new Action(() => EditorTests.Item(editor, "aboutMacroworks3ToolStripMenuItem").PerformClick()));
 			Form about = WaitForForm(f => f.Text == "About");
 			about.Invoke(new Action(() => about.Close()));
 		}
