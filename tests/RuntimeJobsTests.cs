@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using ControlLib;
 using Microsoft.Win32;
 using MW3r;
+using MW3r.Tools;
 using MWLib;
 using Xunit;
 using Button = System.Windows.Forms.Button;
@@ -364,29 +365,22 @@ namespace Tests
 			Assert.Equal(new[] { "About", "About" }, shown);
 		}
 
-		[Fact]
-		public void ExitEndsTheProgramCleanly()
+		/// <summary>
+		/// Runs the test method in a child process, as its own program with its own pipes and lock in
+		/// a new TMPDIR (returned), on the stub devices of the folder devices, with RUNTIMEJOBS_CHILD
+		/// set; the child's asserts decide.
+		/// </summary>
+		static string Child(string method, string devices)
 		{
-			if (Environment.GetEnvironmentVariable("RUNTIMEJOBS_EXIT") != null)
-			{
-				// The child this test starts: the program as Program.Main runs it, with its Exit
-				// entry clicked and confirmed once it shows.
-				Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-				MW.MyScriptsPath = Path.Combine(Path.GetTempPath(), "Scripts");
-				Answer(Step<FormMain>(form => Private<ToolStripMenuItem>(form, "toolStripMenuItem_Exit").PerformClick()),
-					Step<MyMessageBox>(box => Click(box, "btn3")));
-				typeof(FormMain).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
-				Assert.Fail("The program ended without Exit.");
-			}
 			string temp = Path.Combine(Path.GetTempPath(), "runtimejobs-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(temp);
 			ProcessStartInfo start = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" -method {2}.{3} -noshadow",
-				Environment.GetCommandLineArgs()[0], typeof(RuntimeJobsTests).Assembly.Location, typeof(RuntimeJobsTests).FullName, "ExitEndsTheProgramCleanly"));
+				Environment.GetCommandLineArgs()[0], typeof(RuntimeJobsTests).Assembly.Location, typeof(RuntimeJobsTests).FullName, method));
 			start.UseShellExecute = false;
 			start.RedirectStandardOutput = true;
-			start.EnvironmentVariables["RUNTIMEJOBS_EXIT"] = "1";
+			start.EnvironmentVariables["RUNTIMEJOBS_CHILD"] = "1";
 			start.EnvironmentVariables["TMPDIR"] = temp;
-			start.EnvironmentVariables["PIEHID_STUB_DIR"] = RuntimeTests.CopyDevices();
+			start.EnvironmentVariables["PIEHID_STUB_DIR"] = devices;
 			StringBuilder output = new StringBuilder();
 			using (Process child = Process.Start(start))
 			{
@@ -395,13 +389,67 @@ namespace Tests
 				if (!child.WaitForExit(60000))
 					child.Kill();
 				Assert.True(child.HasExited, output.ToString());
-				Assert.Equal(0, child.ExitCode);
+				Assert.True(child.ExitCode == 0, output.ToString());
 			}
+			return temp;
+		}
+
+		[Fact]
+		public void ExitEndsTheProgramCleanly()
+		{
+			if (Environment.GetEnvironmentVariable("RUNTIMEJOBS_CHILD") != null)
+			{
+				// The child: the program as Program.Main runs it, with its Exit entry clicked and
+				// confirmed once it shows.
+				Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+				MW.MyScriptsPath = Path.Combine(Path.GetTempPath(), "Scripts");
+				Answer(Step<FormMain>(form => Private<ToolStripMenuItem>(form, "toolStripMenuItem_Exit").PerformClick()),
+					Step<MyMessageBox>(box => Click(box, "btn3")));
+				typeof(FormMain).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
+				Assert.Fail("The program ended without Exit.");
+			}
+			string temp = Child("ExitEndsTheProgramCleanly", RuntimeTests.CopyDevices());
 			// The single-instance lock is free for the next start.
 			using (FileStream lockFile = new FileStream(Path.Combine(temp, "MacroWorks3r.lock"), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
 			{
 				lockFile.Lock(0, 1);
 			}
+		}
+
+		[Fact]
+		public void WithNoDeviceTheEditorOpensAndShowsTheDeviceThatArrives()
+		{
+			if (Environment.GetEnvironmentVariable("RUNTIMEJOBS_CHILD") != null)
+			{
+				// The child: the runtime started with -g and no device, from the program folder.
+				Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+				MW.MyScriptsPath = Path.Combine(Path.GetTempPath(), "Scripts");
+				FormMain runtime = new FormMain(new[] { "-g" });
+				try
+				{
+					WaitFor(() => PIWindow.OpenWindows.Any(w => w.Text == "MW3 Editor" && w.ProcessID == FormMain.MW3gProc?.Id));
+					Assert.Null(FormMain.selecteDevice);
+					string devices = Environment.GetEnvironmentVariable("PIEHID_STUB_DIR");
+					foreach (string file in Directory.GetFiles(Path.Combine(RuntimeTests.CopyDevices(), "KP-12")))
+					{
+						Directory.CreateDirectory(Path.Combine(devices, "KP-12"));
+						File.Copy(file, Path.Combine(devices, "KP-12", Path.GetFileName(file)));
+					}
+					runtime.OnDeviceArrived(1300, EventArgs.Empty);
+					// The editor selects the device it was sent.
+					WaitFor(() => FormMain.selecteDevice != null && FormMain.selecteDevice.UID == 1);
+				}
+				finally
+				{
+					FormMain.MW3gProc?.Kill();
+					// Takes down the arrival's balloon tip (see HideBalloonTip).
+					Private<NotifyIcon>(runtime, "sysTrayIcon").Visible = false;
+				}
+				return;
+			}
+			string empty = Path.Combine(Path.GetTempPath(), "runtimejobs-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(empty);
+			Child("WithNoDeviceTheEditorOpensAndShowsTheDeviceThatArrives", empty);
 		}
 
 		[Fact]

@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using MW3r;
 using MWLib;
@@ -49,6 +51,13 @@ namespace Tests
 			DevicesDir = CopyDevices();
 			Environment.SetEnvironmentVariable("PIEHID_STUB_DIR", DevicesDir);
 			MW.MyScriptsPath = Path.Combine(Path.GetTempPath(), "runtimetests-" + Guid.NewGuid().ToString("N"));
+			// A 3.0 script at the top of the scripts folder, of a unit ID no other test reaches, with
+			// a key-capture tag pair and a RunApp with the old Switch argument.
+			string old = File.ReadAllText(Path.Combine(MW.DEVDIRPATH, "KP-12", "Script_1300_template.mw3"), Encoding.Unicode)
+				.Replace("%PID%", "1300").Replace("%UID%", "42");
+			old = Regex.Replace(old, "Case 1001 .*\r\n.*\r\n", "$0'<\"a\">\r\nMW3.sendScanCode(\"30:1,30:0\")\r\n'</\"a\">\r\nMW3.RunApp(\"xterm\",Switch)\r\n");
+			Directory.CreateDirectory(MW.MyScriptsPath);
+			File.WriteAllText(Path.Combine(MW.MyScriptsPath, "Script_1300_42.mw3"), old, Encoding.Unicode);
 			return new FormMain(new string[0]);
 		});
 

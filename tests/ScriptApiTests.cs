@@ -24,6 +24,17 @@ namespace Tests
 		}
 
 		/// <summary>
+		/// The reports the device got so far, read while the runtime's timers may write more.
+		/// </summary>
+		static string[] Reports()
+		{
+			using (StreamReader reader = new StreamReader(new FileStream(Output, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite)))
+			{
+				return reader.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			}
+		}
+
+		/// <summary>
 		/// The stub device's script made from the shipped template, with lines added on the press of
 		/// keys 1001, 1002, 1003 and in ScriptLoad, compiled and loaded through FormMain's own path.
 		/// </summary>
@@ -46,9 +57,9 @@ namespace Tests
 		/// </summary>
 		static List<string> Press(XKDevice xkd, int cid)
 		{
-			int before = File.Exists(Output) ? File.ReadAllLines(Output).Length : 0;
+			int before = Reports().Length;
 			xkd.ScriptInterface.XKEvent(cid, true, 0, 0, 0);
-			return File.ReadAllLines(Output).Skip(before).Select(r => r.Substring(0, 26)).ToList();
+			return Reports().Skip(before).Select(r => r.Substring(0, 26)).ToList();
 		}
 
 		[Fact]
@@ -140,14 +151,14 @@ namespace Tests
 			XKDevice xkd = Load("MW3.SendPieMsg(MyDevice, 1002, 0, True, 100)",
 				"HW.SetRedLED(1)",
 				"MW3.CreateTimer(MyDevice, 1003, Nothing, 100, 50)\r\nHW.SetFlashFrequency(TimerCounter)");
-			int before = File.ReadAllLines(Output).Length;
+			int before = Reports().Length;
 			Assert.Empty(Press(xkd, 1001));
 			Assert.True(Written("00 B3 07 01", before));
 
 			// While the key stays pressed its press comes again, counted.
 			XKButton key = MW.GetXKButton(xkd, (ushort)1003);
 			key.BS = ButtonState.Pressed;
-			before = File.ReadAllLines(Output).Length;
+			before = Reports().Length;
 			Assert.Equal(new[] { "00 B4 00 00 00 00 00 00 00" }, Press(xkd, 1003));
 			Assert.True(Written("00 B4 02", before));
 			key.BS = ButtonState.Released;
@@ -163,11 +174,11 @@ namespace Tests
 		/// </summary>
 		static bool Written(string report, int after)
 		{
-			for (int i = 0; i < 100 && !File.ReadAllLines(Output).Skip(after).Any(r => r.StartsWith(report)); i++)
+			for (int i = 0; i < 100 && !Reports().Skip(after).Any(r => r.StartsWith(report)); i++)
 			{
 				Thread.Sleep(20);
 			}
-			return File.ReadAllLines(Output).Skip(after).Any(r => r.StartsWith(report));
+			return Reports().Skip(after).Any(r => r.StartsWith(report));
 		}
 
 		[Fact]
@@ -182,22 +193,39 @@ namespace Tests
 		}
 
 		[Fact]
-		public void OldScriptsAreConvertedIntoTheDeviceFolderAndCompile()
+		public void OldScriptsAreConvertedAtStartIntoTheDeviceFolderAndCompile()
 		{
+			// The runtime started with a 3.0 script at the top of its scripts folder.
 			Assert.NotNull(RuntimeTests.Runtime);
-			string source = File.ReadAllText(Path.Combine(MW.DEVDIRPATH, "KP-12", "Script_1300_template.mw3"), Encoding.Unicode)
-				.Replace("%PID%", "1300").Replace("%UID%", "42");
-			source = Regex.Replace(source, "Case 1001 .*\r\n.*\r\n", "$0'<\"a\">\r\nMW3.sendScanCode(\"30:1,30:0\")\r\n'</\"a\">\r\nMW3.RunApp(\"xterm\",Switch)\r\n");
-			string old = Path.Combine(MW.MyScriptsPath, "Script_1300_42.mw3");
-			File.WriteAllText(old, source, Encoding.Unicode);
-
-			// As the runtime does at start.
-			typeof(FormMain).Assembly.GetType("MW3r.ScrConvert").GetMethod("ConvertMW30Scripts").Invoke(null, null);
-
-			Assert.False(File.Exists(old));
+			Assert.False(File.Exists(Path.Combine(MW.MyScriptsPath, "Script_1300_42.mw3")));
 			string converted = File.ReadAllText(Path.Combine(MW.MyScriptsPath, "KP-12", "Script_1300_42.mw3"), Encoding.Unicode);
 			Assert.Contains("'<Keys[a↓a↑]>\r\nMW3.sendScanCode(\"30:1,30:0\")\r\n'</Keys[a↓a↑]>\r\nMW3.RunApp(\"xterm\",\"\")", converted);
 			Assert.Empty(FormMain.CompileScript(converted).Errors);
+		}
+
+		[Fact]
+		public void EnumerationFromAScriptFindsTheRunningDeviceAgainAsItself()
+		{
+			XKDevice xkd = Load("MW3.EnumerateXKDevices()");
+			int before = Reports().Length;
+			// A unit ID conflict would open its dialog: it is noted and its suggestion taken.
+			bool conflict = false;
+			var timer = new System.Windows.Forms.Timer { Interval = 50 };
+			timer.Tick += (sender, e) =>
+			{
+				foreach (Form box in Application.OpenForms.OfType<UIDArbitrator>().ToArray())
+				{
+					conflict = true;
+					((Button)box.Controls.Find("buttonOK", true)[0]).PerformClick();
+				}
+			};
+			timer.Start();
+			xkd.ScriptInterface.XKEvent(1001, true, 0, 0, 0);
+			timer.Stop();
+			Assert.False(conflict);
+			Assert.Single(FormMain.GetDevicesFromSysTray(), d => d.StartsWith("XKDevice|KP-12|1300|1|0|"));
+			Assert.DoesNotContain(Reports().Skip(before), r => r.StartsWith("00 BD"));
+			Assert.NotNull(MW.GetXKDevice(FormMain.XKdevices, 1300, 1, true).ScriptInterface);
 		}
 	}
 }

@@ -289,10 +289,11 @@ namespace MW3r
 
             //Set Error log path
             ErrorLog.LogFilePath = MW.ERRORLOG;
+            // 3.0 scripts are converted from the top folder before they are moved into their
+            // model's folder.
+            ScrConvert.ConvertMW30Scripts();
             RestructureMyScripts();
             GetPlatform();
-
-            ScrConvert.ConvertMW30Scripts();
 
             //Until here, PlugIn check, UserAppSetting should be loaded already
             EnumerateXKDevices();

@@ -524,7 +524,8 @@ namespace MW3r
             {
                 if (x.GetType() == typeof(System.Windows.Forms.ToolStripMenuItem))
                 {
-                    if (x.Tag != null && MWLib.Util.IsNumeric(x.Tag.ToString()))
+                    // The placeholder "No Device Connected" (Tag -1) is no device.
+                    if (x.Tag != null && MWLib.Util.IsNumeric(x.Tag.ToString()) && x.Name.StartsWith("XKDevice"))
                         s.Add(x.Name);
                 }
             }

@@ -15,6 +15,28 @@ namespace MW3r
     /// </summary>
     public partial class FormMain
     {
+        #region Devices
+        /// <summary>
+        /// A script's call re-enumerates as a device arrival does: the tray names go, the open
+        /// interfaces close and every device is marked not found, so a device already running is
+        /// found again as itself and not as a second unit with its unit ID.
+        /// </summary>
+        void Interfaces.MW3.EnumerateXKDevices()
+        {
+            ClearDeviceNames();
+            foreach (PIEHid32Net.PIEDevice dev in PIEdevices)
+            {
+                dev.CloseInterface();
+                Thread.Sleep(20);
+            }
+            foreach (XKDevice dev in XKdevices)
+            {
+                dev.DevID = -1;
+            }
+            EnumerateXKDevices();
+        }
+        #endregion
+
         #region Device outputs
         /// <summary>
         /// Runs action on the connected device of DevInfo; nothing when it is not connected.

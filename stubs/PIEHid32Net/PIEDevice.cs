@@ -167,6 +167,8 @@ namespace PIEHid32Net
         #endregion
 
         #region Write
+        private static readonly object outputLock = new object();
+
         /// <summary>
         /// Appends the report to output and answers it from replies.
         /// </summary>
@@ -179,7 +181,16 @@ namespace PIEHid32Net
                     return 307;
                 }
             }
-            File.AppendAllText(Path.Combine(folder, "output"), ToHex(wData) + "\n");
+            // Reports come from several threads (the runtime's timers among them), one at a time,
+            // and the output stays readable meanwhile.
+            lock (outputLock)
+            {
+                using (FileStream output = new FileStream(Path.Combine(folder, "output"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
+                {
+                    byte[] line = Encoding.ASCII.GetBytes(ToHex(wData) + "\n");
+                    output.Write(line, 0, line.Length);
+                }
+            }
             string repliesPath = Path.Combine(folder, "replies");
             if (File.Exists(repliesPath))
             {
