@@ -24,7 +24,8 @@ namespace Tests
 
 		/// <summary>
 		/// Runs the test with the stub device's script changed as a user would change it: every key
-		/// event and active window recorded, and key 1007 typing "h" on press and "i" on release.
+		/// event and active window recorded, and key 1007 typing "h" on press and "i" on release,
+		/// below a hardware section typing "x" as the editor writes it (the device's own macro).
 		/// The script is saved and reloaded as the editor has it done (MW3rPipe), then put back.
 		/// </summary>
 		static void WithRecordingScript(Action test)
@@ -34,6 +35,8 @@ namespace Tests
 			string s = original;
 			s = s.Replace("\t\tSelect Case CID\r\n", "\t\tRecord(\"keys\", CID & \" \" & State & \" \" & TimeStamp)\r\n\t\tSelect Case CID\r\n");
 			s = s.Replace("\t\tAppName = ProcessName\r\n", "\t\tAppName = ProcessName\r\n\t\tRecord(\"apps\", WindowCaption & \"|\" & ProcessName)\r\n");
+			s = s.Insert(s.IndexOf("\r\n", s.IndexOf("Case 1007")) + 2, "\t\t'Layer_1\t[HWTAG1]\r\n\t\t'Press\t[HWTAG2]\r\n" +
+				"\t\t\tHW.sendScanCode(\"45:1,45:0\")\r\n\t\t'Release\t[HWTAG3]\r\n\t\t\tHW.sendScanCode(\"45:1,45:0\")\r\n");
 			int press = s.IndexOf("\r\n", s.IndexOf("[MWTAG10]", s.IndexOf("Case 1007"))) + 2;
 			s = s.Insert(press, "\t\t\t\tMW3.sendScanCode(\"35:1,35:0\")\r\n");
 			int release = s.IndexOf("\r\n", s.IndexOf("[MWTAG11]", press)) + 2;

@@ -65,8 +65,8 @@ namespace Tests
 		[Fact]
 		public void LedBacklightLcdAndBeeperCallsWriteTheirReports()
 		{
-			XKDevice xkd = Load("HW.SetRedLED(0)\r\nHW.SetGreenLED(1)\r\nHW.SetBacklightIntensity(10, 20)\r\nHW.WriteLCD(\"Hi\", 0, 0)\r\nMW3.ControlBeep(MyDevice, \"1\")\r\n" +
-				"HW.SetSingleBacklightLED(3, 1, 1)\r\nHW.SetRowsBacklightLED(0, 5)\r\nHW.SetLED(\"red\")");
+			XKDevice xkd = Load("MW3.SetRedLED(MyDevice, 0)\r\nMW3.SetGreenLED(MyDevice, 1)\r\nMW3.SetBacklightIntensity(MyDevice, 10, 20)\r\nMW3.WriteLCD(MyDevice, \"Hi\", AscW(\"0\"))\r\n" +
+				"MW3.ControlBeep(MyDevice, \"1\")\r\nMW3.SetSingleBacklightLED(MyDevice, 3, 1, 1)\r\nMW3.SetBacklightRow(MyDevice, 0, 5)\r\nMW3.SetLED(MyDevice, 3001, 0)\r\nMW3.SetLED(MyDevice, 3002, 1)");
 			Assert.Equal(new[] {
 				"00 B3 07 00 00 00 00 00 00",	// red LED off
 				"00 B3 06 01 00 00 00 00 00",	// green LED on
@@ -90,7 +90,7 @@ namespace Tests
 		[Fact]
 		public void GameControllerCallsSendItsReports()
 		{
-			XKDevice xkd = Load("MW3.sendJoystickReset(MyDevice)\r\nHW.sendJoystickButton(2, 1)\r\nHW.sendJoystickXY(5, -5)\r\nHW.sendJoystickHat(3)");
+			XKDevice xkd = Load("MW3.sendJoystickReset(MyDevice)\r\nMW3.sendJoystickButton(MyDevice, 2, 1)\r\nMW3.sendJoystickX(MyDevice, 5)\r\nMW3.sendJoystickY(MyDevice, -5)\r\nMW3.sendJoystickHat(MyDevice, 3)");
 			Assert.Equal(new[] {
 				"00 CB 00 00 00 00 00 08 00",
 				"00 CB 00 00 00 00 00 08 02",
@@ -113,9 +113,9 @@ namespace Tests
 				form.Controls.AddRange(new Control[] { button, text });
 				form.Show();
 				Point center = button.PointToScreen(new Point(button.Width / 2, button.Height / 2));
-				XKDevice xkd = Load("HW.MouseMoveAbsoluteHW(" + (center.X - 5) + ", " + (center.Y - 5) + ")\r\nHW.MouseMoveRelative(5, 5)\r\n" +
-						"HW.sendMouseClick(\"Left\", True)\r\nHW.sendMouseClick(\"Left\", False)",
-					"HW.SaveBuffer(\"\", \"abc\", 0)\r\nHW.BackspaceBuffer(1)\r\nHW.SendBuffer()\r\nMW3.sendUnicodeString(\"!\")\r\nHW.RawHWMacro(\"FC 02 B4 01 06 FE 06\")",
+				XKDevice xkd = Load("MW3.MouseMoveAbsoluteHW(" + (center.X - 5) + ", " + (center.Y - 5) + ")\r\nMW3.MouseMoveRelative(5, 5)\r\n" +
+						"MW3.sendMouseClick(\"Left\", True)\r\nMW3.sendMouseClick(\"Left\", False)",
+					"MW3.sendUnicodeString(\"ab!\")\r\nMW3.RawHWMacro(\"FC 02 B4 01 06 FE 06\")",
 					"MW3.RunApp(\"touch\", \"" + touched + "\")");
 
 				Press(xkd, 1001);
@@ -149,8 +149,8 @@ namespace Tests
 		public void TimersRaiseTheScriptsKeyEventsLater()
 		{
 			XKDevice xkd = Load("MW3.SendPieMsg(MyDevice, 1002, 0, True, 100)",
-				"HW.SetRedLED(1)",
-				"MW3.CreateTimer(MyDevice, 1003, Nothing, 100, 50)\r\nHW.SetFlashFrequency(TimerCounter)");
+				"MW3.SetRedLED(MyDevice, 1)",
+				"MW3.CreateTimer(MyDevice, 1003, Nothing, 100, 50)\r\nMW3.SetFlashFrequency(MyDevice, TimerCounter)");
 			int before = Reports().Length;
 			Assert.Empty(Press(xkd, 1001));
 			Assert.True(Written("00 B3 07 01", before));
@@ -185,7 +185,7 @@ namespace Tests
 		public void LoadAssemblyAddsThePluginAndReloadsTheScript()
 		{
 			string plugin = typeof(Interfaces.HW).Assembly.Location;
-			XKDevice xkd = Load("MW3.LoadAssembly(MyDevice, \"" + plugin + "\")", "MW3.UnloadAssembly(MyDevice, \"" + plugin + "\")", "", "HW.SetGreenLED(2)");
+			XKDevice xkd = Load("MW3.LoadAssembly(MyDevice, \"" + plugin + "\")", "MW3.UnloadAssembly(MyDevice, \"" + plugin + "\")", "", "MW3.SetGreenLED(MyDevice, 2)");
 			Assert.Equal(new[] { "00 B3 06 02 00 00 00 00 00" }, Press(xkd, 1001));
 			Assert.Contains(plugin, FormMain.Plugins.Select(p => p.AssemblyPath));
 			Assert.Empty(Press(xkd, 1002));

@@ -414,7 +414,7 @@ namespace MW3g
                 {
                     if (ms == MacroState.Press)
                     {
-                        skeleton.Insert(n++, (ms.ToString() + '\t' + "[HWTAG2]").AddTabTo(2, true));
+                        skeleton.Insert(n++, ("Press" + '\t' + "[HWTAG2]").AddTabTo(2, true));
                     }
                     else if (ms == MacroState.Release)
                     {
