@@ -98,10 +98,18 @@ namespace Tests
 				}));
 				for (int i = 0; i < 30; i++)
 					Assert.Contains("XKDevice|KP-12|1300|1|0|OpenMode| (Open Mode)", MW3g.FormMain.MW3rProxy.GetAllDeviceInfo());
-				Thread call = new Thread(() => programming = MW3r.FormMain.MW3gProxy.isProgramming());
-				call.IsBackground = true;
-				call.Start();
-				Assert.True(call.Join(10000));
+				// Calls at once from several threads over both pipes, as the device's thread, the
+				// application timer and the forms call, each on a thread of its own.
+				Thread[] calls = Enumerable.Range(0, 20).Select(i => new Thread(() =>
+				{
+					if (i % 2 == 0)
+						programming = MW3r.FormMain.MW3gProxy.isProgramming();
+					else
+						MW3g.FormMain.MW3rProxy.GetAllDeviceInfo();
+				}) { IsBackground = true }).ToArray();
+				foreach (Thread call in calls)
+					call.Start();
+				Assert.True(calls.All(call => call.Join(20000)));
 			}
 			finally
 			{

@@ -359,11 +359,14 @@ namespace MW3r
             binding.MaxBufferPoolSize          = int.MaxValue;
             binding.MaxBufferSize              = int.MaxValue;
             binding.TransferMode               = TransferMode.Streamed;
+            // PipeChannel ends a call that is not answered after this time.
+            binding.SendTimeout                = TimeSpan.FromSeconds(20);
 
             pipeFactory = new ChannelFactory<IMacroWorks3g>(
             binding,
             new EndpointAddress("net.pipe://localhost/MW3g/PipeMW3g"));
-            // PipeChannel tries a call again whose connection mono resets (see PipeChannel).
+            // PipeChannel makes the calls one at a time, each within the send timeout, and tries a
+            // call again whose connection mono resets (see PipeChannel).
             MW3gProxy = PipeChannel.Create(pipeFactory.CreateChannel());
 
             ((IClientChannel)MW3gProxy).Faulted += Channel_Faulted;

@@ -32,8 +32,8 @@ namespace MW3g
         }
 
         /// <summary>
-        /// The runtime's quotas and one-day receive timeout; named pipes under mono need streamed
-        /// transfer on both ends.
+        /// The runtime's quotas, one-day receive timeout and 20 s send timeout (after which
+        /// PipeChannel ends a call); named pipes under mono need streamed transfer on both ends.
         /// </summary>
         static NetNamedPipeBinding PipeBinding()
         {
@@ -51,6 +51,7 @@ namespace MW3g
             binding.MaxBufferPoolSize = int.MaxValue;
             binding.MaxBufferSize = int.MaxValue;
             binding.TransferMode = TransferMode.Streamed;
+            binding.SendTimeout = TimeSpan.FromSeconds(20);
             return binding;
         }
     }
