@@ -252,6 +252,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SetFlashFrequencyHasTheRuntimeWriteTheChosenFrequency()
+		{
+			foreach (string frequency in new[] { "5", "200" })
+			{
+				fixture.Run(editor =>
+				{
+					Answer("Set Flash Frequency", "OK", box => ((ComboBox)box.Controls.Find("comboBox1", true)[0]).SelectedItem = frequency);
+					EditorTests.Item(editor, "setFlashFrequencyToolStripMenuItem").PerformClick();
+				});
+				// Command 180 with the frequency.
+				Assert.StartsWith("00 B4 " + byte.Parse(frequency).ToString("X2") + " 00", File.ReadAllLines(Output).Single());
+			}
+		}
+
+		[Fact]
 		public void EndpointsPIDChangerWritesTheIndexOfTheChosenMode()
 		{
 			fixture.Run(editor =>

@@ -265,6 +265,8 @@ namespace Tests
 				Assert.Equal(text, MW.GetScriptSource(RuntimeDevice.ScriptPath));
 				Assert.Equal(text, RuntimeDevice.ScriptSource);
 				Assert.Equal("0_Text1Text=Hello\r\n", File.ReadAllText(legends));
+				// The Labels tab shows them at once.
+				Assert.Equal("Hello", (string)editor.Invoke(new Func<string>(() => ((MW3g.FormMain)editor).panellabels[0].lines[0, 0])));
 			});
 			File.Delete(legends);
 			Directory.Delete(folder, true);

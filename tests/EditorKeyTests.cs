@@ -172,6 +172,28 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EditMenuCutCopyAndPasteActOnTheSelectedKeys()
+		{
+			Action<int, string> edit = (cid, item) =>
+			{
+				Select(cid);
+				editor.Invoke(new Action(() => EditorTests.Item(editor, item).PerformClick()));
+				Thread.Sleep(300);
+			};
+			Run(() =>
+			{
+				Give(1010);
+				edit(1010, "copyToolStripMenuItem");
+				edit(1011, "pasteToolStripMenuItem");
+				Assert.Contains("MW3.sendUnicodeString(\"hi\")", Case(1011));
+				edit(1010, "cutToolStripMenuItem");
+				edit(1012, "pasteToolStripMenuItem");
+				Assert.Contains("MW3.sendUnicodeString(\"hi\")", Case(1012));
+				Assert.DoesNotContain("sendUnicodeString", Case(1010));
+			});
+		}
+
+		[Fact]
 		public void EachDeleteTakesItsPartOffTheKey()
 		{
 			Run(() =>

@@ -199,6 +199,9 @@ namespace Tests
 		[Theory]
 		[InlineData("toolStripMenuItemPrintLegends", true, true, true, true)]
 		[InlineData("singleprintToolStripMenuItem", true, false, false, false)]
+		[InlineData("wideprintToolStripMenuItem", false, true, false, false)]
+		[InlineData("tallprintToolStripMenuItem", false, false, true, false)]
+		[InlineData("quadprintToolStripMenuItem", false, false, false, true)]
 		public void PrintPrintsTheLegendsOnThePrinterOfThePrintDialog(string item, bool single, bool wide, bool tall, bool quad)
 		{
 			SetLegends();

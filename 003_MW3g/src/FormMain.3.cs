@@ -344,8 +344,19 @@ namespace MW3g
             }
         }
 
+        /// <summary>
+        /// Sets the flash frequency of the device's flashing LEDs through the runtime, with the
+        /// report its SetFlashFrequency sends for scripts (180, then the frequency).
+        /// </summary>
         private void setFlashFrequencyToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (xd == null) return;
+
+            List<string> choices = Enumerable.Range(1, 255).Select(i => i.ToString()).ToList();
+            string choice = choices[0];
+            string btnChoice = MyMessageBox.ShowBox("Select the flash frequency of the device's flashing LEDs.", "Set Flash Frequency", "", "", "&OK", "&Cancel", choices, ref choice);
+            if (btnChoice == "3")
+                MW3rProxy.WriteDeviceDatas(xd, new List<byte> { 0xB4, Convert.ToByte(choice) });
         }
         private void bank1ToolStripMenuItem_Click(object sender, EventArgs e)
         {

@@ -146,6 +146,7 @@ namespace MW3g
 
             LorvarioUpdateSelectedDevice(null, true);
             ReloadDevice();
+            LoadLegends();
         }
 
         /// <summary>

@@ -241,19 +241,21 @@ namespace MW3g
             PrintLegends(1, false);
         }
 
+        // The Wide, Tall and Quad handlers serve both items of their sheet, Print with Preview
+        // and Print.
         private void wideprintWithPreviewToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            PrintLegends(2, true);
+            PrintLegends(2, sender == wideprintWithPreviewToolStripMenuItem);
         }
 
         private void tallprintWithPreviewToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            PrintLegends(3, true);
+            PrintLegends(3, sender == tallprintWithPreviewToolStripMenuItem);
         }
 
         private void quadprintWithPreviewToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            PrintLegends(4, true);
+            PrintLegends(4, sender == quadprintWithPreviewToolStripMenuItem);
         }
 
         /// <summary>

@@ -390,6 +390,7 @@ public partial class FormMain : Form
         // 
         this.wideprintToolStripMenuItem.Name = "wideprintToolStripMenuItem";
         resources.ApplyResources(this.wideprintToolStripMenuItem, "wideprintToolStripMenuItem");
+        this.wideprintToolStripMenuItem.Click += new System.EventHandler(this.wideprintWithPreviewToolStripMenuItem_Click);
         // 
         // tallToolStripMenuItem
         // 
@@ -409,6 +410,7 @@ public partial class FormMain : Form
         // 
         this.tallprintToolStripMenuItem.Name = "tallprintToolStripMenuItem";
         resources.ApplyResources(this.tallprintToolStripMenuItem, "tallprintToolStripMenuItem");
+        this.tallprintToolStripMenuItem.Click += new System.EventHandler(this.tallprintWithPreviewToolStripMenuItem_Click);
         // 
         // quadToolStripMenuItem
         // 
@@ -428,6 +430,7 @@ public partial class FormMain : Form
         // 
         this.quadprintToolStripMenuItem.Name = "quadprintToolStripMenuItem";
         resources.ApplyResources(this.quadprintToolStripMenuItem, "quadprintToolStripMenuItem");
+        this.quadprintToolStripMenuItem.Click += new System.EventHandler(this.quadprintWithPreviewToolStripMenuItem_Click);
         // 
         // toolStripSeparator14
         // 
@@ -502,16 +505,19 @@ public partial class FormMain : Form
         // 
         resources.ApplyResources(this.cutToolStripMenuItem, "cutToolStripMenuItem");
         this.cutToolStripMenuItem.Name = "cutToolStripMenuItem";
+        this.cutToolStripMenuItem.Click += new System.EventHandler(this.toolStripMenuItemCut_Click);
         // 
         // copyToolStripMenuItem
         // 
         resources.ApplyResources(this.copyToolStripMenuItem, "copyToolStripMenuItem");
         this.copyToolStripMenuItem.Name = "copyToolStripMenuItem";
+        this.copyToolStripMenuItem.Click += new System.EventHandler(this.toolStripMenuItemCopy_Click);
         // 
         // pasteToolStripMenuItem
         // 
         resources.ApplyResources(this.pasteToolStripMenuItem, "pasteToolStripMenuItem");
         this.pasteToolStripMenuItem.Name = "pasteToolStripMenuItem";
+        this.pasteToolStripMenuItem.Click += new System.EventHandler(this.toolStripMenuItemPaste_Click);
         // 
         // toolStripSeparator7
         // 

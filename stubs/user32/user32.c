@@ -657,10 +657,12 @@ static void key(int keycode, int down)
 
 /* Types one UTF-16 character: through the US keys where it is on one, else through a spare keycode
    given the character's keysym (X clients that follow keymap changes get it; mono's WinForms, which
-   keeps its own layout table, does not). */
+   keeps its own layout table, does not). The spare keycodes take turns, so a client that reads the
+   mapping of a key only after the next character's mapping was made still reads its own. */
 static void type_char(int ch)
 {
-    static int spare;
+    static int spares[32], count, turn;
+    int spare;
     short vk = key_of_char(ch);
     int keycode, min, max, per, i;
     KeySym sym, *map;
@@ -674,19 +676,20 @@ static void type_char(int ch)
         return;
     }
     sym = ch < 0x100 ? (KeySym)ch : (KeySym)(0x01000000 | ch);
-    if (!spare) {
+    if (!count) {
         XDisplayKeycodes(dpy, &min, &max);
         map = XGetKeyboardMapping(dpy, min, max - min + 1, &per);
-        for (keycode = max; keycode >= min && !spare; keycode--) {
+        for (keycode = max; keycode >= min && count < 32; keycode--) {
             for (i = 0; i < per && map[(keycode - min) * per + i] == NoSymbol; i++)
                 ;
             if (i == per)
-                spare = keycode;
+                spares[count++] = keycode;
         }
         XFree(map);
     }
-    if (!spare)
+    if (!count)
         return;
+    spare = spares[turn++ % count];
     {
         KeySym syms[2] = { sym, sym };
         XChangeKeyboardMapping(dpy, spare, 2, syms, 1);
