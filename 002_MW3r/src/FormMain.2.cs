@@ -521,9 +521,6 @@ namespace MW3r
                 {
                     DeviceUpdate2(devname, true);
 
-                //Clear tray icon device name list and dispose all devices
-                ClearDeviceNames();
-
                 //Reset up required stuffs for every single device
                 List<int[]> XKdevInfo = new List<int[]>();
                 for (int i = 0; i < XKdevices.Count(); i++)
@@ -531,22 +528,8 @@ namespace MW3r
                     XKdevInfo.Add(new int[]{XKdevices[i].PID,XKdevices[i].UID});
                 }
 
-                // Every open interface is closed before enumerating again, with a short pause
-                // between closes, because enumeration reopens them all.
-                foreach (PIEDevice dev in PIEdevices)
-                {
-                    dev.CloseInterface();
-                    Thread.Sleep(20);
-                }
-
-                // DevID -1 marks a device as not currently found; EnumerateXKDevices assigns a
-                // fresh index only to devices it finds again.
-                for (int i = 0; i < XKdevices.Count(); i++)
-                {
-                    XKdevices[i].DevID = -1;
-                }
-
-                EnumerateXKDevices();
+                //Clear tray icon device name list and dispose all devices
+                ReEnumerateXKDevices();
 
                 // A device with the same name as LastConvertedDevice but a different mode has just
                 // come back in its new mode; only the first match is taken.
@@ -701,21 +684,32 @@ namespace MW3r
 
                 // Same teardown and re-enumeration as on arrival, so the tray list and DevIDs
                 // reflect the devices left.
-                ClearDeviceNames();
-
-                foreach (PIEDevice dev in PIEdevices)
-                {
-                    dev.CloseInterface();
-                    Thread.Sleep(20);
-                }
-
-                for (int i = 0; i < XKdevices.Count(); i++)
-                {
-                    XKdevices[i].DevID = -1;
-                }
-
-                EnumerateXKDevices();
+                ReEnumerateXKDevices();
             }  
+        }
+
+        /// <summary>
+        /// Enumerates the devices anew: the tray names go, every open interface is closed (with a
+        /// short pause between closes, because enumeration reopens them all) and every device is
+        /// marked not found (DevID -1; EnumerateXKDevices assigns a fresh index only to devices it
+        /// finds again), so a device already running is found again as itself.
+        /// </summary>
+        private void ReEnumerateXKDevices()
+        {
+            ClearDeviceNames();
+
+            foreach (PIEDevice dev in PIEdevices)
+            {
+                dev.CloseInterface();
+                Thread.Sleep(20);
+            }
+
+            for (int i = 0; i < XKdevices.Count(); i++)
+            {
+                XKdevices[i].DevID = -1;
+            }
+
+            EnumerateXKDevices();
         }
 
         private void DeviceUpdate2(string devname, bool plugged)

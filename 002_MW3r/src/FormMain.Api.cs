@@ -17,23 +17,12 @@ namespace MW3r
     {
         #region Devices
         /// <summary>
-        /// A script's call re-enumerates as a device arrival does: the tray names go, the open
-        /// interfaces close and every device is marked not found, so a device already running is
+        /// A script's call re-enumerates as a device arrival does, so a device already running is
         /// found again as itself and not as a second unit with its unit ID.
         /// </summary>
         void Interfaces.MW3.EnumerateXKDevices()
         {
-            ClearDeviceNames();
-            foreach (PIEHid32Net.PIEDevice dev in PIEdevices)
-            {
-                dev.CloseInterface();
-                Thread.Sleep(20);
-            }
-            foreach (XKDevice dev in XKdevices)
-            {
-                dev.DevID = -1;
-            }
-            EnumerateXKDevices();
+            ReEnumerateXKDevices();
         }
         #endregion
 
