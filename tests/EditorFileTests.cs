@@ -157,7 +157,8 @@ namespace Tests
 			});
 			ui.SetApartmentState(ApartmentState.STA);
 			ui.Start();
-			for (int i = 0; i < 600 && (form == null || !form.IsHandleCreated || !(bool)form.Invoke(new Func<bool>(() => form.Visible))); i++)
+			// Until the window's handle is made on its thread, mono runs Invoke on the caller's.
+			for (int i = 0; i < 600 && (form == null || !form.InvokeRequired || !(bool)form.Invoke(new Func<bool>(() => form.Visible))); i++)
 				Thread.Sleep(100);
 			return form;
 		}

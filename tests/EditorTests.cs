@@ -45,7 +45,8 @@ namespace Tests
 			while (DateTime.Now < end)
 			{
 				Form form = Application.OpenForms.OfType<MW3g.FormMain>().FirstOrDefault();
-				if (form != null && (bool)form.Invoke(new Func<bool>(() => form.Visible)))
+				// Until the window's handle is made on its thread, mono runs Invoke on the caller's.
+				if (form != null && form.InvokeRequired && (bool)form.Invoke(new Func<bool>(() => form.Visible)))
 					return form;
 				Thread.Sleep(100);
 			}
