@@ -28,14 +28,15 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// The open form that matches, once it shows.
+		/// The open form that matches, once it shows and its handle is made on its thread (until
+		/// then mono runs Invoke on the caller's).
 		/// </summary>
 		static Form WaitForForm(Func<Form, bool> match)
 		{
 			DateTime end = DateTime.Now.AddSeconds(30);
 			while (DateTime.Now < end)
 			{
-				Form form = Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(f => f.Visible && match(f));
+				Form form = Application.OpenForms.Cast<Form>().ToList().FirstOrDefault(f => f.Visible && f.InvokeRequired && match(f));
 				if (form != null)
 					return form;
 				Thread.Sleep(100);

@@ -63,13 +63,14 @@ namespace Tests
 
 		/// <summary>
 		/// Opens key cid's programming window as the runtime does over the pipe when the key is
-		/// pressed while programming.
+		/// pressed while programming, once its handle is made on the editor's thread (until then
+		/// mono runs Invoke on the caller's).
 		/// </summary>
 		static VisProgUI Open(int cid)
 		{
 			new MW3gPipe().OpenProgInterface(new XKButton() { CID = (ushort)cid });
 			VisProgUI prog = null;
-			Wait(() => (prog = Application.OpenForms.OfType<VisProgUI>().FirstOrDefault(p => p.CID == cid)) != null);
+			Wait(() => (prog = Application.OpenForms.OfType<VisProgUI>().FirstOrDefault(p => p.CID == cid && p.InvokeRequired)) != null);
 			return prog;
 		}
 
