@@ -157,8 +157,7 @@ namespace Tests
 			});
 			ui.SetApartmentState(ApartmentState.STA);
 			ui.Start();
-			// Until the window's handle is made on its thread, mono runs Invoke on the caller's.
-			for (int i = 0; i < 600 && (form == null || !form.InvokeRequired || !(bool)form.Invoke(new Func<bool>(() => form.Visible))); i++)
+			for (int i = 0; i < 600 && !EditorTests.Shown(form); i++)
 				Thread.Sleep(100);
 			return form;
 		}

@@ -45,12 +45,20 @@ namespace Tests
 			while (DateTime.Now < end)
 			{
 				Form form = Application.OpenForms.OfType<MW3g.FormMain>().FirstOrDefault();
-				// Until the window's handle is made on its thread, mono runs Invoke on the caller's.
-				if (form != null && form.InvokeRequired && (bool)form.Invoke(new Func<bool>(() => form.Visible)))
+				if (Shown(form))
 					return form;
 				Thread.Sleep(100);
 			}
 			throw new TimeoutException("The editor did not show.");
+		}
+
+		/// <summary>
+		/// True once the window of another thread shows and its handle is made on that thread
+		/// (until then mono runs Invoke on the caller's).
+		/// </summary>
+		internal static bool Shown(Form form)
+		{
+			return form != null && form.InvokeRequired && (bool)form.Invoke(new Func<bool>(() => form.Visible));
 		}
 
 		internal static T Find<T>(Form form, string name) where T : Control
