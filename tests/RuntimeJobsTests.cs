@@ -96,7 +96,7 @@ namespace Tests
 		/// <summary>
 		/// Pumps the messages of this thread until done holds (at most 20 s).
 		/// </summary>
-		static void WaitFor(Func<bool> done)
+		internal static void WaitFor(Func<bool> done)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
 			while (!done() && watch.ElapsedMilliseconds < 20000)
@@ -167,7 +167,7 @@ namespace Tests
 		/// <summary>
 		/// Takes the window the test gave the runtime's form away again.
 		/// </summary>
-		static void DestroyHandle()
+		internal static void DestroyHandle()
 		{
 			typeof(Control).GetMethod("DestroyHandle", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(RuntimeTests.Runtime, null);
 		}

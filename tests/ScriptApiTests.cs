@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -204,10 +205,20 @@ namespace Tests
 		}
 
 		[Fact]
-		public void EnumerationFromAScriptFindsTheRunningDeviceAgainAsItself()
+		public void EnumerationFromAScriptRunsOnTheFormsThreadAndFindsTheRunningDeviceAgainAsItself()
 		{
 			XKDevice xkd = Load("MW3.EnumerateXKDevices()");
 			int before = Reports().Length;
+			// The form's window is made on this thread, which pumps its messages as the runtime's does.
+			Assert.NotEqual(IntPtr.Zero, RuntimeTests.Runtime.Handle);
+			ToolStrip menu = (ToolStrip)typeof(FormMain).GetField("contextMenuStripSysTray", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(RuntimeTests.Runtime);
+			bool added = false, offThread = false;
+			ToolStripItemEventHandler onAdded = (sender, e) =>
+			{
+				added = true;
+				offThread |= RuntimeTests.Runtime.InvokeRequired;
+			};
+			menu.ItemAdded += onAdded;
 			// A unit ID conflict would open its dialog: it is noted and its suggestion taken.
 			bool conflict = false;
 			var timer = new System.Windows.Forms.Timer { Interval = 50 };
@@ -220,8 +231,20 @@ namespace Tests
 				}
 			};
 			timer.Start();
-			xkd.ScriptInterface.XKEvent(1001, true, 0, 0, 0);
-			timer.Stop();
+			try
+			{
+				// The key's script runs on a thread of its own, as on a key press.
+				Thread key = new Thread(new ScriptAction(xkd, 1001, true, null, null, 0).DoWork);
+				key.Start();
+				RuntimeJobsTests.WaitFor(() => !key.IsAlive && added);
+			}
+			finally
+			{
+				timer.Stop();
+				menu.ItemAdded -= onAdded;
+				RuntimeJobsTests.DestroyHandle();
+			}
+			Assert.False(offThread);
 			Assert.False(conflict);
 			Assert.Single(FormMain.GetDevicesFromSysTray(), d => d.StartsWith("XKDevice|KP-12|1300|1|0|"));
 			Assert.DoesNotContain(Reports().Skip(before), r => r.StartsWith("00 BD"));

@@ -18,10 +18,17 @@ namespace MW3r
         #region Devices
         /// <summary>
         /// A script's call re-enumerates as a device arrival does, so a device already running is
-        /// found again as itself and not as a second unit with its unit ID.
+        /// found again as itself and not as a second unit with its unit ID. The script runs on a
+        /// thread of its own, so the work is handed to the form's thread (it changes the tray
+        /// menu) without waiting for it.
         /// </summary>
         void Interfaces.MW3.EnumerateXKDevices()
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new MethodInvoker(ReEnumerateXKDevices));
+                return;
+            }
             ReEnumerateXKDevices();
         }
         #endregion
