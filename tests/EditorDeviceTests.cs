@@ -238,6 +238,39 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AfterTheRuntimesListMovesTheDeviceToAnotherDevIDItsBacklightIsWrittenToIt()
+		{
+			// The runtime's list as its enumeration sends it to the editor it started, handed to the
+			// editor's pipe service (an editor of the tests has no pipe of its own after the first).
+			Action send = () => new MW3g.MW3gPipe().DeviceListUpdate(MW3r.FormMain.XKdevices
+				.Select(d => new DevItem(d.DeviceName, d.PID, d.UID, d.DevID, d.DeviceModeDisplay)).ToList());
+			// A unit enumerated before KP-12 gives it DevID 1.
+			string folder = RuntimeJobsTests.Plug("A-KP-12", 4);
+			int devID = -1;
+			string[] output;
+			try
+			{
+				fixture.Run(editor =>
+				{
+					send();
+					devID = Field<XKDevice>(editor, "xd").DevID;
+					CheckBox bank = (CheckBox)editor.Controls.Find("checkBoxBank1", true)[0];
+					bank.Checked = false;
+					bank.Checked = true;
+				});
+				output = File.ReadAllLines(Output);
+			}
+			finally
+			{
+				RuntimeJobsTests.Unplug(folder, 4);
+				fixture.Run(editor => send());
+			}
+			Assert.Equal(1, devID);
+			// Command 182 for bank 0, all keys on.
+			Assert.Contains(output, l => l.StartsWith("00 B6 00 FF"));
+		}
+
+		[Fact]
 		public void UnitIDChangerWritesTheChosenUnitIDAndRestartsTheDevice()
 		{
 			fixture.Run(editor =>

@@ -159,7 +159,7 @@ namespace Tests
 			ui.Start();
 			for (int i = 0; i < 600 && !EditorTests.Shown(form); i++)
 				Thread.Sleep(100);
-			return form;
+			return EditorTests.Detached(form);
 		}
 
 		/// <summary>

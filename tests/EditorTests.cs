@@ -46,7 +46,7 @@ namespace Tests
 			{
 				Form form = Application.OpenForms.OfType<MW3g.FormMain>().FirstOrDefault();
 				if (Shown(form))
-					return form;
+					return Detached(form);
 				Thread.Sleep(100);
 			}
 			throw new TimeoutException("The editor did not show.");
@@ -59,6 +59,17 @@ namespace Tests
 		internal static bool Shown(Form form)
 		{
 			return form != null && form.InvokeRequired && (bool)form.Invoke(new Func<bool>(() => form.Visible));
+		}
+
+		/// <summary>
+		/// The editors of the tests share the editor's static device list in one process (the
+		/// real editor is one window per process); a closed one lets go of it, so the list's later
+		/// changes do not reach its window.
+		/// </summary>
+		internal static Form Detached(Form form)
+		{
+			form.Invoke(new Action(() => form.FormClosed += (sender, e) => Find<ComboBoxEx>(form, "comboBoxDevice").DataSource = null));
+			return form;
 		}
 
 		internal static T Find<T>(Form form, string name) where T : Control

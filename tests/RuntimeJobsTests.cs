@@ -133,7 +133,7 @@ namespace Tests
 		/// A copy of the stub KP-12 that answers the unit ID request with uid, plugged in as a new
 		/// folder and announced through the runtime's arrival handler.
 		/// </summary>
-		static string Plug(string name, int uid)
+		internal static string Plug(string name, int uid)
 		{
 			string folder = Path.Combine(RuntimeTests.DevicesDir, name);
 			Directory.CreateDirectory(folder);
@@ -149,7 +149,7 @@ namespace Tests
 		/// hands the removal to the form's thread (this one, pumping here), as in the running
 		/// program, where the form has its window.
 		/// </summary>
-		static void Unplug(string folder, int uid)
+		internal static void Unplug(string folder, int uid)
 		{
 			Assert.NotEqual(IntPtr.Zero, RuntimeTests.Runtime.Handle);
 			try

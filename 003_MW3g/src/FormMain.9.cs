@@ -86,10 +86,6 @@ namespace MW3g
             fileSystemWatcher2.Path = MW.LOCALAPPDATADIR;
             fileSystemWatcher2.Filter = "MW3r.ini";
 
-            // The same enumeration as the runtime's, so a device's DevID indexes it here too.
-            PIdevices = PIEDevice.EnumeratePIE();
-            PIEdevices = PIdevices;
-
             MW3rProxy.GetAppSettings(ref fontFamily, ref ErrLogType, ref HWModeEnabled, ref WizardsEnabled, ref AdvEditorEnabled);
 
             comboBoxDevice.DataSource = DevList;
@@ -111,7 +107,8 @@ namespace MW3g
         /// <summary>
         /// Refills the device list, keeping the device shown when it is still listed. With none
         /// shown yet, the device the runtime has selected (PID, UID, DevID) is shown, else the
-        /// first one.
+        /// first one. The runtime sends its list whenever it enumerates its devices, so they are
+        /// enumerated here anew too.
         /// </summary>
         public static void UpdateDevList(List<DevItem> items)
         {
@@ -120,6 +117,11 @@ namespace MW3g
                 fm.BeginInvoke(new Action<List<DevItem>>(UpdateDevList), items);
                 return;
             }
+            // The same enumeration as the runtime's, so a device's DevID indexes it here too.
+            foreach (PIEDevice dev in fm.PIdevices)
+                dev.CloseInterface();
+            fm.PIdevices = PIEDevice.EnumeratePIE();
+            PIEdevices = fm.PIdevices;
             string[] wanted = null;
             if (fm.xd != null)
                 wanted = new string[] { fm.xd.PID.ToString(), fm.xd.UID.ToString() };
@@ -138,6 +140,10 @@ namespace MW3g
                 fm.comboBoxDevice.SelectedIndex = index;
             fm.devlistupdating = false;
             fm.comboBoxDevice_SelectedIndexChanged(fm, EventArgs.Empty);
+            // The device shown opens its interface in the new enumeration, also when it keeps its
+            // DevID (the selection loads only a changed device).
+            if (fm.xd != null && fm.xd.DevID >= 0 && fm.xd.DevID < fm.PIdevices.Length)
+                fm.PIdevices[fm.xd.DevID].SetupInterface();
         }
 
         public static void UpdateAppCombobox()
