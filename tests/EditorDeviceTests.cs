@@ -254,7 +254,7 @@ namespace Tests
 				{
 					send();
 					devID = Field<XKDevice>(editor, "xd").DevID;
-					CheckBox bank = (CheckBox)editor.Controls.Find("checkBoxBank1", true)[0];
+					CheckBox bank = EditorTests.Find<CheckBox>(editor, "checkBoxBank1");
 					bank.Checked = false;
 					bank.Checked = true;
 				});

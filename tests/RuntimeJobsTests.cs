@@ -119,7 +119,7 @@ namespace Tests
 			icon.Visible = true;
 		}
 
-		static T Private<T>(FormMain runtime, string name)
+		internal static T Private<T>(FormMain runtime, string name)
 		{
 			return (T)typeof(FormMain).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(runtime);
 		}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -211,7 +210,7 @@ namespace Tests
 			int before = Reports().Length;
 			// The form's window is made on this thread, which pumps its messages as the runtime's does.
 			Assert.NotEqual(IntPtr.Zero, RuntimeTests.Runtime.Handle);
-			ToolStrip menu = (ToolStrip)typeof(FormMain).GetField("contextMenuStripSysTray", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(RuntimeTests.Runtime);
+			ToolStrip menu = RuntimeJobsTests.Private<ToolStrip>(RuntimeTests.Runtime, "contextMenuStripSysTray");
 			bool added = false, offThread = false;
 			ToolStripItemEventHandler onAdded = (sender, e) =>
 			{
