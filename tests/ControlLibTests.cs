@@ -11,7 +11,8 @@ namespace Tests
 	{
 		/// <summary>
 		/// Clicks the named control of the open MyMessageBox once it shows, after an optional step on
-		/// the box (e.g. choosing a combo item), as a user would.
+		/// the box (e.g. choosing a combo item), as a user would; with no name the box is closed as
+		/// its caption's close button does.
 		/// </summary>
 		internal static void ClickWhenShown(string controlName, System.Action<Form> before = null)
 		{
@@ -23,7 +24,10 @@ namespace Tests
 					return;
 				timer.Stop();
 				before?.Invoke(box);
-				((Button)box.Controls.Find(controlName, true)[0]).PerformClick();
+				if (controlName == null)
+					box.Close();
+				else
+					((Button)box.Controls.Find(controlName, true)[0]).PerformClick();
 			};
 			timer.Start();
 		}
@@ -43,6 +47,40 @@ namespace Tests
 			string id = MyMessageBox.ShowBox("Pick one", "Title", "&OK", "", "", "", new List<string> { "Script_A", "Script_B" }, ref selected);
 			Assert.Equal("1", id);
 			Assert.Equal("Script_B", selected);
+		}
+
+		[Fact]
+		public void ABoxClosedWithoutAButtonAnswersNothingAndIsReleased()
+		{
+			ClickWhenShown("btn2");
+			MyMessageBox.ShowBox("Save changes?", "Title", "&Yes", "&No", "", "");
+			Form closed = null;
+			ClickWhenShown(null, box => closed = box);
+			Assert.Null(MyMessageBox.ShowBox("Save changes?", "Title", "&Yes", "&No", "", ""));
+			Assert.True(closed.IsDisposed);
+		}
+
+		[Fact]
+		public void EachInputBoxHandsBackItsOwnValueNotTheLastBoxs()
+		{
+			string text = "", item = "";
+			ClickWhenShown("btn1", box => box.Controls.Find("textboxInput2", true)[0].Text = "Old legend");
+			MyMessageBox.ShowBox("Legend", "Title", "&OK", "", "", "", "", ref text);
+			ClickWhenShown("btn1");
+			MyMessageBox.ShowBox("Legend", "Title", "&OK", "", "", "", "", ref text);
+			Assert.Equal("", text);
+
+			ClickWhenShown("btn1", box => ((ComboBox)box.Controls.Find("comboBox1", true)[0]).SelectedIndex = 1);
+			MyMessageBox.ShowBox("Pick one", "Title", "&OK", "", "", "", new List<string> { "Script_A", "Script_B" }, ref item);
+			item = "Mine";
+			ClickWhenShown("btn1");
+			MyMessageBox.ShowBox("Pick one", "Title", "&OK", "", "", "", new List<string>(), ref item);
+			Assert.Equal("Mine", item);
+
+			int number = 7;
+			ClickWhenShown("btn1", box => box.Controls.Find("textboxInput", true)[0].Text = "");
+			Assert.Equal("1", MyMessageBox.ShowBox("Count", "Title", "&OK", "", "", "", "Count", 5, ref number));
+			Assert.Equal(7, number);
 		}
 
 		[Fact]

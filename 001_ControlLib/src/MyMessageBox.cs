@@ -14,8 +14,8 @@ namespace ControlLib
 		static MyMessageBox newMessageBox;
 		public Timer msgTimer;
 		/// <summary>
-		/// These statics are shared by every ShowBox call. Button_id is written only by the four
-		/// button click handlers and is never cleared between calls.
+		/// These statics are shared by every ShowBox call. Button_id is set by the four
+		/// button click handlers; the constructor clears all three for each new box.
 		/// </summary>
 		static String Button_id;
 		static String selectedVal;
@@ -24,6 +24,11 @@ namespace ControlLib
 
 		public MyMessageBox()
 		{
+			// A box closed without a button, or with nothing chosen or typed, answers null and
+			// hands back empty values, not those of the box before it.
+			Button_id = null;
+			selectedVal = "";
+			ComboBoxSelectedItem = "";
 			InitializeComponent();
 		}
 
@@ -98,6 +103,9 @@ namespace ControlLib
 				newMessageBox.ShowDialog();
 				newMessageBox.BringToFront();
 				newMessageBox.TopMost = true;
+				// Closed by the caption's close button the modal form is only hidden, so it is
+				// released here whichever way it closed.
+				newMessageBox.Dispose();
 
 				return Button_id;
 			}
@@ -170,6 +178,7 @@ namespace ControlLib
 				newMessageBox.ShowDialog();
 				newMessageBox.BringToFront();
 				newMessageBox.TopMost = true;
+				newMessageBox.Dispose();
 
 				return Button_id;
 			}
@@ -321,7 +330,8 @@ namespace ControlLib
 				int myFontsWidth = newMessageBox.label1.Width;
 				// MeasureString needs a Graphics object, and a 1x1 bitmap supplies one without a
 				// window.
-				using (Graphics graph = Graphics.FromImage(new Bitmap(1, 1)))
+				using (Bitmap bitmap = new Bitmap(1, 1))
+				using (Graphics graph = Graphics.FromImage(bitmap))
 				{
 					SizeF mySize2 = graph.MeasureString(txtMessage, myFonts);
 					// Convert.ToInt16 rounds the float width and throws OverflowException above
@@ -364,6 +374,7 @@ namespace ControlLib
 				newMessageBox.ShowDialog();
 				newMessageBox.BringToFront();
 				newMessageBox.TopMost = true;
+				newMessageBox.Dispose();
 
 				return Button_id;
 			}
@@ -440,12 +451,13 @@ namespace ControlLib
 				}
 
 				newMessageBox.ShowDialog();
-				// Convert.ToInt16 parses the filtered digits after the dialog has closed. An
-				// emptied box throws FormatException and anything above 32767 throws
-				// OverflowException; neither is caught here.
-				SelectedVal = Convert.ToInt16(selectedVal);
+				// The filtered digits are parsed after the dialog has closed. An emptied box, or a
+				// number too large for an int, leaves the caller's value as it was.
+				if (int.TryParse(selectedVal, out int enteredVal))
+					SelectedVal = enteredVal;
 				newMessageBox.BringToFront();
 				newMessageBox.TopMost = true;
+				newMessageBox.Dispose();
 
 				return Button_id;
 			}
@@ -511,6 +523,7 @@ namespace ControlLib
 				selectedCheck = newMessageBox.checkBox1.Checked;
 				newMessageBox.BringToFront();
 				newMessageBox.TopMost = true;
+				newMessageBox.Dispose();
 
 				return Button_id;
 			}
@@ -592,7 +605,7 @@ namespace ControlLib
 					{
 						newMessageBox.comboBox1.Items.Add(sItem);
 						Size size1 = TextRenderer.MeasureText(sItem, newMessageBox.comboBox1.Font);
-						if (longestString < size1.Width)
+						if (longestString < size1.Width + 30)
 						{
 							longestString = size1.Width + 30;
 						}
@@ -632,6 +645,7 @@ namespace ControlLib
 				newMessageBox.ShowDialog();
 				newMessageBox.BringToFront();
 				newMessageBox.TopMost = true;
+				newMessageBox.Dispose();
 
 				// Update reference
 				if (!string.IsNullOrEmpty(ComboBoxSelectedItem))
@@ -719,6 +733,7 @@ namespace ControlLib
 				newMessageBox.ShowDialog();
 				newMessageBox.BringToFront();
 				newMessageBox.TopMost = true;
+				newMessageBox.Dispose();
 
 				// Update reference before dismissal and return
 				SelectedVal = selectedVal;
