@@ -86,9 +86,10 @@ namespace Tests
 
 		/// <summary>
 		/// Answers the next window titled title once it shows (on this thread's message loop), by
-		/// clicking its button reading text, after an optional step on the window.
+		/// clicking its button reading text, after an optional step on the window. Stopping the
+		/// timer returned gives up waiting.
 		/// </summary>
-		static void Answer(string title, string text, Action<Form> before = null)
+		internal static System.Windows.Forms.Timer Answer(string title, string text, Action<Form> before = null)
 		{
 			var timer = new System.Windows.Forms.Timer { Interval = 100 };
 			timer.Tick += (s, e) =>
@@ -101,6 +102,7 @@ namespace Tests
 				Buttons(box).First(b => b.Text.Replace("&", "") == text).PerformClick();
 			};
 			timer.Start();
+			return timer;
 		}
 
 		static IEnumerable<Button> Buttons(Control control)
@@ -142,6 +144,45 @@ namespace Tests
 			return Memory(replies, 4, true);
 		}
 
+		/// <summary>
+		/// Runs the step with the device's memory as change makes it, which its memory read then
+		/// sends, 27 bytes a report; the replies are put back afterwards.
+		/// </summary>
+		static void WithMemory(Action<byte[]> change, Action step)
+		{
+			Assert.NotNull(RuntimeTests.Runtime);
+			string path = Path.Combine(RuntimeTests.DevicesDir, "KP-12", "replies");
+			string[] replies = File.ReadAllLines(path);
+			byte[] memory = DeviceMemory();
+			change(memory);
+			File.WriteAllLines(path, replies.Where(l => !l.StartsWith("00 BF")).Concat(Enumerable.Range(0, (memory.Length + 26) / 27).Select(r =>
+			{
+				byte[] data = memory.Skip(27 * r).Take(27).ToArray();
+				return "00 BF 00 00 00 10 => 00 01 BF " + BitConverter.ToString(new[] { (byte)data.Length, (byte)(27 * r), (byte)(27 * r >> 8) }.Concat(data).ToArray()).Replace('-', ' ');
+			})));
+			try
+			{
+				step();
+			}
+			finally
+			{
+				File.WriteAllLines(path, replies);
+			}
+		}
+
+		/// <summary>
+		/// Puts the press macro (hex) of the key with that scan code at address, in layer 1.
+		/// </summary>
+		static void Put(byte[] memory, int scanCode, int address, string press)
+		{
+			byte[] bytes = press.Split(' ').Select(h => Convert.ToByte(h, 16)).ToArray();
+			memory[2 * scanCode] = (byte)address;
+			memory[2 * scanCode + 1] = (byte)(address >> 8);
+			memory[address] = (byte)bytes.Length;
+			memory[address + 1] = 0;
+			bytes.CopyTo(memory, address + 2);
+		}
+
 		[Fact]
 		public void ReadDeviceMakesTheDevicesMacrosBlockersAndLargeKeysTheScriptsAndListsThem()
 		{
@@ -180,6 +221,30 @@ namespace Tests
 			Assert.Equal(new[] { "ab", "1", "", "" }, press.Take(4));
 		}
 
+		/// <summary>
+		/// Key 3 releases the left button and then types a; key 4 types a, has a byte that is no
+		/// key (03) and types b, so the whole macro is one raw step.
+		/// </summary>
+		[Fact]
+		public void ReadDeviceDecodesAButtonReleaseBeforeAKeyAndAMacroWithAByteThatIsNoKey()
+		{
+			XKDevice xd = null;
+			WithMemory(memory =>
+			{
+				Put(memory, 2, 0x300, "FE F0 00 04 FE 04");
+				Put(memory, 3, 0x310, "04 FE 04 03 05 FE 05");
+			}, () => fixture.Run(editor =>
+			{
+				xd = Field<XKDevice>(editor, "xd");
+				Answer("Save As", "Cancel");
+				EditorTests.Item(editor, "hWMacrosToFileToolStripMenuItem").PerformClick();
+			}, true));
+
+			Func<int, IEnumerable<string>> steps = k => xd.XKControl.XKbutton[k].MacroHW_dev.Single().MacroElements.Select(me => me.CustomMacro.Single());
+			Assert.Equal(new[] { "HW.sendMouseClick(\"Left\",false)", "HW.sendScanCode(\"30:1,30:0\")" }, steps(2));
+			Assert.Equal(new[] { "HW.RawHWMacro(\"04 FE 04 03 05 FE 05\")" }, steps(3));
+		}
+
 		[Fact]
 		public void WriteToDeviceWritesTheScriptsMacrosBackIntoTheDeviceMemory()
 		{
@@ -197,6 +262,47 @@ namespace Tests
 			string[] output = File.ReadAllLines(Output);
 			Assert.Contains(output, l => l.StartsWith("00 F8 00 00 00"));
 			Assert.Equal(DeviceMemory(), Memory(output.Where(l => l.StartsWith("00 BC")), 2, false));
+		}
+
+		/// <summary>
+		/// Fifteen press macros of 80 characters (240 bytes each, 242 with their lengths) from
+		/// address 512: the last starts at 3900, inside the 4096 bytes, and ends past them.
+		/// </summary>
+		[Fact]
+		public void WriteToDeviceWritesNothingWhenTheLastMacroRunsPastTheMemory()
+		{
+			bool limit = false;
+			fixture.Run(editor =>
+			{
+				XKDevice xd = Field<XKDevice>(editor, "xd");
+				string script = xd.ScriptSource;
+				MethodInfo construct = typeof(MW3g.FormMain).GetMethod("ConstructScript", BindingFlags.NonPublic | BindingFlags.Instance);
+				try
+				{
+					for (int i = 0; i < 15; i++)
+					{
+						XKButton xkb = xd.XKControl.XKbutton[i % 12];
+						if (i < 12)
+							xkb.MacroHW_scr = new List<Macro>();
+						xkb.MacroHW_scr.Add(new Macro { Layer = new Layer("Layer_" + (1 + i / 12), "Layer_" + (1 + i / 12)), MacroState = MacroState.Press,
+							MacroElements = { new MacroElement { Description = "a", isTextMacro = true, Text = new string('a', 80) } } });
+						construct.Invoke(editor, new object[] { xkb });
+					}
+					var written = Answer("Write to Device", "OK");
+					var over = Answer("Memory Limitation", "OK", box => limit = true);
+					EditorTests.Item(editor, "WriteTotoolStripMenuItem").PerformClick();
+					written.Stop();
+					over.Stop();
+				}
+				finally
+				{
+					xd.ScriptSource = script;
+					typeof(MW3g.FormMain).GetMethod("ReloadDevice", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null);
+				}
+			}, true);
+
+			Assert.True(limit);
+			Assert.DoesNotContain(File.ReadAllLines(Output), l => l.StartsWith("00 BC"));
 		}
 
 		[Fact]

@@ -7,6 +7,7 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Runtime.Serialization;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using ControlLib;
@@ -413,9 +414,39 @@ namespace Tests
 		}
 
 		[Fact]
-		public void ScriptDescriptionEditShowsInUnitDataAndIsWritten()
+		public void ModeSwitchWithNoDeviceShownChangesTheMode()
 		{
 			WithEditor(null, (editor, ui) =>
+			{
+				bool hw = false;
+				editor.Invoke(new Action(() =>
+				{
+					try
+					{
+						MW3g.FormMain.UpdateDevList(new List<DevItem>());
+						Click(editor, "hwResidentModeToolStripMenuItem");
+						hw = EditorTests.Item(editor, "hwResidentModeToolStripMenuItem").Checked;
+						Click(editor, "swModeToolStripMenuItem");
+					}
+					finally
+					{
+						MW3g.FormMain.UpdateDevList(MW3r.FormMain.XKdevices.Select(d => new DevItem(d.DeviceName, d.PID, d.UID, d.DevID, d.DeviceModeDisplay)).ToList());
+					}
+				}));
+				Assert.True(hw);
+			});
+		}
+
+		/// <summary>
+		/// Also for a script without the description line, which then gets it.
+		/// </summary>
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void ScriptDescriptionEditShowsInUnitDataAndIsWritten(bool withLine)
+		{
+			string script = withLine ? null : Regex.Replace(RuntimeDevice.ScriptSource, "' Script Description: .*\\[MWTAG19\\]\r\n", "");
+			WithEditor(script, (editor, ui) =>
 			{
 				string name = null, desc = null;
 				editor.Invoke(new Action(() =>

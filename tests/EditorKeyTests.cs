@@ -243,6 +243,60 @@ namespace Tests
 			});
 		}
 
+		[Fact]
+		public void AScriptLineWithALargeKeyTagButNoCaseNamesNoKey()
+		{
+			Run(() =>
+			{
+				XKDevice xd = Field<XKDevice>("xd");
+				xd.ScriptSource = xd.ScriptSource.Replace("Public Class Script", "' Keys tagged -m1m- and -m1- make a large key\r\nPublic Class Script");
+				Click(1010, "toolStripMenuItemRestrict");
+				Assert.StartsWith("Case 1010 'Button 10 -restricted-\r\n", Case(1010));
+				Assert.True(RuntimeDevice.XKControl.XKbutton.Single(k => k.CID == 1010).Restricted);
+				Assert.Equal("", Key(1001).MultiKey);
+			});
+		}
+
+		/// <summary>
+		/// A macro of a named layer for all applications goes into the layer's Else branch of its
+		/// application check, also when there is no default layer; a web page with no browser is
+		/// given with an empty one; a hardware macro step that is a password entry is dropped and
+		/// the next step is still encoded.
+		/// </summary>
+		[Fact]
+		public void TheScriptOfAKeyHoldsEachMacroInItsPlace()
+		{
+			Func<Layer, App, string, Macro> text = (layer, app, t) => new Macro { Layer = layer, App = app, MacroState = MacroState.Press,
+				MacroElements = { new MacroElement { Description = t, isTextMacro = true, Text = t } } };
+			Layer shift = new Layer("Shift", "Shift");
+			Run(() =>
+			{
+				XKButton xkb = Key(1003);
+				xkb.MacroSW = new List<Macro> { text(shift, new App("notepad", "notepad"), "a"), text(shift, Scope.AppDefault_SW, "b") };
+				Call("ConstructScript", xkb);
+				string script = Field<XKDevice>("xd").ScriptSource;
+				Assert.Matches("Else 'App Check +\\[MWTAG15\\]\r\n\t+If State 'Pressed +\\[MWTAG10\\]\r\n\t+'<b>", script);
+
+				xkb = Key(1004);
+				xkb.MacroSW = new List<Macro> { new Macro { Layer = Scope.LayerDefault_SW, App = Scope.AppDefault_SW, MacroState = MacroState.Press,
+					MacroElements = { new MacroElement { Description = "page", isShortcutMacro = true, URL = "http://localhost/" } } } };
+				Call("ConstructScript", xkb);
+				Assert.Contains("MW3.RunApp(\"\",\"http://localhost/\")", Field<XKDevice>("xd").ScriptSource);
+
+				xkb = Key(1005);
+				xkb.MacroHW_scr = new List<Macro> { new Macro { Layer = new Layer("Layer_1", "Layer_1"), MacroState = MacroState.Press, MacroElements = {
+					new MacroElement { Description = "password", CustomMacro = { "HW.RawHWMacro(\"FC 02 FE 00\")" } },
+					new MacroElement { Description = "Keys[a]", isKeycaptureMacro = true, ScanCodes = { new[] { 30, 1 }, new[] { 30, 0 } } } } } };
+				editor.Invoke(new Action(() =>
+				{
+					EditorDeviceTests.Answer("Error in macro", "OK");
+					EditorDeviceTests.Answer("Error", "OK");
+				}));
+				Call("ConstructScript", xkb);
+				Assert.Equal("04 FE 04", xkb.MacroHW_scr.Single().Hex);
+			});
+		}
+
 		/// <summary>
 		/// Keys 11 and 12 are selected (a click and a click with Ctrl held) and made a large key
 		/// whose main key is key 11; Remove Large Key on key 12 undoes it.

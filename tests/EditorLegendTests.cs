@@ -178,6 +178,18 @@ namespace Tests
 			Assert.Equal(lines, File.ReadAllLines(Path.Combine(Path.GetDirectoryName(script), "Legends_Script_1300_1.lgd")));
 		}
 
+		[Fact]
+		public void ImportPassesOverTheLegendsOfKeysTheDeviceLacks()
+		{
+			SetLegends();
+			string file = Path.Combine(Path.GetTempPath(), "legendtests-" + Guid.NewGuid().ToString("N") + ".lgd");
+			File.WriteAllText(file, "1_Text1Text=Hello\r\n20_Text1Text=Far\r\n");
+			AnswerFile("importLegendsToolStripMenuItem", "Open", "Open", file);
+			File.Delete(file);
+			Assert.Equal(new[] { false, true, false }, fm.panellabels[0].labelexisits.Take(3));
+			Assert.Equal("Hello", fm.panellabels[0].lines[0, 1]);
+		}
+
 		[Theory]
 		[InlineData("toolStripMenuItemPrintPreview", true, true, true, true)]
 		[InlineData("singleprintWithPreviewToolStripMenuItem", true, false, false, false)]

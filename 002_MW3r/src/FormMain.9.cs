@@ -434,18 +434,18 @@ namespace MW3r
             {
                 // "-m12m-" and "-m12-" are separate forms. A line holding both keeps the second,
                 // because it is assigned last.
-                if (Regex.IsMatch(line, "-m[0-9]+m-"))
+                // Only a line with "Case " names a key.
+                if (Regex.IsMatch(line, "-m[0-9]+m-") && line.Contains("Case "))
                 {
                     Match mat = Regex.Match(line, "-m[0-9]+m-");
                     string inst = line.Substring(mat.Index, mat.Length);
-                    // Unlike the restricted and blocked scans, there is no check for a missing
-                    // "Case " or an unknown button. IndexOf -1 gives offset 4, and a null button
-                    // throws.
+                    // Unlike the restricted and blocked scans, there is no check for an unknown
+                    // button: a null button throws.
                     int cid = Convert.ToInt16(line.Substring(line.IndexOf("Case ") + 5, 4));
                     XKButton xb = MW.GetXKButton(xkd, (ushort)cid);
                     xb.MultiKey = inst;
                 }
-                if (Regex.IsMatch(line, "-m[0-9]+-"))
+                if (Regex.IsMatch(line, "-m[0-9]+-") && line.Contains("Case "))
                 {
                     Match mat = Regex.Match(line, "-m[0-9]+-");
                     string inst = line.Substring(mat.Index, mat.Length);

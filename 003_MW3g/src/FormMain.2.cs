@@ -606,6 +606,9 @@ namespace MW3g
                     else if (strArrayTemp[iIndex] == "F0")//Mouse left
                     {
                         AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        // An FE before the button makes it the release, so it is no release of
+                        // the next key.
+                        blRepeat = false;
 
                         // Down or up is decided by whether the token just before F0 is FE. At
                         // position 0 there is no prior token, so the click is always a press.
@@ -1234,8 +1237,9 @@ namespace MW3g
                         else
                         {
                             // The entire macro string, not just this byte, becomes a single
-                            // RawHWMacro. The loop continues afterwards, so later bytes may add
-                            // further steps.
+                            // RawHWMacro, the only step: the steps decoded so far are dropped and
+                            // decoding ends.
+                            strArray.Clear();
                             int iMacroLength = strArrayTemp.Count();
                             string strConsolidationCommand = "";
                             for (int n = 0; n < iMacroLength; n++)
@@ -1249,6 +1253,7 @@ namespace MW3g
                             tempBuilder.Append(strTemp);
                             strTempCommand = "HW.RawHWMacro(\"" + strConsolidationCommand + "\")";
                             AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                            return strArray;
                         }
                     }
                 }

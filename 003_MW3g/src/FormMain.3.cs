@@ -222,6 +222,8 @@ namespace MW3g
 
         private void UpdateScriptMode(string thismode)
         {
+            if (xd == null) return;
+
             string[] parseMacroFile = System.Text.RegularExpressions.Regex.Split(xd.ScriptSource, "\r\n");
             List<string> fileList = new List<string>(parseMacroFile);
 
@@ -333,6 +335,12 @@ namespace MW3g
 
             if (btnChoice == "3")
             {
+                // A script without the description line gets it as its first line.
+                if (tagidx == fileList.Count)
+                {
+                    tagidx = 0;
+                    fileList.Insert(0, "");
+                }
                 labelScrDesc.Text = "Script Description: " + qresults;
                 fileList[tagidx] = "' " + labelScrDesc.Text + " [MWTAG19]";
                 string asource = "";

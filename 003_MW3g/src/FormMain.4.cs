@@ -343,6 +343,15 @@ namespace MW3g
                         e.Graphics.PageUnit = GraphicsUnit.Inch;
                         float scale = 1;
                         float hardscale = 1;
+                        // The layout is filled first, as it sets the landscape flag read below.
+                        int MAXKEYS = panellabels[0].buttonname.Count();
+                        if (!nofillprintpanel)
+                        {
+                                FillPrintPanelLayout(MAXKEYS);
+                                tootall.Clear();
+                                tootallflag=false;
+                        }
+
                         // PrintableArea is in hundredths of an inch, so dividing by 100 gives
                         // inches to match PageUnit. For example, 850 becomes 8.5 in. In landscape
                         // the two sides are swapped.
@@ -358,14 +367,6 @@ namespace MW3g
                         {
                                 pagewidth = e.PageBounds.Width / 100f;
                                 pageheight = e.PageBounds.Height / 100f;
-                        }
-
-                        int MAXKEYS = panellabels[0].buttonname.Count();
-                        if (!nofillprintpanel)
-                        {
-                                FillPrintPanelLayout(MAXKEYS);
-                                tootall.Clear();
-                                tootallflag=false;
                         }
 
                         // Keys are placed in index order until the running left edge passes the
@@ -682,7 +683,7 @@ namespace MW3g
                                                 //hardsetting the very first graphcontext start
                                                 top=0;
                                         }
-                                        if((xd.PID == 1049) || (xd.PID == 1050) || (xd.PID == 1051) || (xd.PID == 1127) || (xd.PID == 1128) || (xd.PID == 1129) || (xd.PID == 1130) || (xd.PID == 1131) || (xd.PID == 1132) || (xd.PID == 625) || (xd.PID == 693) || (xd.PID == 1213) || (xd.PID == 1214) || (xd.PID == 1215) || (xd.PID == 1216))
+                                        if((xd != null) && ((xd.PID == 1049) || (xd.PID == 1050) || (xd.PID == 1051) || (xd.PID == 1127) || (xd.PID == 1128) || (xd.PID == 1129) || (xd.PID == 1130) || (xd.PID == 1131) || (xd.PID == 1132) || (xd.PID == 625) || (xd.PID == 693) || (xd.PID == 1213) || (xd.PID == 1214) || (xd.PID == 1215) || (xd.PID == 1216)))
                                         {
                                                 maxcols=16;
                                         }
@@ -732,11 +733,10 @@ namespace MW3g
                                         int kbheight = (int)Math.Round(panellabels[0].keyheight[index]);
                                         double newkbwidth = (System.Convert.ToDouble(kbwidth)) * .0393700787 * scale; //inches in 1 key, 25.4mm/inch
                                         double newkbheight = (System.Convert.ToDouble(kbheight)) * .0393700787 * scale;
-                                        // Sizes here are rounded to whole inches. For example, 18
-                                        // mm gives 0.709 in, which rounds to 1, and 8 mm gives
-                                        // 0.315 in, which rounds to 0.
-                                        printpanellayouts[0].width[index] = (int)Math.Round(newkbwidth,0);
-                                        printpanellayouts[0].height[index] = (int)Math.Round(newkbheight,0);
+                                        // Sizes are kept in inches. For example, 18 mm gives 0.709
+                                        // in and 8 mm gives 0.315 in.
+                                        printpanellayouts[0].width[index] = (float)newkbwidth;
+                                        printpanellayouts[0].height[index] = (float)newkbheight;
                                 }
                                         panellabels[0].keywidth[28] = -1; panellabels[0].keyheight[28] = -1;
                                         panellabels[0].keywidth[29] = -1; panellabels[0].keyheight[29] = -1;
@@ -760,8 +760,8 @@ namespace MW3g
                                         int kbheight = (int)Math.Round(panellabels[0].keyheight[index]);
                                         double newkbwidth = (System.Convert.ToDouble(kbwidth)) * .0393700787 * scale;
                                         double newkbheight = (System.Convert.ToDouble(kbheight)) * .0393700787 * scale;
-                                        printpanellayouts[0].width[index] = (int)Math.Round(newkbwidth, 0);
-                                        printpanellayouts[0].height[index] = (int)Math.Round(newkbheight, 0);
+                                        printpanellayouts[0].width[index] = (float)newkbwidth;
+                                        printpanellayouts[0].height[index] = (float)newkbheight;
                                 }
                                 //now do positions
                                         printpanellayouts[0].left[0] = 0; printpanellayouts[0].top[0] = 0;

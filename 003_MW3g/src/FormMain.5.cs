@@ -49,7 +49,8 @@ namespace MW3g {
                             System.Windows.Forms.MessageBox.Show("Not a valid integer in legend file: " + file, "Error in Legend File", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
                         }
 
-                        if (keynum != -1) {
+                        // A key the device does not have is skipped.
+                        if (keynum > -1 && keynum < panellabels[0].labelexisits.Length) {
                             // This is set before the variable is known, so any recognised or
                             // unrecognised variable for a key marks it as having a legend. That
                             // key then gets no default size below.

@@ -334,9 +334,10 @@ namespace MW3g
 					addresses[i] = 0;
 				}
 
-				// Only the last index that exceeds capacity is kept, and the reported overrun is
-				// measured from that address.
-				if (addresses[i] > memoryLength)
+				// The end of the macros so far (nextAvailAddr) is checked, so a macro that starts
+				// inside the memory but runs past its end counts too; the reported overrun is
+				// measured from that end.
+				if (nextAvailAddr > memoryLength)
 				{
 					memoryExceeded = true;
 					nextIdx = i;
@@ -347,7 +348,7 @@ namespace MW3g
 			if (memoryExceeded)
 			{
 				DevWriteState = DeviceWriteState.WriteErrorMemoryOverrun;
-				string memoryOverVal = (addresses[nextIdx] - memoryLength).ToString();
+				string memoryOverVal = (nextAvailAddr - memoryLength).ToString();
 				MessageBox.Show(
 					new Form() { TopMost = true, TopLevel = true },
 					"Macros will overrun memory limit by " + memoryOverVal + " bytes (there are 3 bytes for one character press/release). Writing aborted, no macros will be written.",
@@ -577,8 +578,8 @@ namespace MW3g
 
 					try
 					{
-						// If loading fails, the error is reported and device stays null before it
-						// is passed on below.
+						// If loading fails, the error is reported and the device's elements are
+						// not loaded.
 						device = XML.ObjectXMLSerializer<Device>.Load(xd.ConfigPath);
 					}
 					catch (Exception ex)
@@ -587,6 +588,7 @@ namespace MW3g
 						string msg = "ReportConfig.xml is corrupted for device with PID: " + PID + Environment.NewLine +
 						"Please re-install MacroWorks 3.1" + Environment.NewLine + xd.ConfigPath + Environment.NewLine + ex.Message;
 						MyMessageBox.ShowBox(msg, "Corrupt Config File", "", "", "", "&OK");
+						return;
 					}
 
 					LoadDeviceElements_1(ref xd, device);

@@ -669,19 +669,17 @@ namespace MW3g
             {
                 // Both patterns are tested in turn, so a line holding both forms keeps the "-mNm-"
                 // tag only if no "-mN-" form also appears. Example: "-m3m- -m4-" ends with "-m4-".
-                if (Regex.IsMatch(m, "-m[0-9]+m-"))
+                // As in the restricted and blocked scans, only a line with "Case " names a key.
+                if (Regex.IsMatch(m, "-m[0-9]+m-") && m.Contains("Case "))
                 {
                     Match matchmulti = Regex.Match(m, "-m[0-9]+m-");
                     string multikey = m.Substring(matchmulti.Index, matchmulti.Length);
-                    // Unlike the restricted and blocked scans, this does not check that "Case "
-                    // exists. When it is absent, IndexOf returns -1 and the substring starts at
-                    // index 4 of the line.
                     int n = Convert.ToInt16(m.Substring(m.IndexOf("Case ") + 5, 4));
                     XKButton xkb = MW.GetXKButton(xkd, (ushort)n);
                     if (xkb != null)
                         xkb.MultiKey = multikey;
                 }
-                if (Regex.IsMatch(m, "-m[0-9]+-"))
+                if (Regex.IsMatch(m, "-m[0-9]+-") && m.Contains("Case "))
                 {
                     Match matchmulti = Regex.Match(m, "-m[0-9]+-");
                     string multikey = m.Substring(matchmulti.Index, matchmulti.Length);

@@ -159,9 +159,8 @@ namespace MW3g
                 }
                 else
                 {
-                    // The browser path is wrapped in quotes unless it already starts with one. An
-                    // empty WebBrowser string makes Substring throw here.
-                    if (_me.WebBrowser.Substring(0, 1) != "\"")
+                    // The browser path is wrapped in quotes unless it already starts with one.
+                    if (!_me.WebBrowser.StartsWith("\""))
                         _me.WebBrowser = "\"" + _me.WebBrowser + "\"";
                     core_sw.Add("MW3.RunApp(" + _me.WebBrowser + ",\"" + _me.URL + "\")");
                 }
@@ -247,8 +246,8 @@ namespace MW3g
                             // An application default scope was selected which doesn't exist in this layer
                             // but exists in the default layer.  Therefore, it's not cased inside this layer
                             // so just set this macro to nothing to be scoped to the apps in the default
-                            // layer.
-                            if (appIndex > _lstart) appIndex = -1;
+                            // layer. Without a default layer there is no such Else line.
+                            if (_lstart > -1 && appIndex > _lstart) appIndex = -1;
                         }
                         else
                             appIndex = skeleton.FindIndex(layerIndex, new stringMatcher(A.ProcessName + "\" 'App Check [MWTAG15]").Match);
@@ -508,10 +507,11 @@ namespace MW3g
                                         Exception passerr = new Exception();
                                         passerr.Source = "Bad macro: " + x + " Macroelement: " + m.MacroElements[i].Description.ToString() + " Element#: " + i.ToString();
                                         MWLib.ErrorLog.ErrorRoutine("1", passerr, true);
-                                        // Removing the element shifts later elements down by one.
+                                        // Removing the element shifts later elements down by one,
+                                        // so i steps back to take the next one at this index.
                                         // hex is cut back so the bad bytes are dropped. The lines
                                         // already added to core are not removed.
-                                        m.MacroElements.RemoveAt(i);
+                                        m.MacroElements.RemoveAt(i--);
                                         hex = hex.Substring(0, hex_start);
                                     }
                                 }
