@@ -211,9 +211,7 @@ namespace MW3g
                         #endregion
                         else if (parameter[iStartIndex] == "CE")//Write LCD
                         {
-                            // With any other length, the continue skips adding RawHWMacro and also
-                            // skips advancing iIndex, so the following parameter tokens are
-                            // decoded as ordinary macro bytes.
+                            // Any other length falls through to RawHWMacro.
                             if (param == 16 + 3)
                             {
                                 string str1 = "";
@@ -252,7 +250,6 @@ namespace MW3g
                                 iIndex += (1 + param);
                                 continue;
                             }
-                            continue;
                         }
                         #region Buffer
                         else if (parameter[iStartIndex] == "F1")//Save buffer

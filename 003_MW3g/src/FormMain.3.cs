@@ -265,7 +265,7 @@ namespace MW3g
                 }
                 if (!foundmode)
                 {
-                    fileList.Insert(tagIdxTail - 2, "' Default Mode: " + thismode);
+                    fileList.Insert(Math.Max(tagIdxTail - 2, tagIdxHeader + 1), "' Default Mode: " + thismode);
                     string asource = "";
                     MWLib.MW.ScriptLinesToString(fileList, ref asource);
                     xd.ScriptSource = asource;
@@ -275,7 +275,7 @@ namespace MW3g
                 {
                     string s = "True";
                     if (noshowagain) s = "False";
-                    fileList.Insert(tagIdxTail - 2, "' Show Select Mode: " + s);
+                    fileList.Insert(Math.Max(tagIdxTail - 2, tagIdxHeader + 1), "' Show Select Mode: " + s);
                     string asource = "";
                     MWLib.MW.ScriptLinesToString(fileList, ref asource);
                     xd.ScriptSource = asource;
@@ -899,7 +899,7 @@ namespace MW3g
                 if (item.ImagePaths.Count > 0)//if it has an image
                 {
                     caseIdx = lines.FindIndex(0, new stringMatcher("Case " + item.CID).Match);//restrict it
-                    if (!Regex.IsMatch(lines[caseIdx], "-restricted-"))
+                    if (caseIdx >= 0 && !Regex.IsMatch(lines[caseIdx], "-restricted-"))
                     {
                         lines[caseIdx] += "-restricted-";
                     }
@@ -926,7 +926,7 @@ namespace MW3g
                 if (item.ImagePaths.Count > 0)//if it has an image
                 {
                     caseIdx = lines.FindIndex(0, new stringMatcher("Case " + item.CID).Match);//unrestrict it
-                    if (Regex.IsMatch(lines[caseIdx], "-restricted-"))
+                    if (caseIdx >= 0 && Regex.IsMatch(lines[caseIdx], "-restricted-"))
                     {
                         lines[caseIdx] = lines[caseIdx].Replace("-restricted-", "");
                     }

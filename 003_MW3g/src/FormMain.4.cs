@@ -34,6 +34,7 @@ namespace MW3g
                                 process.StartInfo.CreateNoWindow = true;
                                 process.StartInfo.UseShellExecute = false;
                                 process.Start();
+                                process.Dispose();
                         }
                 }
 
@@ -157,8 +158,9 @@ namespace MW3g
                                 if (!found)
                                 {
                                         // If no rotation line exists, a new one is inserted before
-                                        // the line just above the closing tag.
-                                        LineList.Insert(endtag1 - 1, "' Image Rotation: " + rotationDegree);
+                                        // the line just above the closing tag, but after the
+                                        // opening tag.
+                                        LineList.Insert(Math.Max(endtag1 - 1, tag1 + 1), "' Image Rotation: " + rotationDegree);
                                         string strTempScriptSource2 = "";
                                         MWLib.MW.ScriptLinesToString(LineList, ref strTempScriptSource2);
                                         xd.ScriptSource = strTempScriptSource2;
@@ -512,10 +514,12 @@ namespace MW3g
                                                 Bitmap ManualBitmap = program.form1.PrintKey();
 
                                                 e.Graphics.DrawImage(ManualBitmap, x, y, width, height);
+                                                ManualBitmap.Dispose();
 
                                                 if (precutsheets == 0)
                                                         e.Graphics.DrawRectangle(borderPen, x - borderPen.Width / 2, y - borderPen.Width / 2, width + borderPen.Width, height + borderPen.Width);
                                         }
+                                        borderPen.Dispose();
                                 }
                                 else
                                 {

@@ -36,6 +36,7 @@ namespace MW3g {
             if (File.Exists(file)) {
                 StreamReader file_reader = File.OpenText(file);
                 string lgd_line = "";
+                try {
                 while ((lgd_line = file_reader.ReadLine()) != null) {
                     // Lines without an underscore carry no key number and are skipped silently.
                     if (lgd_line.Contains("_")) {
@@ -49,8 +50,9 @@ namespace MW3g {
                             System.Windows.Forms.MessageBox.Show("Not a valid integer in legend file: " + file, "Error in Legend File", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
                         }
 
-                        // A key the device does not have is skipped.
-                        if (keynum > -1 && keynum < panellabels[0].labelexisits.Length) {
+                        // A key the device does not have, or a line with no "=" after the
+                        // "_", is skipped.
+                        if (keynum > -1 && keynum < panellabels[0].labelexisits.Length && lgd_line.IndexOf("=") > lgd_line.IndexOf("_")) {
                             // This is set before the variable is known, so any recognised or
                             // unrecognised variable for a key marks it as having a legend. That
                             // key then gets no default size below.
@@ -222,7 +224,10 @@ namespace MW3g {
                         }
                     }
                 }
-                file_reader.Close();
+                }
+                finally {
+                    file_reader.Close();
+                }
             }
             // Device 210 gets a fixed per-index layout below. All others size keys from their
             // multi-key grouping.

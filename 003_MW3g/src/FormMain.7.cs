@@ -331,10 +331,8 @@ namespace MW3g
                     if (i.groupID == c.Image)
                     {
                         string thePath = MW.ValidateImagePath2(i.path, xkd.DeviceFolderPath);
-                        // Unlike the other kinds, an LED image matched by whole group id is kept
-                        // for the LED but not added to xkd.Images, while a "group/name" match is
-                        // added to both.
                         LedImages.Add(i.name, thePath);
+                        AddDeviceImages(ref xkd, thePath);
                     }
                     else if (c.Image.Contains('/'))
                     {
