@@ -57,8 +57,8 @@ namespace Tests
 
 		/// <summary>
 		/// Answers the dialogs the next step opens, in turn: "btnN" clicks that button of a
-		/// MyMessageBox ("btnN=x" first picks x in its list or types x into its text box), a path
-		/// is typed into a file dialog and opened or saved.
+		/// MyMessageBox ("btnN=x" first picks x in its list or types x into its text box; "close"
+		/// closes it as its caption does), a path is typed into a file dialog and opened or saved.
 		/// </summary>
 		static void Answer(params string[] answers)
 		{
@@ -83,7 +83,10 @@ namespace Tests
 						list.SelectedItem = parts[1];
 					else if (parts.Length > 1)
 						dialog.Controls.Find("textboxInput2", true)[0].Text = parts[1];
-					((Button)dialog.Controls.Find(parts[0], true)[0]).PerformClick();
+					if (answer == "close")
+						dialog.Close();
+					else
+						((Button)dialog.Controls.Find(parts[0], true)[0]).PerformClick();
 				}
 				else
 				{
@@ -354,6 +357,8 @@ namespace Tests
 				{
 					EditorDevice(editor).ScriptSource = text;
 					Answer("btn4");
+					Click(editor, "CloseToolStripMenuItem");
+					Answer("close");
 					Click(editor, "CloseToolStripMenuItem");
 				}));
 				Assert.True(ui.IsAlive);

@@ -30,7 +30,7 @@ namespace MW3g
                 "MacroWorks 3.1 will close automatically.";
 
             string btnPressed = MyMessageBox.ShowBox(msgText, "Check for Updates", "", "", "&Yes", "&No");
-            if (btnPressed.Equals("3"))
+            if (btnPressed == "3")
             {
                 try
                 {
@@ -89,7 +89,7 @@ namespace MW3g
                 return false;
             }
             string btnPressed = MyMessageBox.ShowBox("Download new version?", "Check for Updates", "", "&Yes", "&No", "Cancel");
-            if (btnPressed.Equals("2"))
+            if (btnPressed == "2")
                 return true;
             else
                 return false;
@@ -107,9 +107,9 @@ namespace MW3g
 
             string msgText1 = "This action will overwrite the current script and legends.  Click OK to continue, Save Copy to save a copy of the current script and legends and continue or Cancel to abort.";
             string btnChoice1 = MyMessageBox.ShowBox(msgText1, "Load Script and Legends", "", "&OK", "&Save Copy", "&Cancel");
-            if (btnChoice1.Equals("3"))
+            if (btnChoice1 == "3")
                 saveAsToolStripMenuItem_Click(this, null);
-            if (btnChoice1.Equals("2") || btnChoice1.Equals("3"))
+            if (btnChoice1 == "2" || btnChoice1 == "3")
             {
                 OpenFileDialog fbd = new OpenFileDialog();
                 fbd.Filter = "MW3 Script|*.mw3";
@@ -123,7 +123,7 @@ namespace MW3g
                 return;
             }
 
-            if (btnChoice1.Equals("4")) return;
+            if (btnChoice1 == "4") return;
         }
 
         #region menu code

@@ -30,8 +30,9 @@ namespace MW3g
 
             string msgText = "This action will replace the current script with a new script from the template.  Click OK to continue, Save Copy to save a copy of the current script and legends and continue or Cancel to abort.";
             string btnChoice = MyMessageBox.ShowBox(msgText, "New Script", "", "&OK", "&Save Copy", "&Cancel");
-            if (btnChoice.Equals("4")) return;
-            if (btnChoice.Equals("3")) saveAsToolStripMenuItem_Click(this, null);
+            // Cancel, or the box closed by its caption (no answer), aborts.
+            if (btnChoice != "2" && btnChoice != "3") return;
+            if (btnChoice == "3") saveAsToolStripMenuItem_Click(this, null);
 
             GenerateScriptFromTemplate();
             LorvarioUpdateSelectedDevice(null, true);
@@ -419,9 +420,9 @@ namespace MW3g
 
             string msgText = "The script " + Path.GetFileName(xd.ScriptPath) + " has unsaved changes.  Save them?";
             string btnChoice = MyMessageBox.ShowBox(msgText, "Save Script", "", "&Yes", "&No", "&Cancel");
-            if (btnChoice.Equals("4")) return false;
-            if (btnChoice.Equals("2")) SaveToolStripMenuItem_Click(this, null);
-            return true;
+            if (btnChoice == "2") SaveToolStripMenuItem_Click(this, null);
+            // Cancel, or the box closed by its caption (no answer), keeps the editor open.
+            return btnChoice == "2" || btnChoice == "3";
         }
 
         #endregion
