@@ -36,7 +36,13 @@ namespace Tests
 				Heard.Add((Arrived ? "arrived " : "removed ") + string.Join(",", DevInfo));
 				Thread = System.Threading.Thread.CurrentThread.ManagedThreadId;
 			}
-			public void ActiveAppChange(string WindowCaption, string ProcessName) { }
+			public string App;
+			public int AppThread;
+			public void ActiveAppChange(string WindowCaption, string ProcessName)
+			{
+				App = WindowCaption;
+				AppThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+			}
 			public void XKEvent(int CID, bool State, int TimerCounter, long TimeStamp, int Val) { }
 			public void XKAnalogEvent(int CID, int[] Value, int TimerCounter, long TimeStamp, int Val) { }
 			public void XKStringEvent(int CID, string Value, int TimerCounter, long TimeStamp, int Val) { }
@@ -261,17 +267,23 @@ namespace Tests
 				ContextMenuStrip menu = Private<ContextMenuStrip>(runtime, "contextMenuStripSysTray");
 				ToolStripItem entry = menu.Items.Cast<ToolStripItem>().Single(i => i.Name.StartsWith("XKDevice|KP-12|1301|-1|"));
 				Assert.Equal("KP-12 |  (Hardware Mode)", entry.Text);
-				string endpoints = null;
-				Answer(Step<MyMessageBox>(box => Click(box, "btn3")),
-					Step<MyMessageBox>(box =>
-					{
-						endpoints = Find<ComboBox>(box, "comboBox1").Text;
-						Click(box, "btn3");
-					}));
-				menu.Items["toolStripMenuItem_Header"].PerformClick();
-				Assert.Equal("1300 | Keyboard | Joystick | Mouse", endpoints);
-				// Command 204 with the index of the chosen PID among the model's PIDs.
-				Assert.Equal("00 CC 00 00", File.ReadAllLines(Path.Combine(folder, "output")).Last().Substring(0, 11));
+				// The second time the model's modes have no endpoint 5: the first choice is offered.
+				for (int i = 0; i < 2; i++)
+				{
+					if (i == 1)
+						MW.GetXKDevice(FormMain.XKdevices, 1301, -1, true).Modes.ForEach(m => m.Endpoints.ForEach(ep => ep.ID = ep.ID.Replace("5", "6")));
+					string endpoints = null;
+					Answer(Step<MyMessageBox>(box => Click(box, "btn3")),
+						Step<MyMessageBox>(box =>
+						{
+							endpoints = Find<ComboBox>(box, "comboBox1").Text;
+							Click(box, "btn3");
+						}));
+					menu.Items["toolStripMenuItem_Header"].PerformClick();
+					Assert.Equal("1300 | Keyboard | Joystick | Mouse", endpoints);
+					// Command 204 with the index of the chosen PID among the model's PIDs.
+					Assert.Equal("00 CC 00 00", File.ReadAllLines(Path.Combine(folder, "output")).Last().Substring(0, 11));
+				}
 			}
 			finally
 			{
@@ -280,6 +292,107 @@ namespace Tests
 				HideBalloonTip();
 			}
 			Assert.Null(MW.GetXKDevice(FormMain.XKdevices, 1301, -1, true));
+		}
+
+		[Fact]
+		public void AnUnplugClosesTheUnitIdDialogWithoutCheckingTheIdLeftInIt()
+		{
+			FormMain runtime = RuntimeTests.Runtime;
+			bool closed = false;
+			Answer(Step<UIDArbitrator>(box =>
+			{
+				Find<TextBox>(box, "textBoxUID").Text = "";
+				typeof(UIDArbitrator).GetMethod("OnDeviceRemoved", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { 1300, EventArgs.Empty });
+				closed = !box.Visible;
+				if (!closed)
+					Click(box, "buttonOK");
+			}));
+			// A box asking for an ID is noted and answered.
+			List<string> asked = new List<string>();
+			var timer = new System.Windows.Forms.Timer { Interval = 50 };
+			timer.Tick += (sender, e) =>
+			{
+				foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.GetType().Name == "MessageBoxForm").ToArray())
+				{
+					asked.Add(box.Text);
+					box.Controls.OfType<Button>().First().PerformClick();
+				}
+			};
+			timer.Start();
+			try
+			{
+				UIDArbitrator.ShowArbitrator(runtime, "1", "", "Unit ID Conflict", "KP-12", "2", new SortedList<string, string> { { "*1", "Script_1300_1.mw3" } });
+			}
+			finally
+			{
+				timer.Stop();
+				runtime.cancelInitilization = false;
+			}
+			Assert.Empty(asked);
+			Assert.True(closed);
+		}
+
+		[Fact]
+		public void ActiveWindowChangesReachTheScriptsOnTheFormsThread()
+		{
+			// The form's window is made on this thread, which pumps its messages as the runtime's does.
+			Assert.NotEqual(IntPtr.Zero, RuntimeTests.Runtime.Handle);
+			XKDevice xkd = MW.GetXKDevice(FormMain.XKdevices, 1300, 1, true);
+			Interfaces.IScript script = xkd.ScriptInterface;
+			Listener listener = new Listener();
+			Form form = new Form { Text = "RuntimeJobsTests - Active Window", StartPosition = FormStartPosition.Manual, Location = new System.Drawing.Point(100, 100) };
+			xkd.ScriptInterface = listener;
+			try
+			{
+				form.Show();
+				PIWindow.WindowToFront(form.Handle);
+				WaitFor(() => listener.App == "active window");
+			}
+			finally
+			{
+				xkd.ScriptInterface = script;
+				form.Close();
+				DestroyHandle();
+			}
+			Assert.Equal(Thread.CurrentThread.ManagedThreadId, listener.AppThread);
+		}
+
+		[Fact]
+		public void MemoryReadsOfAnIdWithNoDeviceGiveNoBuffer()
+		{
+			Assert.NotNull(RuntimeTests.Runtime);
+			int keymapstart = 0, layer2offset = 0;
+			Assert.Null(new MW3rPipe().ReadDeviceBuffer_pi3(99, ref keymapstart, ref layer2offset));
+			Assert.Null(new MW3rPipe().ReadDeviceBuffer_mw2(99));
+		}
+
+		[Fact]
+		public void Mw2WriteRewritesTheMemoryAsFarAsTheUnitsFirstDataReplyReaches()
+		{
+			Assert.NotNull(RuntimeTests.Runtime);
+			XKDevice xkd = MW.GetXKDevice(FormMain.XKdevices, 1300, 1, true);
+			string stub = Path.Combine(RuntimeTests.DevicesDir, "KP-12");
+			string replies = File.ReadAllText(Path.Combine(stub, "replies"));
+			// An MW2 unit answers the read (feature report 2, command 191) with data replies (ID 3:
+			// count, address low and high, the bytes) and then another report: here 4 bytes at 4000.
+			File.AppendAllText(Path.Combine(stub, "replies"), "02 BF => 03 04 A0 0F 11 22 33 44\n02 BF => 02 00\n");
+			byte[] report = new byte[FormMain.PIEdevices[xkd.DevID].ReadLength];
+			while (FormMain.PIEdevices[xkd.DevID].ReadData(ref report) == 0) { }
+			int before = File.ReadAllLines(Path.Combine(stub, "output")).Length;
+			// The device as the editor sends it, here with no hardware macros.
+			xkd.Type = (int)DeviceType.MW2;
+			xkd.XKControl.XKbutton.ForEach(b => b.MacroHW_scr = new List<Macro>());
+			try
+			{
+				new MW3rPipe().WriteDeviceBuffer(xkd, null);
+			}
+			finally
+			{
+				xkd.Type = (int)DeviceType.PI3_uCot;
+				xkd.XKControl.XKbutton.ForEach(b => b.MacroHW_scr = null);
+				File.WriteAllText(Path.Combine(stub, "replies"), replies);
+			}
+			Assert.Contains("02 BC A0 0F", File.ReadAllLines(Path.Combine(stub, "output")).Skip(before).Select(r => r.Substring(0, 11)));
 		}
 
 		/// <summary>

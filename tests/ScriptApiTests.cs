@@ -182,13 +182,13 @@ namespace Tests
 		}
 
 		[Fact]
-		public void LoadAssemblyAddsThePluginAndReloadsTheScript()
+		public void LoadAndUnloadAssemblyChangeThePluginsAndReloadTheScript()
 		{
 			string plugin = typeof(Interfaces.HW).Assembly.Location;
 			XKDevice xkd = Load("MW3.LoadAssembly(MyDevice, \"" + plugin + "\")", "MW3.UnloadAssembly(MyDevice, \"" + plugin + "\")", "", "MW3.SetGreenLED(MyDevice, 2)");
 			Assert.Equal(new[] { "00 B3 06 02 00 00 00 00 00" }, Press(xkd, 1001));
 			Assert.Contains(plugin, FormMain.Plugins.Select(p => p.AssemblyPath));
-			Assert.Empty(Press(xkd, 1002));
+			Assert.Equal(new[] { "00 B3 06 02 00 00 00 00 00" }, Press(xkd, 1002));
 			Assert.DoesNotContain(plugin, FormMain.Plugins.Select(p => p.AssemblyPath));
 		}
 
@@ -201,6 +201,35 @@ namespace Tests
 			string converted = File.ReadAllText(Path.Combine(MW.MyScriptsPath, "KP-12", "Script_1300_42.mw3"), Encoding.Unicode);
 			Assert.Contains("'<Keys[a↓a↑]>\r\nMW3.sendScanCode(\"30:1,30:0\")\r\n'</Keys[a↓a↑]>\r\nMW3.RunApp(\"xterm\",\"\")", converted);
 			Assert.Empty(FormMain.CompileScript(converted).Errors);
+		}
+
+		[Fact]
+		public void OldScriptsWhoseFirstLineIsAKeyTagAreConvertedToo()
+		{
+			Assert.NotNull(RuntimeTests.Runtime);
+			string tagged = "'<\"a\">\r\nMW3.sendScanCode(\"30:1,30:0\")\r\n'</\"a\">\r\n";
+			string converted = "'<Keys[a↓a↑]>\r\nMW3.sendScanCode(\"30:1,30:0\")\r\n'</Keys[a↓a↑]>\r\n";
+			// At start, from the top of the scripts folder into the model's folder.
+			File.WriteAllText(Path.Combine(MW.MyScriptsPath, "Script_1300_43.mw3"), tagged, Encoding.Unicode);
+			typeof(FormMain).Assembly.GetType("MW3r.ScrConvert").GetMethod("ConvertMW30Scripts").Invoke(null, null);
+			string moved = Path.Combine(MW.MyScriptsPath, "KP-12", "Script_1300_43.mw3");
+			Assert.StartsWith(converted, File.ReadAllText(moved, Encoding.Unicode));
+			// A device's script, as the editor has it converted.
+			XKDevice xkd = MW.GetXKDevice(FormMain.XKdevices, 1300, 1, true);
+			string source = xkd.ScriptSource, path = xkd.ScriptPath;
+			xkd.ScriptSource = tagged + source;
+			xkd.ScriptPath = moved;
+			try
+			{
+				new MW3rPipe().PattiConvertMW3Scripts(xkd);
+				Assert.StartsWith(converted, xkd.ScriptSource);
+			}
+			finally
+			{
+				xkd.ScriptSource = source;
+				xkd.ScriptPath = path;
+				File.Delete(moved);
+			}
 		}
 
 		[Fact]

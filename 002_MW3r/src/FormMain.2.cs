@@ -81,14 +81,12 @@ namespace MW3r
             XKDevice device = MW.GetXKDevice(XKdevices, DevInfo[0], DevInfo[2], true);
             if (device != null)
             {
-                // On a match the method returns at once, so the device script is rebuilt only when
-                // no plugin had this path.
                 for (int i = 0; i < Plugins.Count(); i++)
                 {
                     if (Plugins[i].AssemblyPath == assemblypath)
                     {
                         Plugins.RemoveAt(i);
-                        return;
+                        break;
                     }
                 }
 
@@ -770,6 +768,13 @@ namespace MW3r
         {
             try
             {
+                // Devices arrive and go on the form's thread, which owns the tray menu too, so the
+                // timer's tick is handed there once the form has its window.
+                if (IsHandleCreated && InvokeRequired)
+                {
+                    BeginInvoke(new TimerCallback(UpdateActiveApp), obj);
+                    return;
+                }
                 bool Blank = true;
 
                 int activeProcID = Tools.PIWindow.ActiveWindow.ProcessID;

@@ -1001,10 +1001,11 @@ namespace MW3r
                     }
                     pidlist.Sort();
                     string pattimsg = "Select desired endpoint combination from the list of those available.  After conversion wait for beeps.";
-                    // If no mode has endpoint "5", selmode stays -1 and this index throws.
-                    string select = pidstrings[selmode];
+                    // If no mode has endpoint "5", the first choice is preselected; a unit with no
+                    // other mode has no choice, and its OK converts nothing.
+                    string select = (selmode == -1) ? pidstrings.FirstOrDefault() : pidstrings[selmode];
                     string pattidlgvalue = MyMessageBox.ShowBox(pattimsg, "Change PID & Endpoints", "", "", "&OK", "&Cancel", pidstrings, ref select);
-                    if (pattidlgvalue == "3")
+                    if (pattidlgvalue == "3" && !string.IsNullOrEmpty(select))
                     {
                         // Parses the PID back from the text before " | "; the -1 removes the space
                         // before the bar.

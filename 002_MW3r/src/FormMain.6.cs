@@ -715,7 +715,6 @@ namespace MW3r
                 if (reset > 1000)
                     break;
 
-                read_result = PIEdevices[xkdev.DevID].BlockingReadData(ref read_buffer, 100);
                 int qt_bytes = read_buffer[1];
                 int address = (read_buffer[3] << 8) + read_buffer[2];
                 // Each reply carries qt_bytes data bytes starting at byte 4, for the little-endian
@@ -725,6 +724,9 @@ namespace MW3r
                     PackedMacros[address + k] = read_buffer[4 + k];
                     PackedMacrosTemp[address + k] = read_buffer[4 + k];
                 }
+                // The next reply is read only after this one is stored, so the loop test sees it
+                // before it is taken as data.
+                read_result = PIEdevices[xkdev.DevID].BlockingReadData(ref read_buffer, 100);
             }
             WriteMW2Eeprom(xkdev);
             SetPIEDataCallback(xkdev.DevID, 1);

@@ -342,7 +342,7 @@ namespace MW3r
         /// <summary>
         /// Reads a PI3 device's memory from keymapstart up to its capacity. The result is a
         /// 65535-byte array indexed by device address. It returns null for devID -1 and leaves the
-        /// buffer null for devices of other types.
+        /// buffer null for no device or devices of other types.
         /// </summary>
         public static byte[] ReadDeviceBuffer_pi3(int devID, ref int keymapstart, ref int layer2offset)
         {
@@ -353,10 +353,9 @@ namespace MW3r
 
             XKDevice xkd = MW.GetXKDevice(XKdevices, devID);
 
-            byte[] write_buffer = new byte[PIEdevices[xkd.DevID].WriteLength];
-
             if (xkd != null && xkd.Type == (int)DeviceType.PI3_uCot)
             {
+                byte[] write_buffer = new byte[PIEdevices[xkd.DevID].WriteLength];
                 for (int cnt = 0; cnt < PIEdevices[xkd.DevID].WriteLength; cnt++)
                     write_buffer[cnt] = 0;
 
@@ -454,9 +453,9 @@ namespace MW3r
             string BufferText = "";
             XKDevice xkd = MW.GetXKDevice(XKdevices, devID);
 
-            byte[] write_buffer = new byte[PIEdevices[xkd.DevID].WriteLength];
             if (xkd != null && xkd.Type == (int)DeviceType.MW2)
             {
+                byte[] write_buffer = new byte[PIEdevices[xkd.DevID].WriteLength];
                 BufferText = "";
                 SortedList<int, SortedList<int, List<string>>> tmp1 = new SortedList<int, SortedList<int, List<string>>>();
 

@@ -51,10 +51,9 @@ namespace MW3r
             int EndTagIdx = 0;
             int convertCount = 0;
             List<string> ScriptLines = Util.SplitScrLines(xkd.ScriptSource);
-            // FindIndex returns -1 when no start tag exists, which ends the loop at once; a tag on
-            // line 0 also stops it because of the > 0 test.
+            // FindIndex returns -1 when no start tag exists, which ends the loop at once.
             StartTagIdx = ScriptLines.FindIndex(StartTagIdx, new Predicate<string>(new regexMatcher(KeyMacStartTag).Match));
-            while (StartTagIdx > 0 && StartTagIdx < ScriptLines.Count())
+            while (StartTagIdx >= 0 && StartTagIdx < ScriptLines.Count())
             {
                 EndTagIdx = ScriptLines.FindIndex(StartTagIdx, new Predicate<string>(new regexMatcher(KeyMacEndTag).Match));
                 // Only a start tag, one body line and an end tag count, so the end tag must lie
@@ -85,12 +84,11 @@ namespace MW3r
                             // so they stay identical.
                             ScriptLines[StartTagIdx] = repl.Replace(ScriptLines[StartTagIdx], "Keys[" + xkstr + "]");
                             ScriptLines[EndTagIdx] = repl.Replace(ScriptLines[EndTagIdx], "Keys[" + xkstr + "]");
-                            // Resuming after the end tag skips the body just converted.
-                            StartTagIdx = EndTagIdx + 1;
                             convertCount++;
                         }
-                        // A matched pair whose conversion gives an empty string leaves StartTagIdx
-                        // unchanged, so the same pair is examined again.
+                        // Resuming after the end tag skips the body just examined, converted or
+                        // not.
+                        StartTagIdx = EndTagIdx + 1;
                         continue;
                     }
                 }
@@ -130,7 +128,7 @@ namespace MW3r
                             int convertCount = 0;
                             List<string> ScriptLines = Util.SplitScrLines(OrgScript);
                             StartTagIdx = ScriptLines.FindIndex(StartTagIdx, new Predicate<string>(new regexMatcher(KeyMacStartTag).Match));
-                            while (StartTagIdx > 0 && StartTagIdx < ScriptLines.Count())
+                            while (StartTagIdx >= 0 && StartTagIdx < ScriptLines.Count())
                             {
                                 EndTagIdx = ScriptLines.FindIndex(StartTagIdx, new Predicate<string>(new regexMatcher(KeyMacEndTag).Match));
                                 if (EndTagIdx > StartTagIdx && EndTagIdx - StartTagIdx == 2)
@@ -153,9 +151,9 @@ namespace MW3r
                                             Regex repl = new Regex(ReplacePattern);
                                             ScriptLines[StartTagIdx] = repl.Replace(ScriptLines[StartTagIdx], "Keys[" + xkstr + "]");
                                             ScriptLines[EndTagIdx] = repl.Replace(ScriptLines[EndTagIdx], "Keys[" + xkstr + "]");
-                                            StartTagIdx = EndTagIdx + 1;
                                             convertCount++;
                                         }
+                                        StartTagIdx = EndTagIdx + 1;
                                         continue;
                                     }
                                 }

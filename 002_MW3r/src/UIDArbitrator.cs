@@ -223,7 +223,9 @@ namespace MW3r
                     return;
                 }
             }
-            else if (IsValSubmitted)
+            // A plug or unplug closes the dialog for detection to start again, so its value is not
+            // checked.
+            else if (IsValSubmitted && !formMain.cancelInitilization)
             {
                 //  - Inform the user of the validity issue and revert to letting the user to select a value.
 

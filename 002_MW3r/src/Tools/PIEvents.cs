@@ -135,7 +135,7 @@ namespace MW3r.Tools
 		/// </summary>
 		public Keys KeyCode { get { return(m_KeyData & Keys.KeyCode); } }
 		public Keys KeyData { get { return(m_KeyData); } }
-		public int KeyValue { get { return((int)m_KeyData); } }
+		public int KeyValue { get { return((int)(m_KeyData & Keys.KeyCode)); } }
 
         public bool Alt { get { return(PIKeyboard.IsAlt(m_KeyData)); } }
         public bool Control { get { return(PIKeyboard.IsControl(m_KeyData)); } }
