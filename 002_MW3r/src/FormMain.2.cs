@@ -319,9 +319,7 @@ namespace MW3r
                 {
                     if (Directory.Exists(MW.LOCALAPPDATADIR))
                     {
-                        // OpenOrCreate does not truncate, so a shorter new trace overwrites the
-                        // start of an older longer log.
-                        objTraceStream = new System.IO.FileStream(MW.LOCALAPPDATADIR + "\\TraceLog.txt", System.IO.FileMode.OpenOrCreate);
+                        objTraceStream = new System.IO.FileStream(MW.LOCALAPPDATADIR + "\\TraceLog.txt", System.IO.FileMode.Create);
                         objTraceListener = new TextWriterTraceListener(objTraceStream);
                         Trace.Listeners.Add(objTraceListener);
                     }
@@ -488,10 +486,6 @@ namespace MW3r
 
         public void OnDeviceArrived(object sender, EventArgs e)
         {
-            // onarrival stays set until the end of this handler so EnumerateXKDevices leaves the
-            // tray icon choice to this method; the flag is reset only on the normal path, an
-            // exception here leaves it set.
-            onarrival = true;
             PIEHIDerror = 0;
             uidcountout = 0;
 
@@ -501,6 +495,11 @@ namespace MW3r
             {
                 return;
             }
+
+            // onarrival stays set until the end of this handler so EnumerateXKDevices leaves the
+            // tray icon choice to this method; the flag is reset only on the normal path, an
+            // exception here leaves it set.
+            onarrival = true;
 
             int pidpre = -1;
             int uidpre = -1;
@@ -627,7 +626,8 @@ namespace MW3r
             if (!string.IsNullOrEmpty(devname))
             {
                 DeviceUpdate2(devname, false);
-                for (int i = 0; i < XKdevices.Count(); i++)
+                // Backwards, so removing an entry does not skip the one after it.
+                for (int i = XKdevices.Count() - 1; i >= 0; i--)
                     {
                         if (XKdevices[i].PID == DevPid)
                         {
@@ -650,9 +650,6 @@ namespace MW3r
                                             if (!unloaded)
                                             {
                                                 MW.UnlockScriptFile(ref XKd);
-                                                // Removing from XKdevices inside this index loop
-                                                // shifts later entries down, so the next entry can
-                                                // be skipped.
                                                 XKdevices.Remove(XKd);
                                             }
                                         }

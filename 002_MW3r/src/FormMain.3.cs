@@ -50,16 +50,14 @@ namespace MW3r
             /// Check main device directory for script
             if (Directory.Exists(MW.DEVDIRPATH))
             {
-                // Takes the first file in the search results whose name matches
-                // "<PID>_<digits>.mw3"; the pattern is unanchored and its dot matches any
-                // character, so a name that merely contains that text also matches, and the device
-                // directory is searched before My Scripts.
+                // Takes the first file in the search results whose name starts with
+                // "Script_<PID>_<digits>", and the device directory is searched before My Scripts.
                 string[] files = Directory.GetFiles(MW.DEVDIRPATH, "*.mw3", SearchOption.AllDirectories);
                 foreach (string file in files)
                 {
                     // The PID is put straight into the pattern; because it is an int it contains
                     // only digits and a possible minus sign, so it cannot add regex syntax.
-                    Match matchScriptFile = Regex.Match(Path.GetFileName(file), PID + "_([0-9]+).mw3");
+                    Match matchScriptFile = Regex.Match(Path.GetFileName(file), "^Script_" + PID + "_([0-9]+).mw3");
                     if (matchScriptFile.Success)
                     {
                         existingScriptPath = file;
@@ -76,7 +74,7 @@ namespace MW3r
                     string[] files = Directory.GetFiles(MW.MyScriptsPath, "*.mw3", SearchOption.AllDirectories);
                     foreach (string file in files)
                     {
-                        Match matchScriptFile = Regex.Match(Path.GetFileName(file), PID + "_([0-9]+).mw3");
+                        Match matchScriptFile = Regex.Match(Path.GetFileName(file), "^Script_" + PID + "_([0-9]+).mw3");
                         if (matchScriptFile.Success)
                         {
                             existingScriptPath = file;
@@ -537,6 +535,8 @@ namespace MW3r
             // Messages are cut to 32 characters. Each character is cast to byte, so characters
             // above 0xFF lose their high bits.
             if (tmpmessage.Length > 32) { tmpmessage = tmpmessage.Substring(0, 32); }
+            // An empty message has no character to send.
+            if (tmpmessage.Length == 0) { return; }
             // Packets start at index 1, with 0xed first and a length byte at index 2. The first
             // packet holds 2, 0x59, the page, up to 3 characters, and then 0x03 when the message
             // ends there. For example, "A" is sent as ed 05 02 59 page 'A' 03.
@@ -1199,6 +1199,11 @@ namespace MW3r
                     {
                         /// Add device to taskbar
                         contextMenuStripSysTray.Items.Insert(index + 1, item);
+                    }
+                    else
+                    {
+                        item.Image.Dispose();
+                        item.Dispose();
                     }
                     // pattifirstdevice is updated even when the item already existed and was not
                     // inserted.

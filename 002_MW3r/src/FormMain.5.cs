@@ -476,11 +476,10 @@ namespace MW3r
                 {
                     if (img.groupID == c.Image)
                     {
-                        // Unlike the other control types, an LED image matched by group alone is
-                        // not added to xkd.Images.
                         string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                         //add to analog
                         i.Add(img.name, path);
+                        AddDeviceImages(ref xkd, path);
                     }
                     else
                     {
@@ -815,12 +814,9 @@ namespace MW3r
                 foreach (CompilerError ce in results.Errors)
                 {
                     ErrorList.Add(new String[] { ce.ErrorText, ce.Line.ToString() });
-                    // Returns from inside the loop, so the list only ever holds the first compiler
-                    // error.
-                    return ErrorList;
                 }
             }
-            return null;
+            return ErrorList;
         }
         #endregion
         #endregion

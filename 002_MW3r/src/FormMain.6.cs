@@ -138,11 +138,10 @@ namespace MW3r
 																}
 															}
 														}
-														if (allowed)
+														// A group with no member tagged "-mNm-" has no
+														// button to fire.
+														if (allowed && buttonToFire != null)
 														{
-															// buttonToFire stays null when no button in the
-															// group carries the "m" suffix tag; the resulting
-															// exception reaches the outer catch.
 															XKeyHit(xkdev, buttonToFire.CID, false, num2);
 														}
 													}
@@ -184,7 +183,7 @@ namespace MW3r
 														// A press fires the group's action only when no
 														// member was already ON, so a second key held in the
 														// group does not re-send the press.
-														if (!onFound)
+														if (!onFound && buttonToFire != null)
 														{
 															XKeyHit(xkdev, buttonToFire.CID, true, num2);
 														}
@@ -436,9 +435,7 @@ namespace MW3r
             isGUIFocused(ref guiFocused);
             isProgramming(ref guiIsProgramming);
 
-			// The button is looked up on the selected device, not on the device that sent the
-			// event.
-			XKButton xkbutton = MW.GetXKButton(selecteDevice, (ushort)cid);
+			XKButton xkbutton = MW.GetXKButton(device, (ushort)cid);
 
             if (xkbutton != null)
 			{

@@ -210,7 +210,7 @@ namespace MW3r
                     // count. For example, "01 02" has length 5 and gives 2 bytes.
                     address += (macros[i].Length + 1) / 3;
                     lastsize = (macros[i].Length + 1) / 3;
-                    if (addresses[i] > memCap)
+                    if (address > memCap)
                         overrun = true;
                 }
                 else
@@ -225,8 +225,8 @@ namespace MW3r
             {
                 write_buffer[0] = 0;
                 write_buffer[1] = 0xE4;
-                write_buffer[2] = (byte)(address + lastsize);
-                write_buffer[3] = (byte)((address + lastsize) >> 8);
+                write_buffer[2] = (byte)address;
+                write_buffer[3] = (byte)(address >> 8);
 
                 returncode = 404;
                 while (returncode == 404)
@@ -237,8 +237,7 @@ namespace MW3r
 
             if (overrun)
             {
-                // The overrun figure is taken from the address of the last table entry.
-                string overrunby = (addresses[2 * keycount - 1] - memCap).ToString();
+                string overrunby = (address - memCap).ToString();
                 DialogResult result = MessageBox.Show("Macros will overrun memory limit by " + overrunby + " bytes (there are 3 bytes for one character press/release), continue?", "Memory Limitation", MessageBoxButtons.YesNo);
                 if (result == DialogResult.No)
                     return;

@@ -818,9 +818,7 @@ namespace MW3r
 				}
 				rstatus = PIEdevices[DevID].BlockingReadData(ref descVal, 100);
 			}
-			// Unlike the XKDevice overload, this checks only rstatus 307 and not PIEHIDerror 309
-			// or 408 after the read.
-			if (rstatus == 307)
+			if (rstatus == 307 || PIEHIDerror == 309 || PIEHIDerror == 408)
 			{
 				testme = "2 307";
 				if (num[0] == 0x00 && num[1] == 0xD6)

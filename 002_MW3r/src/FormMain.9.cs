@@ -434,16 +434,16 @@ namespace MW3r
             {
                 // "-m12m-" and "-m12-" are separate forms. A line holding both keeps the second,
                 // because it is assigned last.
-                // Only a line with "Case " names a key.
+                // As in the restricted and blocked scans, a line with no "Case " or naming an
+                // unknown button is passed over.
                 if (Regex.IsMatch(line, "-m[0-9]+m-") && line.Contains("Case "))
                 {
                     Match mat = Regex.Match(line, "-m[0-9]+m-");
                     string inst = line.Substring(mat.Index, mat.Length);
-                    // Unlike the restricted and blocked scans, there is no check for an unknown
-                    // button: a null button throws.
                     int cid = Convert.ToInt16(line.Substring(line.IndexOf("Case ") + 5, 4));
                     XKButton xb = MW.GetXKButton(xkd, (ushort)cid);
-                    xb.MultiKey = inst;
+                    if (xb != null)
+                        xb.MultiKey = inst;
                 }
                 if (Regex.IsMatch(line, "-m[0-9]+-") && line.Contains("Case "))
                 {
@@ -451,7 +451,8 @@ namespace MW3r
                     string inst = line.Substring(mat.Index, mat.Length);
                     int cid = Convert.ToInt16(line.Substring(line.IndexOf("Case ") + 5, 4));
                     XKButton xb = MW.GetXKButton(xkd, (ushort)cid);
-                    xb.MultiKey = inst;
+                    if (xb != null)
+                        xb.MultiKey = inst;
                 }
             }
         }

@@ -102,7 +102,9 @@ namespace MW3r
        private void DisplayRCs(List<string> RCs, int pid)
         {
 
-            string filetype = (Type == 1) ? " configuration files " : " template scripts ";
+            string filetype = (Type == 1) ? " configuration " : " template script ";
+            // Type is set only after the constructor ran, so the title follows it here.
+            this.Text = (Type == 1) ? "MacroWorks 3-Multiple Configuration File Detected" : "MacroWorks 3-Multiple Script Template Detected";
 
             this.labelmsg.Text = "There are " + RCs.Count() + filetype + "files detected matching the device with PID: "
                 + pid + Environment.NewLine + "Please select a file from the list below." + Environment.NewLine + Environment.NewLine

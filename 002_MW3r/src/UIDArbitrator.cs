@@ -71,6 +71,7 @@ namespace MW3r
 
             newArbitrator = new UIDArbitrator(MainForm);
             newArbitrator.ShowDialog();
+            newArbitrator.Dispose();
 
             return SelectedUID;
 
