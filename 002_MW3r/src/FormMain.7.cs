@@ -197,7 +197,6 @@ namespace MW3r
             }
 
             bool overrun = false;
-            int lastsize = 0;
             int address = keymapsize;
             addresses[0] = keymapsize;
 
@@ -209,7 +208,6 @@ namespace MW3r
                     // Each byte is written as "XX " in the string, so (length + 1) / 3 is the byte
                     // count. For example, "01 02" has length 5 and gives 2 bytes.
                     address += (macros[i].Length + 1) / 3;
-                    lastsize = (macros[i].Length + 1) / 3;
                     if (address > memCap)
                         overrun = true;
                 }

@@ -42,7 +42,6 @@ namespace MW3g
 			// address; e.g. with layer2offset 40 the table spans 160 bytes after keymapstart.
 			int nextAvailAddr = 4 * layer2offset + keymapstart;
 			int memoryLength = xd.MemoryCapacity;
-			int nextIdx = 0;
 			int newsize = 512;
 
 			int firstStop = layer2offset;
@@ -340,7 +339,6 @@ namespace MW3g
 				if (nextAvailAddr > memoryLength)
 				{
 					memoryExceeded = true;
-					nextIdx = i;
 				}
 			}
 
