@@ -24,12 +24,10 @@ namespace ControlLib
         public void AddRectangle(int x1, int y1, int x2, int y2)
         {
            
-           int height = 0;
-           int width = 0;
            int x = 0;
            int y = 0;
-           width = Math.Abs(x2 - x1);
-           height =  Math.Abs(y2 - y1);
+           int width = Math.Abs(x2 - x1);
+           int height = Math.Abs(y2 - y1);
            // Picks the top-left corner from whichever two opposite corners were given. For
            // example, (10,40) and (30,20) give x=10, y=20, width=20, height=20.
            if ((x2 > x1 && y2 > y1))
@@ -54,8 +52,7 @@ namespace ControlLib
            }
             // Rectangles accumulate in the same path, so a button's shape is the union of every
             // rectangle added.
-            Rectangle rc = new Rectangle(x,y,width,height);
-            this.pathData.AddRectangle(rc);
+            this.pathData.AddRectangle(new Rectangle(x, y, width, height));
         }
     }
 

@@ -75,7 +75,7 @@ namespace ControlLib
 				int lblWidth = newMessageBox.lblMessage.Width;
 				// Measure how many lines the lblMessage's text is going to go over and round it up
 				// This is done by measuring how many times the text which was measured from a certain font size can fit into a certain width
-				int lineNum = (int)Math.Ceiling(((double)lblWidth / 325.0));
+				int lineNum = (int)Math.Ceiling(lblWidth / 325.0);
 				// Turn off the AutoSize
 				newMessageBox.lblMessage.AutoSize = false;
 				// Then set the new height by measuring the preauto size height multiplied by the number of lines text went over for a particular width
@@ -154,7 +154,7 @@ namespace ControlLib
 				int lblWidth = newMessageBox.lblMessage.Width;
 				// Measure how many lines the lblMessage's text is going to go over and round it up
 				// This is done by measuring how many times the text which was measured from a certain font size can fit into a certain width
-				int lineNum = (int)Math.Ceiling(((double)lblWidth / 325.0));
+				int lineNum = (int)Math.Ceiling(lblWidth / 325.0);
 				// Turn off the AutoSize
 				newMessageBox.lblMessage.AutoSize = false;
 				// Then set the new height by measuring the preauto size height multiplied by the number of lines text went over for a particular width
@@ -324,27 +324,26 @@ namespace ControlLib
 				newMessageBox.Height = newMessageBox.Height - newMessageBox.comboBox1.Height - 10;
 
 				// Determine max chars in a line to calculate lines in the form
-				Font myFonts = newMessageBox.lblMessage.Font;
 				newMessageBox.label1.Text = txtMessage;
-				int lHeight = 13;
-				int myFontsWidth = newMessageBox.label1.Width;
+				int lineHeight = 13;
+				int messageWidth;
 				// MeasureString needs a Graphics object, and a 1x1 bitmap supplies one without a
 				// window.
 				using (Bitmap bitmap = new Bitmap(1, 1))
 				using (Graphics graph = Graphics.FromImage(bitmap))
 				{
-					SizeF mySize2 = graph.MeasureString(txtMessage, myFonts);
+					SizeF messageSize = graph.MeasureString(txtMessage, newMessageBox.lblMessage.Font);
 					// Convert.ToInt16 rounds the float width and throws OverflowException above
 					// 32767.
-					myFontsWidth = Convert.ToInt16(mySize2.Width);
+					messageWidth = Convert.ToInt16(messageSize.Width);
 				}
 
-				int lineNum = (int)Math.Ceiling(((double)myFontsWidth / 325));
+				int lineNum = (int)Math.Ceiling(messageWidth / 325.0);
 
 				newMessageBox.lblMessage.AutoSize = false;
 				// The height is a fixed 13 pixels per line plus addPadding extra lines. For
 				// example, lineNum 2 with addPadding 8 gives 13 * 10 = 130.
-				newMessageBox.lblMessage.Height = lHeight * (lineNum + addPadding);
+				newMessageBox.lblMessage.Height = lineHeight * (lineNum + addPadding);
 				newMessageBox.lblMessage.Width = 325;
 
 				int totalHeight = newMessageBox.lblMessage.Top + newMessageBox.lblMessage.Height + newMessageBox.btn1.Height + 8 + 8;
@@ -428,7 +427,7 @@ namespace ControlLib
 				int lblWidth = newMessageBox.lblMessage.Width;
 				// Measure how many lines the lblMessage's text is going to go over and round it up
 				// This is done by measuring how many times the text which was measured from a certain font size can fit into a certain width
-				int lineNum = (int)Math.Ceiling(((double)lblWidth / 325.0));
+				int lineNum = (int)Math.Ceiling(lblWidth / 325.0);
 				// Turn off the AutoSize
 				newMessageBox.lblMessage.AutoSize = false;
 				// Then set the new height by measuring the preauto size height multiplied by the number of lines text went over for a particular width
@@ -569,11 +568,10 @@ namespace ControlLib
 				int lblWidth = newMessageBox.lblMessage.Width;
 				// Measure how many lines the lblMessage's text is going to go over and round it up
 				// This is done by measuring how many times the text which was measured from a certain font size can fit into a certain width
-				double fixedWidth = 325.0;
-				// The label width becomes the form width minus the label's Left minus 18,
-				// replacing 325, so the line count follows the current form width.
-				fixedWidth = newMessageBox.Width - newMessageBox.lblMessage.Left - 18;
-				int lineNum = (int)Math.Ceiling(((double)lblWidth / fixedWidth));
+				// The label width is the form width minus the label's Left minus 18, so the line
+				// count follows the current form width.
+				double fixedWidth = newMessageBox.Width - newMessageBox.lblMessage.Left - 18;
+				int lineNum = (int)Math.Ceiling(lblWidth / fixedWidth);
 				// Turn off the AutoSize
 				newMessageBox.lblMessage.AutoSize = false;
 				// Then set the new height by measuring the preauto size height multiplied by the number of lines text went over for a particular width
@@ -604,10 +602,10 @@ namespace ControlLib
 					foreach (string sItem in comboboxItems)
 					{
 						newMessageBox.comboBox1.Items.Add(sItem);
-						Size size1 = TextRenderer.MeasureText(sItem, newMessageBox.comboBox1.Font);
-						if (longestString < size1.Width + 30)
+						Size itemSize = TextRenderer.MeasureText(sItem, newMessageBox.comboBox1.Font);
+						if (longestString < itemSize.Width + 30)
 						{
-							longestString = size1.Width + 30;
+							longestString = itemSize.Width + 30;
 						}
 					}
 					newMessageBox.comboBox1.Visible = true;
@@ -708,7 +706,7 @@ namespace ControlLib
 				int lblWidth = newMessageBox.lblMessage.Width;
 				// Measure how many lines the lblMessage's text is going to go over and round it up
 				// This is done by measuring how many times the text which was measured from a certain font size can fit into a certain width
-				int lineNum = (int)Math.Ceiling(((double)lblWidth / 325.0));
+				int lineNum = (int)Math.Ceiling(lblWidth / 325.0);
 				// Turn off the AutoSize
 				newMessageBox.lblMessage.AutoSize = false;
 				// Then set the new height by measuring the preauto size height multiplied by the number of lines text went over for a particular width

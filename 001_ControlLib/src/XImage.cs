@@ -17,12 +17,12 @@ namespace ControlLib
             get { return image; }
             set { image = value; }
         }
-        public XImage(string s)
+        public XImage(string path)
         {
-            this.ImagePath = s;
+            this.ImagePath = path;
             // Image.FromFile throws if the file is missing or unreadable, and it keeps the file
             // locked until the image is disposed.
-            this.Image =Image.FromFile(s);
+            this.Image = Image.FromFile(path);
 
         }
     }
