@@ -455,7 +455,7 @@ namespace MW3r
             // 1000/2.5 = 400, 31 gives 1000/(2.5+27.497) = 33.
             keyboardrepeatrate = (int)(1000 / (2.5 + (WinKeyboardSettings.GetSysKeyboardRepeatRate() * (0.887))));
             // Windows delay setting 0..3 maps to 250..1000 ms, for example 3 gives 250*4 = 1000.
-            keyboarddelay = (int)(250 * (WinKeyboardSettings.GetSysKeyboardDelay() + 1));
+            keyboarddelay = 250 * (WinKeyboardSettings.GetSysKeyboardDelay() + 1);
 
             repeatdata[0] = keyboarddelay;
             repeatdata[1] = keyboardrepeatrate;
@@ -516,7 +516,7 @@ namespace MW3r
                 string devname = MW.GetDeviceName(DevPid);
                 if (!string.IsNullOrEmpty(devname))
                 {
-                    DeviceUpdate2(devname, true);
+                    ShowDeviceChangeBalloon(devname, true);
 
                 //Reset up required stuffs for every single device
                 List<int[]> XKdevInfo = new List<int[]>();
@@ -621,15 +621,14 @@ namespace MW3r
             PIEHIDerror = 0;
             uidcountout = 0;
 
-            int DevPid = pid;
-            string devname = MW.GetDeviceName(DevPid);
+            string devname = MW.GetDeviceName(pid);
             if (!string.IsNullOrEmpty(devname))
             {
-                DeviceUpdate2(devname, false);
+                ShowDeviceChangeBalloon(devname, false);
                 // Backwards, so removing an entry does not skip the one after it.
                 for (int i = XKdevices.Count() - 1; i >= 0; i--)
                     {
-                        if (XKdevices[i].PID == DevPid)
+                        if (XKdevices[i].PID == pid)
                         {
                             if (XKdevices[i].Online)
                             {
@@ -707,7 +706,7 @@ namespace MW3r
             EnumerateXKDevices();
         }
 
-        private void DeviceUpdate2(string devname, bool plugged)
+        private void ShowDeviceChangeBalloon(string devname, bool plugged)
         {
             if (!plugged)
             {
@@ -803,13 +802,10 @@ namespace MW3r
                     string activeProcName = "";
                     try
                     {
-                        //MW3gProc is the running MacroWorksUI
-                        Process MW3gProcMain = new Process();
-                        MW3gProcMain = Process.GetProcessById(activeProcID);
-                        string processName = MW3gProcMain.ProcessName;
-                        activeProcName = processName;
+                        Process activeProcess = Process.GetProcessById(activeProcID);
+                        activeProcName = activeProcess.ProcessName;
 
-                        MW3gProcMain.Dispose();
+                        activeProcess.Dispose();
                     }
                     catch { }
                     if (!string.IsNullOrEmpty(activeProcName))
@@ -917,7 +913,7 @@ namespace MW3r
                             InitializeDevice(PIEdevices[i].Pid, i);
 
                         }
-                        else if (hwmode == 2)
+                        else if (hwmode == (int)DeviceType.PI3_uCot)
                         {
                             /* PIEdevices[i].ReadLength Zero */
 
@@ -929,7 +925,7 @@ namespace MW3r
                     {
                         int hwmode = MW.isMW2HWModeDev(PIEdevices[i].Pid);
                         
-                        if (hwmode == 1)
+                        if (hwmode == (int)DeviceType.MW2)
                         {
                             InitializeHWDevice(PIEdevices[i].Pid, i); // HW1 mode
                         }

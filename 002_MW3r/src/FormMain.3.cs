@@ -42,10 +42,10 @@ namespace MW3r
             string existingScriptPath = null;
             string scriptPath = null;
             string reportPath = null;
-            string NULL = null;
-            bool CONFIG = false;
+            string scriptTemplatePath = null;
+            bool configFound = false;
             int UID = -1;
-            int SettingsChanged = -1;
+            int arbitratedUID = -1;
 
             /// Check main device directory for script
             if (Directory.Exists(MW.DEVDIRPATH))
@@ -90,11 +90,11 @@ namespace MW3r
             // wins; otherwise the preset path from the device folder is taken without a
             // File.Exists check, and an empty preset path ends the search with reportPath left
             // empty.
-            while (CONFIG==false)
+            while (configFound==false)
             {
                 if (!string.IsNullOrEmpty(reportPath) && File.Exists(reportPath))
                 {
-                    CONFIG = true;
+                    configFound = true;
                 }
                 else
                 {
@@ -106,7 +106,7 @@ namespace MW3r
                     }
                     else
                     {
-                        CONFIG = true;
+                        configFound = true;
                     }
                 }
             }
@@ -149,7 +149,7 @@ namespace MW3r
                         {
 
                             SystemSounds.Beep.Play();
-                            Exception e = new Exception("Unable to Read Unit ID :" + testme);
+                            Exception e = new Exception("Unable to Read Unit ID :" + descriptorReadError);
                             ErrorLog.ErrorRoutine("1", e, true);
                             string msg = "Device with PID: " + PID + " not responding.  Please unplug and replug device.";
                             string dlgvalue = MyMessageBox.ShowBox(msg, "Unable to Read Unit ID", "", "", "", "&OK");
@@ -162,49 +162,48 @@ namespace MW3r
                             }
                         }
                     }
-                    string donotremove = "";
-                    // Decides the UID to use and returns it through SettingsChanged, and may
-                    // return an existing script path through donotremove; it can also set
+                    string matchingScriptPath = "";
+                    // Decides the UID to use and returns it through arbitratedUID, and may
+                    // return an existing script path through matchingScriptPath; it can also set
                     // cancelInitilization, which is checked right after to stop before any script
                     // is chosen.
-                    ArbitrateUID(device, PID, UID, DevID, scriptFolder, ref donotremove, ref SettingsChanged);
+                    ArbitrateUID(device, PID, UID, DevID, scriptFolder, ref matchingScriptPath, ref arbitratedUID);
                     if(cancelInitilization)
                     {
                         return;
                     }
 
                     /// If UID settings same 
-                    if (SettingsChanged >= 0 && SettingsChanged == UID)
+                    if (arbitratedUID >= 0 && arbitratedUID == UID)
                     {
-                        if (!string.IsNullOrEmpty(donotremove))
+                        if (!string.IsNullOrEmpty(matchingScriptPath))
                         {
-                            scriptPath = donotremove;
+                            scriptPath = matchingScriptPath;
                         }
                         else
                         {
                             // Generate script from XKTemplate, and store in "My Scripts" folder
-                            GenerateScriptFromTemplate(device, PID, UID, scriptFolder, ref scriptPath, ref NULL);
+                            GenerateScriptFromTemplate(device, PID, UID, scriptFolder, ref scriptPath, ref scriptTemplatePath);
                         }
                     }
                     /// If UID settings different 
-                    else if (SettingsChanged >= 0 && SettingsChanged != UID)
+                    else if (arbitratedUID >= 0 && arbitratedUID != UID)
                     {
-                        // Update UIDs on hardware device, sets UID7 to SettingsChanged
-                        int writeUID = -1;
+                        // Update UIDs on hardware device, sets UID7 to arbitratedUID
                         // The chosen ID is cast to byte before it is written, so only values 0 to
                         // 255 reach the hardware unchanged; the return value is not checked.
-                        writeUID = WriteDevUID(device, DevID, (byte)SettingsChanged);
+                        WriteDevUID(device, DevID, (byte)arbitratedUID);
 
                         // Generate script from XKTemplate, and store in "My Scripts" folder
-                        if (!string.IsNullOrEmpty(donotremove))
+                        if (!string.IsNullOrEmpty(matchingScriptPath))
                         {
-                            scriptPath = donotremove;
+                            scriptPath = matchingScriptPath;
                         }
                         else
                         {
                             // The script is generated for the new ID, not for the one read from
                             // the unit, so that it matches what was just written.
-                            GenerateScriptFromTemplate(device, PID, SettingsChanged, scriptFolder, ref scriptPath, ref NULL);
+                            GenerateScriptFromTemplate(device, PID, arbitratedUID, scriptFolder, ref scriptPath, ref scriptTemplatePath);
                         }
                     }
                 }
@@ -230,7 +229,7 @@ namespace MW3r
                 xkd.PID = PID;
                 // Stores the arbitrated ID rather than the one read from the unit, so the list,
                 // the tray name and script lookups all use the value that was written.
-                xkd.UID = SettingsChanged;
+                xkd.UID = arbitratedUID;
                 xkd.FVersion = pattifversion;
                 xkd.DevID = DevID;
                 xkd.Online = true;
@@ -245,21 +244,21 @@ namespace MW3r
                 if (xkd.DeviceMode == DeviceMode.OpenMode || xkd.DeviceMode == DeviceMode.FreeMode)
                 {
                     // See if device exists in devices list
-                    XKDevice tmp = MW.GetXKDevice2(XKdevices, xkd.PID, xkd.UID, true);
+                    XKDevice existingDevice = MW.GetXKDevice2(XKdevices, xkd.PID, xkd.UID, true);
                     // If this PID/UID is already in the list (for example, after a replug), the
                     // existing object is reused with its state kept and is rebound to the new
                     // DevID. Its script lock is released and it is removed here so that the Add
                     // below does not create a duplicate.
-                    if (tmp != null)
+                    if (existingDevice != null)
                     {
-                        xkd = tmp;
+                        xkd = existingDevice;
                         xkd.DevID = DevID;
 
                         // Release lock with existing device
-                        MW.UnlockScriptFile(ref tmp);
+                        MW.UnlockScriptFile(ref existingDevice);
 
                         // Remove this instance of device
-                        XKdevices.Remove(tmp);
+                        XKdevices.Remove(existingDevice);
                     }
                     else
                     {
@@ -330,7 +329,7 @@ namespace MW3r
             
             string scriptPath = null;
 
-            bool CONFIG = false;
+            bool configFound = false;
             // scriptPath is always null here, so the lookup depends only on how
             // GetConfigPathFromScript treats a null path; the device-folder fallback below is the
             // effective source.
@@ -338,11 +337,11 @@ namespace MW3r
 
             /// Lookup config xml file path from script
             Device device = null;
-            while (CONFIG == false)
+            while (configFound == false)
             {
                 if (!string.IsNullOrEmpty(reportPath) && File.Exists(reportPath))
                 {
-                    CONFIG = true;
+                    configFound = true;
                 }
                 else
                 {
@@ -359,7 +358,7 @@ namespace MW3r
                     }
                     else
                     {
-                        CONFIG = true;
+                        configFound = true;
                     }
                 }
             }
@@ -634,7 +633,7 @@ namespace MW3r
                 // The ratio only selects a branch: below 1 means a final partial chunk, exactly 1
                 // means a final full chunk of 6 that needs a separate terminator packet, and above
                 // 1 means more chunks follow.
-                numbytes = (double)((double)tmpmessage.Length / (double)6);
+                numbytes = (double)tmpmessage.Length / 6;
                 if (numbytes < 1)
                 {
                     for (int i = 2; i < 9; i++)
@@ -642,7 +641,7 @@ namespace MW3r
                         outBuffer[i] = 0;
                     }
                     outBuffer[1] = 0xed;
-                    int btlen = (int)tmpmessage.Length;
+                    int btlen = tmpmessage.Length;
                     for (int i = 0; i < btlen; i++)
                     {
                         string tmpchr = tmpmessage.Substring(i, 1);
@@ -721,7 +720,7 @@ namespace MW3r
         private void SetBacklightIntensity(XKDevice xkd, int bank1, int bank2)
         {
             // only applies to 64b devices
-            if (xkd.Type != 2) { return; }
+            if (xkd.Type != DeviceTypes.Macroworks2) { return; }
 
             SortedList<byte, byte> report = new SortedList<byte, byte>();
             byte[] outBuffer = new byte[PIEdevices[xkd.DevID].WriteLength];
@@ -749,7 +748,7 @@ namespace MW3r
         private void IncrementalIntensity(XKDevice xkd, int bank, int incdec, int wrap)
         {
             // only applies to 64b devices
-            if (xkd.Type != 2) { return; }
+            if (xkd.Type != DeviceTypes.Macroworks2) { return; }
 
             SortedList<byte, byte> report = new SortedList<byte, byte>();
             byte[] outBuffer = new byte[PIEdevices[xkd.DevID].WriteLength];
@@ -778,7 +777,7 @@ namespace MW3r
         private void ToggleBacklight(XKDevice xkd)
         {
             // only applies to 64b devices
-            if (xkd.Type != 2) { return; }
+            if (xkd.Type != DeviceTypes.Macroworks2) { return; }
 
             SortedList<byte, byte> report = new SortedList<byte, byte>();
             byte[] outBuffer = new byte[PIEdevices[xkd.DevID].WriteLength];
@@ -875,14 +874,14 @@ namespace MW3r
             // If these threads are different, it returns true. 
             // Mono answers false for a control that has no window of its own (the hidden text
             // box) instead of asking its form, so the form is asked as well.
-            if (this.c.InvokeRequired || this.InvokeRequired)
+            if (this.textTarget.InvokeRequired || this.InvokeRequired)
             {
                 SetTextCallback d = new SetTextCallback(this.SetText);
                 this.Invoke(d, new object[] { text });
             }
             else
             {
-                this.c.Text = text;
+                this.textTarget.Text = text;
             }
         }
 
@@ -923,7 +922,6 @@ namespace MW3r
                     int UID = Convert.ToInt16(split[3]);
 
                     int PID = Convert.ToInt16(split[2]);
-                    string name = split[1];
 
                     // Returns null when nothing matches; both branches below would then throw when
                     // they use it.
@@ -968,13 +966,13 @@ namespace MW3r
             string dlgvalue = MyMessageBox.ShowBox(msg, "MacroWorks 3.1", "", "", "&Yes", "&No");
             if (dlgvalue == "3")
             {
-                if (thisdevice.Type == 2)
+                if (thisdevice.Type == (int)DeviceType.PI3_uCot)
                 {
                     List<string> pidstrings = new List<string>();
                     string pidstr = thisdevice.PID.ToString();
                     List<int> pidlist = new List<int>();
                     int selmode = -1;
-                    int C = 0;
+                    int choiceIndex = 0;
                     // Each mode other than the current PID becomes a choice of the form "PID |
                     // endpoint names", skipping endpoint ID "4". The first choice that includes
                     // endpoint "5" is preselected.
@@ -990,13 +988,13 @@ namespace MW3r
                                 {
                                     if (ep.ID == "5" && selmode == -1)
                                     {
-                                        selmode = C;
+                                        selmode = choiceIndex;
                                     }
                                     pidstr = pidstr + " | " + ep.Name;
                                 }
                             }
                             pidstrings.Add(pidstr);
-                            C++;
+                            choiceIndex++;
                         }
                     }
                     pidlist.Sort();
@@ -1020,7 +1018,7 @@ namespace MW3r
                             }
                         }
                         byte[] outBuffer = new byte[PIEdevices[thisdevice.DevID].WriteLength];
-                        outBuffer[1] = (byte)204;
+                        outBuffer[1] = 204;
                         // The unit is sent the index of the chosen PID within the sorted list of
                         // all mode PIDs, including its current one, not the PID itself; command
                         // 204 sits at index 1.
@@ -1037,11 +1035,11 @@ namespace MW3r
                             }
 
                         }
-                        int smtest = 404;
+                        int writeResult = 404;
 
-                        while (smtest == 404)
+                        while (writeResult == 404)
                         {
-                            smtest = PIEdevices[thisdevice.DevID].WriteData(outBuffer);
+                            writeResult = PIEdevices[thisdevice.DevID].WriteData(outBuffer);
                         }
 
                     }
@@ -1051,7 +1049,7 @@ namespace MW3r
                         return false;
                     }
                 }
-                else if (thisdevice.Type == 1)
+                else if (thisdevice.Type == (int)DeviceType.MW2)
                 {
                     string pattimsg = "Move program switch up, red dot showing.  After conversion wait for beeps.";
                     string pattidlgvalue = MyMessageBox.ShowBox(pattimsg, "Change PID & Endpoints", "", "", "&OK", "&Cancel");
@@ -1091,7 +1089,6 @@ namespace MW3r
             {
                 // With no editor executable in the working directory, MW3gProc is left null, so
                 // the next selection tries again.
-                MW3gProc = new Process();
                 MW3gProc = null;
                 return;
             }

@@ -69,7 +69,7 @@ namespace MW3r
             }
 
             SortedList<byte, byte> Write;
-            if (xkd.Type == 2)
+            if (xkd.Type == MWLib.DeviceTypes.Macroworks2)
             {
                 //I don't understand why I send byte[] b = new byte[] {3, state}; to the routine
                 //we add the 3rd byte into the template manually set ots a 0, in the function we go to another template, 
@@ -136,7 +136,7 @@ namespace MW3r
                 }
             }
             SortedList<byte, byte> Write;
-            if (xkd.Type == 2)
+            if (xkd.Type == MWLib.DeviceTypes.Macroworks2)
             {
                 Write = LookupOutputReport(xkd, ledCIDs, MWLib.OutputReport.LED_BITMAP_RED);
                 Write.Add(3, state);
@@ -254,7 +254,7 @@ namespace MW3r
 
             // Type 2 sends one report per requested CID, with state as the value. Types 0 and 1
             // send one combined report for all lit backlights, and other types send nothing.
-            if (xkd.Type == 2)
+            if (xkd.Type == MWLib.DeviceTypes.Macroworks2)
             {
                 //For the XK-24, the led intensity is not the byte, we nned the state to be 0xC0 (Orange) or 0xFF
                 //so we can't loop for CIDs, there are 2 of them: One for the intensity and one for the state
@@ -269,7 +269,7 @@ namespace MW3r
                     PIEdevices[xkd.DevID].WriteData(tempWriteData);
                 }
             }
-            else if (xkd.Type == 1 || xkd.Type == 0)
+            else if (xkd.Type == MWLib.DeviceTypes.Macroworks || xkd.Type == MWLib.DeviceTypes.Unrecognized)
             { 
                 Write = LookupOutputReport(xkd, ledCID, state, MWLib.OutputReport.BACKLIGHT);
                 foreach (KeyValuePair<byte, byte> x in Write)
@@ -336,7 +336,7 @@ namespace MW3r
             }
 
             
-            if (xkd.Type == 2)
+            if (xkd.Type == MWLib.DeviceTypes.Macroworks2)
             {
                 //For the XK-24, the led intensity is not the byte, we nned the state to be 0xC0 (Orange) or 0xFF
                 //so we can't loop for CIDs, there are 2 of them: One for the intensity and one for the state
@@ -351,7 +351,7 @@ namespace MW3r
                     PIEdevices[xkd.DevID].WriteData(tempWriteData);
                 }
             }
-            else if (xkd.Type == 1 || xkd.Type == 0)
+            else if (xkd.Type == MWLib.DeviceTypes.Macroworks || xkd.Type == MWLib.DeviceTypes.Unrecognized)
             {
                 Write = LookupOutputReport(xkd, ledCID, state, MWLib.OutputReport.BACKLIGHT);
                 foreach (KeyValuePair<byte, byte> x in Write)
@@ -364,7 +364,7 @@ namespace MW3r
 
         private void SetFlashFrequency(MWLib.XKDevice xkd, byte freq)
         {
-            if (xkd.Type == 2)
+            if (xkd.Type == MWLib.DeviceTypes.Macroworks2)
             {
                 byte[] tempWriteData = new byte[PIEdevices[xkd.DevID].WriteLength];
 
@@ -434,7 +434,7 @@ namespace MW3r
              * DevScriptPath example: "C:\Users\<user>\Documents\XKeys\Scripts\QB-44-0-D\Script_134_1.mw3"
              * DevScriptTemplatePath example: "Script_134_template.mw3"
             */
-            string scriptPath = null;
+            string templatePath = null;
             // Only the last folder name is kept, so the script lands under
             // MyScriptsPath\<dirName>\Script_<pid>_<uid>.mw3.
             string dirName = devFolderPath.Substring(devFolderPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
@@ -472,8 +472,8 @@ namespace MW3r
                 // "MW3.ScripTemplate.mw3" is used with the flag set to false.
                 if (index > -1)
                 {
-                    scriptPath = dirTemplates[index];
-                    StreamReader r = new StreamReader(scriptPath, System.Text.Encoding.Unicode);
+                    templatePath = dirTemplates[index];
+                    StreamReader r = new StreamReader(templatePath, System.Text.Encoding.Unicode);
                     using (r)
                     {
                         MWLib.MW.ScriptFileWrite(devScriptPath, false, System.Text.Encoding.Unicode,
@@ -483,8 +483,8 @@ namespace MW3r
                 }
                 else if (index == -1)
                 {
-                    scriptPath = "MW3.ScripTemplate.mw3";
-                    Stream TemplateStream = execAssembly.GetManifestResourceStream(scriptPath);
+                    templatePath = "MW3.ScripTemplate.mw3";
+                    Stream TemplateStream = execAssembly.GetManifestResourceStream(templatePath);
                     StreamReader r = new StreamReader(TemplateStream, System.Text.Encoding.Unicode);
                     using (r)
                     {
@@ -518,7 +518,7 @@ namespace MW3r
         //like the old time :-)
         static public List<string> GetDevicesFromSysTray()
         {
-            List<string> s = new List<string>();
+            List<string> deviceItemNames = new List<string>();
 
             foreach (ToolStripItem x in _formMain.contextMenuStripSysTray.Items)
             {
@@ -526,26 +526,26 @@ namespace MW3r
                 {
                     // The placeholder "No Device Connected" (Tag -1) is no device.
                     if (x.Tag != null && MWLib.Util.IsNumeric(x.Tag.ToString()) && x.Name.StartsWith("XKDevice"))
-                        s.Add(x.Name);
+                        deviceItemNames.Add(x.Name);
                 }
             }
-            return s;
+            return deviceItemNames;
         }
 
         //for the advanced editor which is outside this class, return a shortened list
         static public SortedList<string, string> GetDevicesForAdvEditor()
         {
-            SortedList<string, string> a = new SortedList<string, string>();//name, script source
+            SortedList<string, string> deviceScripts = new SortedList<string, string>();//name, script source
 
-            string ClosedOpened;
+            string deviceKey;
             foreach (MWLib.XKDevice xkd in XKdevices)
             {
                 // The key joins name, PID, UID and online flag with '|'. Two devices with
                 // identical values throw in Add.
-                ClosedOpened = xkd.DeviceName + "|" + xkd.PID.ToString() + "|" + xkd.UID.ToString() + "|" + xkd.Online.ToString();
-                a.Add(ClosedOpened, xkd.ScriptSource);
+                deviceKey = xkd.DeviceName + "|" + xkd.PID.ToString() + "|" + xkd.UID.ToString() + "|" + xkd.Online.ToString();
+                deviceScripts.Add(deviceKey, xkd.ScriptSource);
             }
-            return a;
+            return deviceScripts;
         }
 
         private void ArbitrateUID(MWLib.Device device, int devPID, int devUID, int devID, string DevFolderPath, ref string matchingScriptPath, ref int validUID)
@@ -586,14 +586,14 @@ namespace MW3r
                 {
                     // The device folder is searched before the user's MyScripts folder, and the
                     // first file with the exact name "Script_<PID>_<UID>.mw3" wins.
-                    string[] x = Directory.GetFiles(DevFolderPath, "*.mw3", SearchOption.AllDirectories);
+                    string[] scriptFiles = Directory.GetFiles(DevFolderPath, "*.mw3", SearchOption.AllDirectories);
                     //check scripts inside device directory
-                    foreach (string i in x)
+                    foreach (string scriptFile in scriptFiles)
                     {
-                        string tempname = System.IO.Path.GetFileName(i);
+                        string tempname = System.IO.Path.GetFileName(scriptFile);
                         if (tempname == "Script_" + devPID.ToString() + "_" + devUID.ToString() + ".mw3")
                         {
-                            matchingScriptPath = i;
+                            matchingScriptPath = scriptFile;
                             break;                                   //if we find one, exit.
                         }
                     }
@@ -602,15 +602,15 @@ namespace MW3r
                 if (String.IsNullOrEmpty(matchingScriptPath) &&
                     Directory.Exists(Path.Combine(MWLib.MW.MyScriptsPath, devDirName)))
                 {
-                    string[] x = Directory.GetFiles(Path.Combine(MWLib.MW.MyScriptsPath, devDirName),
+                    string[] scriptFiles = Directory.GetFiles(Path.Combine(MWLib.MW.MyScriptsPath, devDirName),
                         "*.mw3", SearchOption.AllDirectories);
                     // check user scripts folder
-                    foreach (string i in x)
+                    foreach (string scriptFile in scriptFiles)
                     {
-                        string tempname = System.IO.Path.GetFileName(i);
+                        string tempname = System.IO.Path.GetFileName(scriptFile);
                         if (tempname == "Script_" + devPID.ToString() + "_" + devUID.ToString() + ".mw3")
                         {
-                            matchingScriptPath = i;
+                            matchingScriptPath = scriptFile;
                             break;                                   //if we find one, exit.
                         }
                     }
@@ -685,7 +685,7 @@ namespace MW3r
             if (PIEdevices[devID].ReadLength == 0) { return -1; }
             byte[] readData = new byte[PIEdevices[devID].ReadLength];
 
-            if (device.Type == 1 || device.Type == 0)//MFC and QB
+            if (device.Type == MWLib.DeviceTypes.Macroworks || device.Type == MWLib.DeviceTypes.Unrecognized)//MFC and QB
             {
                 bool breakLoop = false;
                 while (resultread != 0)
@@ -716,7 +716,7 @@ namespace MW3r
 
             // Type 2 units give the UID through a device descriptor, not through an input report.
             // Any type other than 0, 1 or 2 returns -1.
-            if (device.Type == 2)//else if joystick or K control
+            if (device.Type == MWLib.DeviceTypes.Macroworks2)//else if joystick or K control
             {
                 uid = GetDeviceDescriptor(device, devID, "UnitID");
             }
@@ -734,22 +734,22 @@ namespace MW3r
             //Issues of duxplicate Config files
             if (Directory.Exists(MWLib.MW.DEVDIRPATH))
             {
-                string[] x = Directory.GetFiles(MWLib.MW.DEVDIRPATH, "*.xml", SearchOption.AllDirectories);
-                foreach (string i in x)
+                string[] xmlFiles = Directory.GetFiles(MWLib.MW.DEVDIRPATH, "*.xml", SearchOption.AllDirectories);
+                foreach (string xmlFile in xmlFiles)
                 {
                     // Each .xml file is loaded in full, so a malformed file anywhere under
                     // DEVDIRPATH throws out of this method.
-                    XElement o = XElement.Load(i);
-                    var z = from c in o.Elements("Modes").Elements("Mode") select c;
+                    XElement root = XElement.Load(xmlFile);
+                    var modes = from c in root.Elements("Modes").Elements("Mode") select c;
 
-                    foreach (XElement j in z)
+                    foreach (XElement mode in modes)
                     {
                         // Attribute("PID") is dereferenced directly, so a Mode element without a
                         // PID attribute throws here. The break means each file is listed at most
                         // once, even if several of its modes match.
-                        if (j.Attribute("PID").Value == PID.ToString())
+                        if (mode.Attribute("PID").Value == PID.ToString())
                         {
-                            pList.Add(i);//i is the full path, not the "file path property on XML.Mode element"!
+                            pList.Add(xmlFile);//xmlFile is the full path, not the "file path property on XML.Mode element"!
                             break;//break the foreach loop to continue in the initial one
                         }
                     }
@@ -782,13 +782,13 @@ namespace MW3r
 
             StringBuilder sb = new StringBuilder();
 
-            List<string> ltemp = new List<string>(Regex.Split(xkd.ScriptSource, "\r\n"));
-            // FindIndex returns -1 when no line holds [MWTAG8], and ltemp[-1] below would then
+            List<string> scriptLines = new List<string>(Regex.Split(xkd.ScriptSource, "\r\n"));
+            // FindIndex returns -1 when no line holds [MWTAG8], and scriptLines[-1] below would then
             // throw. So the script is expected to always contain the device-descriptor line.
-            int idx = ltemp.FindIndex(0, new MWLib.stringMatcher("[MWTAG8]").Match);
+            int idx = scriptLines.FindIndex(0, new MWLib.stringMatcher("[MWTAG8]").Match);
             // This captures {PID, x, UID}, where the second and third numbers may be negative.
             // Only groups 1 and 3 are used.
-            Match m = Regex.Match(ltemp[idx], "{([0-9]+), (-[0-9]+|[0-9]+), (-[0-9]+|[0-9]+)}");
+            Match m = Regex.Match(scriptLines[idx], "{([0-9]+), (-[0-9]+|[0-9]+), (-[0-9]+|[0-9]+)}");
 
             if (MWLib.Util.IsNumeric(m.Groups[1].Value) == true)
             {
@@ -804,9 +804,9 @@ namespace MW3r
             // The middle value is always written as -1.
             if (pid != xkd.PID || uid != xkd.UID)
             {                
-                ltemp.RemoveAt(idx);
-                ltemp.Insert(idx, "\tDim MyDevice As Integer() = {" + xkd.PID + ", " + (-1) + ", " + xkd.UID + "} 'Device Descriptor [MWTAG8]");
-                xkd.ScriptSource = MWLib.MW.ScriptLinesToString(ltemp);
+                scriptLines.RemoveAt(idx);
+                scriptLines.Insert(idx, "\tDim MyDevice As Integer() = {" + xkd.PID + ", " + (-1) + ", " + xkd.UID + "} 'Device Descriptor [MWTAG8]");
+                xkd.ScriptSource = MWLib.MW.ScriptLinesToString(scriptLines);
 
                 MWLib.MW.ScriptFileWrite(xkd.ScriptPath, false, System.Text.Encoding.Unicode, xkd.ScriptSource);
             }
@@ -815,13 +815,13 @@ namespace MW3r
             int index2 = -1;
 
             // When a marker appears more than once, the last one wins.
-            for (int i = 0; i < ltemp.Count(); i++)
+            for (int i = 0; i < scriptLines.Count(); i++)
             {
-                if (ltemp[i].StartsWith("'") && ltemp[i].Contains("[MWTAG1]"))
+                if (scriptLines[i].StartsWith("'") && scriptLines[i].Contains("[MWTAG1]"))
                 {
                     index1 = i;
                 }
-                if (ltemp[i].StartsWith("'") && ltemp[i].Contains("[/MWTAG1]"))
+                if (scriptLines[i].StartsWith("'") && scriptLines[i].Contains("[/MWTAG1]"))
                 {
                     index2 = i;
                 }
@@ -831,11 +831,10 @@ namespace MW3r
             { return; }
 
             bool configFileWasFound = false;
-            string scriptSourceTemp = xkd.ScriptSource;
             // This is split again from ScriptSource, which may have just been rewritten above.
-            // index1 and index2 come from ltemp, so both lists need the same line count, and the
+            // index1 and index2 come from scriptLines, so both lists need the same line count, and the
             // rewrite keeps it.
-            List<string> lines = new List<string>(Regex.Split(scriptSourceTemp, "\r\n"));
+            List<string> lines = new List<string>(Regex.Split(xkd.ScriptSource, "\r\n"));
             // Only the first [MWTAG18] line inside the block is looked at. If a tag line fails the
             // regex, it is still counted as found, so no second tag is inserted.
             for (int i = index1; i <= index2; i++)
@@ -884,8 +883,7 @@ namespace MW3r
             int index2 = -1;
             bool configFileWasFound = false;
 
-            string scriptSourceTemp = xkd.ScriptSource;
-            List<string> lines = new List<string>(Regex.Split(scriptSourceTemp, "\r\n"));
+            List<string> lines = new List<string>(Regex.Split(xkd.ScriptSource, "\r\n"));
             for (int i = 0; i < lines.Count(); i++)
             {
                 if (lines[i].StartsWith("'") && lines[i].Contains("[MWTAG1]"))
@@ -1028,7 +1026,7 @@ namespace MW3r
             //search for UIDS in existent .mw3 files
             if (Directory.Exists(Path.Combine(MWLib.MW.MyScriptsPath, devDirName)))
             {
-                string[] x = Directory.GetFiles(Path.Combine(MWLib.MW.MyScriptsPath, devDirName),
+                string[] scriptFiles = Directory.GetFiles(Path.Combine(MWLib.MW.MyScriptsPath, devDirName),
                         "*.mw3", SearchOption.AllDirectories);
                 //in theory, a configfile was found in _formMain.setspinder 
                 //so DECIVEMACROLOCATION have a subfolder (a device serial) 
@@ -1038,18 +1036,18 @@ namespace MW3r
                 //there is always a device in sight there
                 // code is correct, but can be simplified (iterating only in the device folders)
 
-                foreach (string fs in x)                //I learned that cs allows var format in foreach
+                foreach (string scriptFile in scriptFiles)                //I learned that cs allows var format in foreach
                 {
                     // The dot is unescaped and the pattern has no end anchor, so any character may
                     // stand before "mw3". For example "Script_134_7.mw3" gives key "7".
-                    Match r = Regex.Match(Path.GetFileName(fs), "^Script_" + devPID + @"_([0-9]+).mw3");
+                    Match r = Regex.Match(Path.GetFileName(scriptFile), "^Script_" + devPID + @"_([0-9]+).mw3");
                         
                     // File-derived keys have no '*' prefix, so they sit beside "*n" keys of known
                     // devices. A file already listed under a "*" key is skipped by its path, so
                     // the same script does not show up twice.
-                    if (r.Success && !conflictingUIDs.Values.Contains(fs) && !conflictingUIDs.Keys.Contains(r.Groups[1].Value))
+                    if (r.Success && !conflictingUIDs.Values.Contains(scriptFile) && !conflictingUIDs.Keys.Contains(r.Groups[1].Value))
                     {
-                        conflictingUIDs.Add(r.Groups[1].Value, fs);
+                        conflictingUIDs.Add(r.Groups[1].Value, scriptFile);
                     }
                 }
             }
@@ -1060,8 +1058,8 @@ namespace MW3r
             if (conflictingUIDs.Count() > 0)
             {
                 //Arbitratin suggest an available UID   
-                string temp = MWLib.Util.MaxValue(conflictingUIDs.Keys);
-                if (MWLib.Util.IsNumeric(temp) == true)
+                string maxUIDKey = MWLib.Util.MaxValue(conflictingUIDs.Keys);
+                if (MWLib.Util.IsNumeric(maxUIDKey) == true)
                 {
                     /*
                      * This part needs to be evaluated against tthe original UIDArbitrator's Linkedin
@@ -1070,7 +1068,7 @@ namespace MW3r
                      * weird and can be just an unlucky random number.
                      * How the Work2's code will behave and change is still not clear
                     */
-                    newSelectedUID = Convert.ToInt16(temp) + 1;    
+                    newSelectedUID = Convert.ToInt16(maxUIDKey) + 1;    
                 }
             }
             else
@@ -1078,40 +1076,40 @@ namespace MW3r
                 newSelectedUID = 1;
             }
 
-            string s = "";
+            string title = "";
             string msg = "";
             // An empty conflict list gives no message, so no dialog is shown and validUID falls
             // through to 1.
             if (!UIDzero && conflictingUIDs.Count() > 0)// there's nopoint is message of (UIDzero && conflictingUIDs.Count() == 0)
             {
-                s = "Unit ID Conflict";
+                title = "Unit ID Conflict";
                 msg = "MacroWorks 3.1 detected a Unit ID conflict. Please check the conflicting scripts below and select another Unit ID for the device with the flashing indicator (if avaliable).\r\n* You can not select a conflicting script.";
             }
             else if (UIDzero && conflictingUIDs.Count() > 0)
             {
-                s = "Unit ID Zero";
+                title = "Unit ID Zero";
                 msg = "MacroWorks 3.1 detected a new device with zero Unit ID\r\n(with the flashing indicator)\r\nYou must assign this device a non-zero Unit ID. Please select from the list available or enter a new value and click 'OK'.";
 
             }
 
             if(msg != "")
             {
-                // ignoreMe is set for as long as the arbitration dialog is showing and is cleared
+                // ledFlashActive is set for as long as the arbitration dialog is showing and is cleared
                 // right after the flash timer is disposed.
-                ignoreMe = true;
+                ledFlashActive = true;
                 // While the dialog is open, the unit's light 3001 flashes through a timer (first
                 // tick at 500 ms, then every 300 ms), so the user can tell which device the prompt
                 // is about. The timer is disposed only after ShowArbitrator returns, so the
                 // flashing lasts for as long as the modal dialog is open.
                 FlashLedTimer = new System.Threading.Timer(new TimerCallback(FlashLEDTimerEvent2), new MWLib.Flasher2(device, 3001, devID, false), 500, 300);
-                string newUID = UIDArbitrator.ShowArbitrator(this, devUID.ToString(), msg, s, device.Name, newSelectedUID.ToString(), conflictingUIDs);
+                string newUID = UIDArbitrator.ShowArbitrator(this, devUID.ToString(), msg, title, device.Name, newSelectedUID.ToString(), conflictingUIDs);
                 if (!String.IsNullOrEmpty(newUID))
                 {
                     // A blank answer from the arbitrator leaves validUID unchanged.
                     validUID = Convert.ToInt16(newUID);
                 }
                 FlashLedTimer.Dispose();
-                ignoreMe = false;
+                ledFlashActive = false;
                 return;
             }                    
 

@@ -38,7 +38,6 @@ namespace MW3r
             // SetUnitID lookup stays zero.
             byte[] b = new byte[PIEdevices[devID].WriteLength];
             SortedList<byte, byte> OutputReport = LookupOutputReport(device, (byte)newUID, MWLib.OutputReport.SetUnitID);
-            int result;
             // Only the older Macroworks type needs the program switch turned on before the unit ID
             // write; Macroworks2 and type 0 write straight away. Any other type falls through and
             // returns -1 without writing.
@@ -57,20 +56,18 @@ namespace MW3r
                     }
                     // Returns whatever WriteData reports, which is passed back unchanged to the
                     // caller as the result of the write.
-                    result = PIEdevices[devID].WriteData(b);
-                    return result;
+                    return PIEdevices[devID].WriteData(b);
                     #endregion
                 }
             }
-            else if (device.Type == MWLib.DeviceTypes.Macroworks2 || device.Type == 0)
+            else if (device.Type == MWLib.DeviceTypes.Macroworks2 || device.Type == MWLib.DeviceTypes.Unrecognized)
             {
                 #region Write UnitID
                 foreach (KeyValuePair<byte, byte> item in OutputReport)
                 {
                     b[item.Key] = item.Value;
                 }
-                result = PIEdevices[devID].WriteData(b);
-                return result;
+                return PIEdevices[devID].WriteData(b);
                 #endregion
             }
             return -1;
@@ -79,8 +76,6 @@ namespace MW3r
         //Pagn 19 USBInterface, the programming switch must be on to reflash memory
         private bool ProgSwitchON(MWLib.Device device, int DevID)
         {
-            // This write buffer is allocated but never filled or sent in this method.
-            byte[] WriteData = new byte[PIEdevices[DevID].WriteLength];
             byte[] buffer = new byte[PIEdevices[DevID].ReadLength];
             bool IsProgSwitchON = false;
             // Loops until the switch reads as on. There is no cancel path: the user is prompted
@@ -90,12 +85,12 @@ namespace MW3r
                 //clear messages from the inputreport
                 int readErrors = 0;
                 //read the buffer while emptying it's contents
-                int LastReadByteCount = !false ? 1 : 0;
+                int readResult = 1;
                 // Drains queued input reports so the switch test below looks at the newest report
                 // that was read, not one that was queued before the user moved the switch.
-                while (LastReadByteCount != 0)
+                while (readResult != 0)
                 {
-                    LastReadByteCount = PIEdevices[DevID].ReadLast(ref buffer);
+                    readResult = PIEdevices[DevID].ReadLast(ref buffer);
                     readErrors++;
                     // Caps the drain at about 700 reads so a device that keeps returning data
                     // cannot hold the loop here forever.
@@ -120,11 +115,11 @@ namespace MW3r
                 }
                 if (IsProgSwitchON == false)
                 {
-                    // ignoreMe keeps the flashing timer from being created again on later passes
+                    // ledFlashActive keeps the flashing timer from being created again on later passes
                     // while the prompt keeps repeating.
-                    if (ignoreMe == false)
+                    if (ledFlashActive == false)
                     {
-                        ignoreMe = true;
+                        ledFlashActive = true;
                         // The flash state is built with 3001 as the LED CID; the timer callback
                         // toggles only the control byte whose Cid matches that value.
                         MWLib.Flasher2 flasherState = new MWLib.Flasher2(device, 3001, DevID, false);
@@ -132,7 +127,7 @@ namespace MW3r
                         // thread-pool thread.
                         FlashLedTimer = new System.Threading.Timer(new
                                 TimerCallback(FlashLEDTimerEvent2),
-                                (Object) flasherState, 500, 300);
+                                flasherState, 500, 300);
                     }
                     string error = "Please move program switch up, red dot showing, on the device with flashing LED (if avaliable)" +
                         Environment.NewLine + device.Name;
@@ -141,30 +136,30 @@ namespace MW3r
                     ControlLib.MyMessageBox.ShowBox(error, "Program Switch Error", "", "", "", "&OK");
                 }
             }
-            // Stops the flashing once the switch is on. Clearing ignoreMe afterwards also makes
+            // Stops the flashing once the switch is on. Clearing ledFlashActive afterwards also makes
             // any callback still pending dispose the timer instead of toggling the LED.
             if (FlashLedTimer != null)
             {
                 FlashLedTimer.Dispose();
             }
-            ignoreMe = false;
+            ledFlashActive = false;
             return IsProgSwitchON;
         }
         //timer event that flashes an on board LED
         private void FlashLEDTimerEvent2(Object obj)
         {
-            // ignoreMe doubles as a stop flag: once ProgSwitchON clears it, the next tick disposes
+            // ledFlashActive doubles as a stop flag: once ProgSwitchON clears it, the next tick disposes
             // the timer rather than setting the LED.
-            if (ignoreMe == true)
+            if (ledFlashActive == true)
             {
                 MWLib.Flasher2 oState = (MWLib.Flasher2)obj;
                 MWLib.Device device = oState.device;
 
-                foreach (MWLib.ControlByte controlType in device.output.SetLed.ControlBytes)
+                foreach (MWLib.ControlByte controlByte in device.output.SetLed.ControlBytes)
                 {
                     // Only the LED whose Cid matches the flasher's CID is toggled. If no control
                     // byte matches, the tick does nothing.
-                    if (controlType.Cid == oState.CID)
+                    if (controlByte.Cid == oState.CID)
                     {
                         // Each tick flips the stored state and drives the LED to match it, so the
                         // LED blinks at the timer period.
@@ -215,11 +210,11 @@ namespace MW3r
         //all device items: the non-GUI ones first, then the GUI ones
         private void LoadDeviceElements(ref MWLib.XKDevice xkd, MWLib.Device device)
         {
-            LoadDeviceElements_1(ref xkd, device);
-            LoadDeviceElements_2(ref xkd, device);
+            LoadDeviceProperties(ref xkd, device);
+            LoadDeviceControls(ref xkd, device);
         }
         //items that do not have to be GUI created
-        private void LoadDeviceElements_1(ref MWLib.XKDevice xkd, MWLib.Device device)
+        private void LoadDeviceProperties(ref MWLib.XKDevice xkd, MWLib.Device device)
         {
             //XKDevice properties
             SortedList<string, SortedList<byte, string>> DevInputReports = new SortedList<string, SortedList<byte, string>>();
@@ -288,21 +283,21 @@ namespace MW3r
             xkd.DescriptorData = DescriptorInfo;
         }
         //items that do have to be GUI created and has to be done after form designer is called
-        private void LoadDeviceElements_2(ref MWLib.XKDevice xkd, MWLib.Device device)
+        private void LoadDeviceControls(ref MWLib.XKDevice xkd, MWLib.Device device)
         {
             //xkontrol specific elements
             //this is because custom images (Groups] can be created for the same device type if the user
             //wants to save and change the image for that device
             xkd.Images = new List<String>();
-            foreach (MWLib.XKImage i in device.images)
+            foreach (MWLib.XKImage img in device.images)
             {
                 //if image group is device or other image then set the device image
-                if (i.groupID == "" || i.groupID == "other")
+                if (img.groupID == "" || img.groupID == "other")
                 {
-                    if (i.name == "device")
+                    if (img.name == "device")
                     {
                         //returns null if dev is not created yet, aka device load from first time
-                        string path = MWLib.MW.ValidateImagePath2(i.path, xkd.DeviceFolderPath);
+                        string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                         // The device image is taken from the first image with the name "device"
                         // that has no group or the "other" group; later matches are ignored.
                         xkd.DeviceImgPath = path;
@@ -345,18 +340,18 @@ namespace MW3r
                 // The scan code is the bit position counted from the lowest button byte; for
                 // example, with minByte 2, Byte 4 and Bit 3 give (4-2)*8+3 = 19.
                 xkb.ScanCode = Convert.ToInt16(((b.Byte - minByte) * 8) + b.Bit);
-                SortedDictionary<string, string> i = new SortedDictionary<string, string>();
+                SortedDictionary<string, string> imagePaths = new SortedDictionary<string, string>();
                 foreach (MWLib.XKImage img in device.images)
                 {
                     if (img.groupID == b.Image)
                     {
                         string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                         //add to button
-                        i.Add(img.name, path);
+                        imagePaths.Add(img.name, path);
                         AddDeviceImages(ref xkd, path);
                     }
                 }
-                xkb.ImagePaths = i;
+                xkb.ImagePaths = imagePaths;
                 xkd.XKControl.XKbutton.Add(xkb);
             }
 
@@ -373,14 +368,14 @@ namespace MW3r
                 xka.Coordinates = new List<ushort>() { a.x1, a.y1, a.x2, a.y2 };
                 xka.Macro = null;
 
-                SortedDictionary<string, string> i = new SortedDictionary<string, string>();
+                SortedDictionary<string, string> imagePaths = new SortedDictionary<string, string>();
                 foreach (MWLib.XKImage img in device.images)
                 {
                     if (img.groupID == a.Image)
                     {
                         string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                         //add to analog
-                        i.Add(img.name, path);
+                        imagePaths.Add(img.name, path);
                         AddDeviceImages(ref xkd, path);
                     }
                     else
@@ -397,13 +392,13 @@ namespace MW3r
                             {
                                 string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                                 //add to analog
-                                i.Add(img.name, path);
+                                imagePaths.Add(img.name, path);
                                 AddDeviceImages(ref xkd, path);
                             }
                         }
                     }
                 }
-                xka.ImagePaths = i;
+                xka.ImagePaths = imagePaths;
                 xkd.XKControl.XKanalog.Add(xka);
             }
 
@@ -419,14 +414,14 @@ namespace MW3r
                 xks.Coordinates = new List<ushort>() { sc.x1, sc.y1, sc.x2, sc.y2 };
                 xks.Macro = null;
 
-                SortedDictionary<string, string> i = new SortedDictionary<string, string>();
+                SortedDictionary<string, string> imagePaths = new SortedDictionary<string, string>();
                 foreach (MWLib.XKImage img in device.images)
                 {
                     if (img.groupID == sc.Image)
                     {
                         string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                         //add to analog
-                        i.Add(img.name, path);
+                        imagePaths.Add(img.name, path);
                         AddDeviceImages(ref xkd, path);
                     }
                     else
@@ -439,13 +434,13 @@ namespace MW3r
                             {
                                 string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                                 //add to analog
-                                i.Add(img.name, path);
+                                imagePaths.Add(img.name, path);
                                 AddDeviceImages(ref xkd, path);
                             }
                         }
                     }
                 }
-                xks.ImagePaths = i;
+                xks.ImagePaths = imagePaths;
                 xkd.XKControl.XKscroller.Add(xks);
             }
 
@@ -471,14 +466,14 @@ namespace MW3r
                 xkl.Name = c.Name;
                 xkl.Coordinates = new List<ushort>() { c.x1, c.y1, c.x2, c.y2 };
 
-                SortedDictionary<string, string> i = new SortedDictionary<string, string>();
+                SortedDictionary<string, string> imagePaths = new SortedDictionary<string, string>();
                 foreach (MWLib.XKImage img in device.images)
                 {
                     if (img.groupID == c.Image)
                     {
                         string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                         //add to analog
-                        i.Add(img.name, path);
+                        imagePaths.Add(img.name, path);
                         AddDeviceImages(ref xkd, path);
                     }
                     else
@@ -491,35 +486,35 @@ namespace MW3r
                             {
                                 string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                                 //add to analog
-                                i.Add(img.name, path);
+                                imagePaths.Add(img.name, path);
                                 AddDeviceImages(ref xkd, path);
                             }
                         }
                     }
                 }
-                xkl.ImagePaths = i;
+                xkl.ImagePaths = imagePaths;
                 xkd.XKControl.XKled.Add(xkl);
             }
 
             foreach (MWLib.ControlByte c in device.output.SetDigOutput.ControlBytes)
             {
-                MWLib.XKDigiOut xkl = new MWLib.XKDigiOut();
-                xkl.CID = c.Cid;
-                xkl.LS = MWLib.LedState.Off;
-                xkl.Bit = c.Bit;
-                xkl.Byte = c.Byte;
-                xkl.Layer = c.Layer;
-                xkl.Name = c.Name;
-                xkl.Coordinates = new List<ushort>() { c.x1, c.y1, c.x2, c.y2 };
+                MWLib.XKDigiOut xkdo = new MWLib.XKDigiOut();
+                xkdo.CID = c.Cid;
+                xkdo.LS = MWLib.LedState.Off;
+                xkdo.Bit = c.Bit;
+                xkdo.Byte = c.Byte;
+                xkdo.Layer = c.Layer;
+                xkdo.Name = c.Name;
+                xkdo.Coordinates = new List<ushort>() { c.x1, c.y1, c.x2, c.y2 };
 
-                SortedDictionary<string, string> i = new SortedDictionary<string, string>();
+                SortedDictionary<string, string> imagePaths = new SortedDictionary<string, string>();
                 foreach (MWLib.XKImage img in device.images)
                 {
                     if (img.groupID == c.Image)
                     {
                         string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                         //add to analog
-                        i.Add(img.name, path);
+                        imagePaths.Add(img.name, path);
                         AddDeviceImages(ref xkd, path);
                     }
                     else
@@ -532,14 +527,14 @@ namespace MW3r
                             {
                                 string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                                 //add to analog
-                                i.Add(img.name, path);
+                                imagePaths.Add(img.name, path);
                                 AddDeviceImages(ref xkd, path);
                             }
                         }
                     }
                 }
-                xkl.ImagePaths = i;
-                xkd.XKControl.XKdigiout.Add(xkl);
+                xkdo.ImagePaths = imagePaths;
+                xkd.XKControl.XKdigiout.Add(xkdo);
             }
 
             foreach (MWLib.ControlByte c in device.output.SendJoy.ControlBytes)
@@ -591,14 +586,14 @@ namespace MW3r
                 xkbeep.Byte = c.Byte;
                 xkbeep.Name = c.Name;
                 xkbeep.Coordinates = new List<ushort>() { c.x1, c.y1, c.x2, c.y2 };
-                SortedDictionary<string, string> i = new SortedDictionary<string, string>();
+                SortedDictionary<string, string> imagePaths = new SortedDictionary<string, string>();
                 foreach (MWLib.XKImage img in device.images)
                 {
                     if (img.groupID == c.Image)
                     {
                         string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                         //add to analog
-                        i.Add(img.name, path);
+                        imagePaths.Add(img.name, path);
                         AddDeviceImages(ref xkd, path);
                     }
                     else
@@ -611,13 +606,13 @@ namespace MW3r
                             {
                                 string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                                 //add to analog
-                                i.Add(img.name, path);
+                                imagePaths.Add(img.name, path);
                                 AddDeviceImages(ref xkd, path);
                             }
                         }
                     }
                 }
-                xkbeep.ImagePaths = i;
+                xkbeep.ImagePaths = imagePaths;
                 xkd.XKControl.XKBeeper.Add(xkbeep);
             }
 
@@ -659,14 +654,14 @@ namespace MW3r
                 xkcd.Byte = c.Byte;
                 xkcd.Name = c.Name;
                 xkcd.Coordinates = new List<ushort>() { c.x1, c.y1, c.x2, c.y2 };
-                SortedDictionary<string, string> i = new SortedDictionary<string, string>();
+                SortedDictionary<string, string> imagePaths = new SortedDictionary<string, string>();
                 foreach (MWLib.XKImage img in device.images)
                 {
                     if (img.groupID == c.Image)
                     {
                         string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                         //add to analog
-                        i.Add(img.name, path);
+                        imagePaths.Add(img.name, path);
                         AddDeviceImages(ref xkd, path);
                     }
                     else
@@ -679,13 +674,13 @@ namespace MW3r
                             {
                                 string path = MWLib.MW.ValidateImagePath2(img.path, xkd.DeviceFolderPath);
                                 //add to analog
-                                i.Add(img.name, path);
+                                imagePaths.Add(img.name, path);
                                 AddDeviceImages(ref xkd, path);
                             }
                         }
                     }
                 }
-                xkcd.ImagePaths = i;
+                xkcd.ImagePaths = imagePaths;
                 xkd.XKControl.XKLCD.Add(xkcd);
             }
         }

@@ -25,7 +25,7 @@ namespace MW3r
         public void HandlePIEHidData(byte[] data, PIEDevice sourceDevice, int error)
         {
             var num = data[0];
-			List<byte> list = new List<byte>();
+			List<byte> analogBytes = new List<byte>();
             int pid = sourceDevice.Pid;
             int uid = GetUnitID(pid, data);
             if (uid == -1)
@@ -40,36 +40,36 @@ namespace MW3r
             }
 			try
 			{	
-					long num2 = 0;
-					InputReport enm_InputReport = 0;
-					SortedList<int, List<int>> sortedList = new SortedList<int, List<int>>();
+					long timestamp = 0;
+					InputReport reportType = 0;
+					SortedList<int, List<int>> changedBits = new SortedList<int, List<int>>();
 				
-					enm_InputReport = MW.GetInputReportType(xkdev.InputType.InputReport, data);
-					if (enm_InputReport == InputReport.SwitchAndAnalog || enm_InputReport == InputReport.Switch)
+					reportType = MW.GetInputReportType(xkdev.InputType.InputReport, data);
+					if (reportType == InputReport.SwitchAndAnalog || reportType == InputReport.Switch)
 					{
 						int i;
 						for (i = 0; i < sourceDevice.ReadLength; i++)
 						{						
 							// Only bytes that changed since the previous report are examined;
-							// sortedList maps each changed byte index to the bit positions that
+							// changedBits maps each changed byte index to the bit positions that
 							// flipped.
 							if (data[i] != xkdev.LastInputReport[i])
 							{
-								int k;
+								int changedMask;
 								// XOR of the new and old byte leaves a 1 in every bit that
 								// changed, e.g. 0x05 ^ 0x04 = 0x01 records bit 0.
-								k = (data[i]) ^ (xkdev.LastInputReport[i]);
-								List<int> list2;
-								list2 = new List<int>();
+								changedMask = (data[i]) ^ (xkdev.LastInputReport[i]);
+								List<int> flippedBits;
+								flippedBits = new List<int>();
 								for (int j = 0; j < 8; j++)
 								{
 									int n = 1 << j;
-									int m = n & k;
+									int m = n & changedMask;
 									if (n == m){
-										list2.Add(j);
+										flippedBits.Add(j);
 									}
 								}
-								sortedList.Add(i, list2);
+								changedBits.Add(i, flippedBits);
 							}
 						}
 						// The stored report is updated only after every diff has been taken, so
@@ -84,20 +84,20 @@ namespace MW3r
 							// Timestamp bytes are combined little-endian in the order BytesInOrder
 							// lists them, e.g. bytes 0x10, 0x02 give 0x10 + 2*256 = 528.
 							for (i = 0; i < xkdev.TimeStampData.BytesInOrder.Count(); i++)
-								num2 += (long)(Math.Pow(256, i) * data[xkdev.TimeStampData.BytesInOrder[i]]);
+								timestamp += (long)(Math.Pow(256, i) * data[xkdev.TimeStampData.BytesInOrder[i]]);
 						}
 						else
 						{
 							// Without configured timestamp bytes, the host tick count in
 							// milliseconds is used.
-							num2 += Environment.TickCount;
+							timestamp += Environment.TickCount;
 						}
 
 						foreach (XKButton xkb in xkdev.XKControl.XKbutton)
 						{
-							if (sortedList.ContainsKey(xkb.Byte))
+							if (changedBits.ContainsKey(xkb.Byte))
 							{
-								foreach (int bit in sortedList[xkb.Byte])
+								foreach (int bit in changedBits[xkb.Byte])
 								{
 									if (bit == xkb.Bit)
 									{
@@ -105,11 +105,11 @@ namespace MW3r
 										// button is treated as released here and set OFF below.
 										if (xkb.BS == ButtonState.ON)
 										{
-											if (enm_InputReport == InputReport.Switch)
+											if (reportType == InputReport.Switch)
 											{
 												if (xkb.MultiKey.Equals(string.Empty))
 												{
-													XKeyHit(xkdev, xkb.CID, false, num2);
+													XKeyHit(xkdev, xkb.CID, false, timestamp);
 												}
 												else
 												{
@@ -120,19 +120,19 @@ namespace MW3r
 													if (Regex.IsMatch(xkb.MultiKey, "-m[0-9]+-") ||
 														Regex.IsMatch(xkb.MultiKey, "-m[0-9]+m-"))
 													{
-														int num9 = Convert.ToInt16(Util.ExtractNumbers(xkb.MultiKey));
+														int groupNumber = Convert.ToInt16(Util.ExtractNumbers(xkb.MultiKey));
 														bool allowed = true;
 														XKButton buttonToFire = null;
 														foreach (XKButton loopButton in xkdev.XKControl.XKbutton)
 														{
-															if (loopButton.MultiKey == ("-m" + num9 + "-") ||
-																loopButton.MultiKey == ("-m" + num9 + "m-"))
+															if (loopButton.MultiKey == ("-m" + groupNumber + "-") ||
+																loopButton.MultiKey == ("-m" + groupNumber + "m-"))
 															{
 																if (loopButton.BS == ButtonState.ON && loopButton.CID != xkb.CID)
 																{
 																	allowed = false;
 																}
-																if (loopButton.MultiKey == ("-m" + num9 + "m-"))
+																if (loopButton.MultiKey == ("-m" + groupNumber + "m-"))
 																{
 																	buttonToFire = loopButton;
 																}
@@ -142,7 +142,7 @@ namespace MW3r
 														// button to fire.
 														if (allowed && buttonToFire != null)
 														{
-															XKeyHit(xkdev, buttonToFire.CID, false, num2);
+															XKeyHit(xkdev, buttonToFire.CID, false, timestamp);
 														}
 													}
 												}
@@ -151,30 +151,30 @@ namespace MW3r
 										}
 										else if (xkb.BS == ButtonState.OFF)
 										{
-											if (enm_InputReport == InputReport.Switch)
+											if (reportType == InputReport.Switch)
 											{
 												if (xkb.MultiKey.Equals(string.Empty))
 												{
-													XKeyHit(xkdev, xkb.CID, true, num2);
+													XKeyHit(xkdev, xkb.CID, true, timestamp);
 												}
 												else
 												{
 													if (Regex.IsMatch(xkb.MultiKey, "-m[0-9]+-") ||
 													Regex.IsMatch(xkb.MultiKey, "-m[0-9]+m-"))
 													{
-														int num32 = Convert.ToInt16(Util.ExtractNumbers(xkb.MultiKey));
+														int groupNumber = Convert.ToInt16(Util.ExtractNumbers(xkb.MultiKey));
 														bool onFound = false;
 														XKButton buttonToFire = null;
 														foreach (XKButton loopButton in xkdev.XKControl.XKbutton)
 														{
-															if (loopButton.MultiKey == ("-m" + num32 + "-") ||
-																loopButton.MultiKey == ("-m" + num32 + "m-"))
+															if (loopButton.MultiKey == ("-m" + groupNumber + "-") ||
+																loopButton.MultiKey == ("-m" + groupNumber + "m-"))
 															{
 																if (loopButton.BS == ButtonState.ON)
 																{
 																	onFound = true;
 																}
-																if (loopButton.MultiKey == ("-m" + num32 + "m-"))
+																if (loopButton.MultiKey == ("-m" + groupNumber + "m-"))
 																{
 																	buttonToFire = loopButton;
 																}
@@ -185,7 +185,7 @@ namespace MW3r
 														// group does not re-send the press.
 														if (!onFound && buttonToFire != null)
 														{
-															XKeyHit(xkdev, buttonToFire.CID, true, num2);
+															XKeyHit(xkdev, buttonToFire.CID, true, timestamp);
 														}
 													}
 												}
@@ -199,9 +199,9 @@ namespace MW3r
 
                         foreach (XKAnalog xkAnalog in xkdev.XKControl.XKanalog)
                         {
-                            if (sortedList.ContainsKey(xkAnalog.Byte))
+                            if (changedBits.ContainsKey(xkAnalog.Byte))
                             {
-                                list = new List<byte>();
+                                analogBytes = new List<byte>();
                                 // A non-negative Val marks a multi-byte analog control; every byte
                                 // sharing its CID is gathered in XKbutton order and reported as
                                 // one value.
@@ -211,27 +211,27 @@ namespace MW3r
                                     {
                                         if (analog2.CID == xkAnalog.CID)
                                         {
-                                            list.Add(data[analog2.Byte]);
+                                            analogBytes.Add(data[analog2.Byte]);
                                         }
                                     }
                                     foreach (XKAnalog analog2 in xkdev.XKControl.XKanalog)
                                     {
                                         if (analog2.CID == xkAnalog.CID)
                                         {
-                                            analog2.Value = Util.ByteArrayToIntArray(list.ToArray());
+                                            analog2.Value = Util.ByteArrayToIntArray(analogBytes.ToArray());
                                         }
                                     }
-                                    XKeyAnalog(xkdev, xkAnalog.CID, list.ToArray(), num2);
+                                    XKeyAnalog(xkdev, xkAnalog.CID, analogBytes.ToArray(), timestamp);
                                     // Removing the byte stops another analog entry on the same
                                     // byte from being reported again for this report.
-                                    sortedList.Remove(xkAnalog.Byte);
+                                    changedBits.Remove(xkAnalog.Byte);
                                 }
                                 else
                                 {
-                                    list.Add(data[xkAnalog.Byte]);
-                                    xkAnalog.Value = Util.ByteArrayToIntArray(list.ToArray());
-                                    XKeyAnalog(xkdev, xkAnalog.CID, list.ToArray(), num2);
-                                    sortedList.Remove(xkAnalog.Byte);
+                                    analogBytes.Add(data[xkAnalog.Byte]);
+                                    xkAnalog.Value = Util.ByteArrayToIntArray(analogBytes.ToArray());
+                                    XKeyAnalog(xkdev, xkAnalog.CID, analogBytes.ToArray(), timestamp);
+                                    changedBits.Remove(xkAnalog.Byte);
                                 }
                             }
                         }
@@ -244,10 +244,10 @@ namespace MW3r
                             // amount.
                             if (value > 0)
                             {
-                                list = new List<byte>();
-                                list.Add(data[((XKAnalog)scroller).Byte]);
+                                analogBytes = new List<byte>();
+                                analogBytes.Add(data[((XKAnalog)scroller).Byte]);
                                 scroller.Value = data[((XKAnalog)scroller).Byte];
-                                XKeyAnalog(xkdev, ((XKAnalog)scroller).CID, list.ToArray(), num2);
+                                XKeyAnalog(xkdev, ((XKAnalog)scroller).CID, analogBytes.ToArray(), timestamp);
                             }
                         }
 
@@ -265,13 +265,13 @@ namespace MW3r
                                     // so reports without the marker add to the characters already
                                     // collected until 0x03 ends the string.
                                     PCIDValues.Clear();
-                                    for (int ivar_2 = 1; ivar_2 < length; ivar_2 ++)
+                                    for (int charIndex = 1; charIndex < length; charIndex ++)
                                     {
-                                        int DataItem = data[3 + ivar_2 + 1]; 
+                                        int DataItem = data[3 + charIndex + 1]; 
                                         //Checks for end char '0x03'
                                         if (DataItem == 3)
                                         {
-                                            XKeyString(xkdev, xkdev.XKControl.XKString[0].CID, PCIDValues.ToArray(), num2);
+                                            XKeyString(xkdev, xkdev.XKControl.XKString[0].CID, PCIDValues.ToArray(), timestamp);
                                             break;
                                         }
                                         PCIDValues.Add((byte)DataItem);
@@ -279,13 +279,13 @@ namespace MW3r
                                 }
                                 else
                                 {
-                                    for (int ivar_2 = 0; ivar_2 < length; ivar_2++)
+                                    for (int charIndex = 0; charIndex < length; charIndex++)
                                     {
-                                        int DataItem = data[3 + ivar_2 + 1];
+                                        int DataItem = data[3 + charIndex + 1];
                                         //Checks for end char '0x03'
                                         if (DataItem == 3)
                                         {
-                                            XKeyString(xkdev, xkdev.XKControl.XKString[0].CID, PCIDValues.ToArray(), num2);
+                                            XKeyString(xkdev, xkdev.XKControl.XKString[0].CID, PCIDValues.ToArray(), timestamp);
                                             break;
                                         }
                                         PCIDValues.Add((byte)DataItem);
@@ -329,15 +329,15 @@ namespace MW3r
             // text changes on every such error.
             if (error == 307)
 			{
-				c = txtThreadSafe;
-				int temp = c.Text.IndexOf("_");
-				if (temp == -1)
+				textTarget = txtThreadSafe;
+				int underscoreIndex = textTarget.Text.IndexOf("_");
+				if (underscoreIndex == -1)
 				{
 					SetText(sourceDevice.Pid + "_" + "0");
 				}
 				else
 				{
-					if (c.Text.Substring(temp + 1, 1) == "0")
+					if (textTarget.Text.Substring(underscoreIndex + 1, 1) == "0")
 					{
 						SetText(sourceDevice.Pid + "_" + "1");
 					}
@@ -697,19 +697,19 @@ namespace MW3r
             SendReadEepromCommand(xkdev, ref result);   //Send Read Command
 
             read_buffer[1] = 0;              //Number of valid Data Fields
-            int reset = 0;
+            int retries = 0;
             int read_result = PIEdevices[xkdev.DevID].BlockingReadData(ref read_buffer, 100);   //Blocking read
             // The loop continues while replies start with 0x03 or reads fail with 304. A 304 adds
-            // 100 to reset, so about ten failures, or about a thousand data replies, end the loop.
+            // 100 to retries, so about ten failures, or about a thousand data replies, end the loop.
             while (((read_result == 0) && (read_buffer[0] == 0x03)) ||
                 (read_result == 304))
             {
                 if (read_result == 304)    //read failed
                 {
-                    reset += 99;
+                    retries += 99;
                 }
-                reset++;
-                if (reset > 1000)
+                retries++;
+                if (retries > 1000)
                     break;
 
                 int qt_bytes = read_buffer[1];
@@ -774,11 +774,6 @@ namespace MW3r
                 for (int i = 0; i < 4; i++)
                     temp_transfer[4 + i] = (byte)PackedMacros[currAddr + i];   //save 4 bytes on temp_transfer[4 .. 7]
 
-                string trans32bits = "";
-                for (int iByte = 0; iByte < 8; iByte++)
-                {
-                    trans32bits = trans32bits + " " + temp_transfer[iByte].ToString();
-                }
                 result = 404;
                 // Result 404 is retried with no limit or delay.
                 while (result == 404)
@@ -834,13 +829,13 @@ namespace MW3r
                 if (button.HWModeProgrammable)
                     buttons++;
             }
-            int u = 0;
+            int buttonIndex = 0;
             foreach (XKButton button in xkdev.XKControl.XKbutton)
             {
-                MyMacroTable[u].scanCode = button.ScanCode;
+                MyMacroTable[buttonIndex].scanCode = button.ScanCode;
                 // Layer_1 ON and OFF macros go to rows 0 and 1, and macros of any other layer go
                 // to rows 2 and 3. Hex bytes are space-separated.
-                foreach (Macro macroHW in xkdev.XKControl.XKbutton[u].MacroHW_scr)
+                foreach (Macro macroHW in xkdev.XKControl.XKbutton[buttonIndex].MacroHW_scr)
                 {
                     if (macroHW.Layer.DisplayName == "Layer_1")
                     {
@@ -853,13 +848,13 @@ namespace MW3r
                                 int j = line.IndexOf(" ");
                                 if (j != -1)
                                 {
-                                    MyMacroTable[u].macro[0, ij] = Convert.ToInt32(Util.HexToBin(line.Substring(0, j)));
+                                    MyMacroTable[buttonIndex].macro[0, ij] = Convert.ToInt32(Util.HexToBin(line.Substring(0, j)));
                                     line = line.Remove(0, j).Trim();
                                     ij++;
                                 }
                                 else
                                 {
-                                    MyMacroTable[u].macro[0, ij] = Convert.ToInt32(Util.HexToBin(line));
+                                    MyMacroTable[buttonIndex].macro[0, ij] = Convert.ToInt32(Util.HexToBin(line));
                                     line = line.Remove(0, 2).Trim();
                                     break;
                                 }
@@ -874,13 +869,13 @@ namespace MW3r
                                 int j = line.IndexOf(" ");
                                 if (j != -1)
                                 {
-                                    MyMacroTable[u].macro[1, ij] = Convert.ToInt32(Util.HexToBin(line.Substring(0, j)));
+                                    MyMacroTable[buttonIndex].macro[1, ij] = Convert.ToInt32(Util.HexToBin(line.Substring(0, j)));
                                     line = line.Remove(0, j).Trim();
                                     ij++;
                                 }
                                 else
                                 {
-                                    MyMacroTable[u].macro[1, ij] = Convert.ToInt32(Util.HexToBin(line));
+                                    MyMacroTable[buttonIndex].macro[1, ij] = Convert.ToInt32(Util.HexToBin(line));
                                     line = line.Remove(0, 2).Trim();
                                     break;
                                 }
@@ -898,13 +893,13 @@ namespace MW3r
                                 int j = line.IndexOf(" ");
                                 if (j != -1)
                                 {
-                                    MyMacroTable[u].macro[2, ij] = Convert.ToInt32(Util.HexToBin(line.Substring(0, j)));
+                                    MyMacroTable[buttonIndex].macro[2, ij] = Convert.ToInt32(Util.HexToBin(line.Substring(0, j)));
                                     line = line.Remove(0, j).Trim();
                                     ij++;
                                 }
                                 else
                                 {
-                                    MyMacroTable[u].macro[2, ij] = Convert.ToInt32(Util.HexToBin(line));
+                                    MyMacroTable[buttonIndex].macro[2, ij] = Convert.ToInt32(Util.HexToBin(line));
                                     line = line.Remove(0, 2).Trim();
                                     break;
                                 }
@@ -919,13 +914,13 @@ namespace MW3r
                                 int j = line.IndexOf(" ");
                                 if (j != -1)
                                 {
-                                    MyMacroTable[u].macro[3, ij] = Convert.ToInt32(Util.HexToBin(line.Substring(0, j)));
+                                    MyMacroTable[buttonIndex].macro[3, ij] = Convert.ToInt32(Util.HexToBin(line.Substring(0, j)));
                                     line = line.Remove(0, j).Trim();
                                     ij++;
                                 }
                                 else
                                 {
-                                    MyMacroTable[u].macro[3, ij] = Convert.ToInt32(Util.HexToBin(line));
+                                    MyMacroTable[buttonIndex].macro[3, ij] = Convert.ToInt32(Util.HexToBin(line));
                                     line = line.Remove(0, 2).Trim();
                                     break;
                                 }
@@ -933,7 +928,7 @@ namespace MW3r
                         }
                     }
                 }
-                u++;
+                buttonIndex++;
             }
             PackedMacros = Enumerable.Repeat(0, 4180).ToArray();
             int layerSize, freeAddr;
@@ -963,19 +958,19 @@ namespace MW3r
                     if (MyMacroTable[keyn].macro[layer, 0] != -1)
                     {
                         int lenn = GetMacroLen(keyn, layer);
-                        int r, q = r = 0;
+                        int prevKey, prevLayer = prevKey = 0;
                         // Walks every earlier (layer, key) pair in layer-major order looking for
                         // an identical macro of the same length, so a duplicate reuses the earlier
                         // body instead of taking new space.
-                        while ((q < layer) || (q == layer && r < keyn))
+                        while ((prevLayer < layer) || (prevLayer == layer && prevKey < keyn))
                         {
-                            if (GetMacroLen(r, q) == lenn)
+                            if (GetMacroLen(prevKey, prevLayer) == lenn)
                             {
                                 bool found = true;
                                 for (int u0 = 0; u0 < lenn; u0++)
                                 {
 
-                                    if (MyMacroTable[r].macro[q, u0] != MyMacroTable[keyn].macro[layer, u0])
+                                    if (MyMacroTable[prevKey].macro[prevLayer, u0] != MyMacroTable[keyn].macro[layer, u0])
                                     {
                                         found = false;
                                     }
@@ -983,18 +978,18 @@ namespace MW3r
                                 if (found)
                                     break;
                             }
-                            r++;
-                            if (r == buttons)
+                            prevKey++;
+                            if (prevKey == buttons)
                             {
-                                r = 0;
-                                q++;
+                                prevKey = 0;
+                                prevLayer++;
                             }
                         }
                         // If the search stopped before reaching the current pair, a match was
                         // found and only the pointer is copied from the earlier slot.
-                        if ((r < keyn) || (r == keyn && q < layer))
+                        if ((prevKey < keyn) || (prevKey == keyn && prevLayer < layer))
                         {
-                            PackedMacros[MyMacroTable[keyn].scanCode + (layer * layerSize)] = PackedMacros[MyMacroTable[r].scanCode + (q * layerSize)];
+                            PackedMacros[MyMacroTable[keyn].scanCode + (layer * layerSize)] = PackedMacros[MyMacroTable[prevKey].scanCode + (prevLayer * layerSize)];
                         }
                         else
                         {

@@ -367,17 +367,10 @@ namespace MW3r
                 if (xkd.MemoryCapacity == 65535)
                     memCap = 256 * outputlist[3] + outputlist[2];
 
-                string[] outputmacro = new string[layer2offset * 2];
-                for (int i = 0; i < outputmacro.Length; i++)
-                {
-                    outputmacro[i] = string.Empty;
-                }
                 int retries = 0;
-                int datacount = 0;
                 int datacounttotal = 0;
                 byte[] read_buffer = new byte[80];
                 tempreadbuffer = new byte[65535];
-                string tempstring = "";
 
                 // The 0xBF command asks the device to stream memory from keymapstart up to memCap.
                 write_buffer[0] = 0;
@@ -447,23 +440,19 @@ namespace MW3r
         public static byte[] ReadDeviceBuffer_mw2(int devID)
         {
             byte[] tempreadbuffer = null;                        
-            string BufferText = "";
             XKDevice xkd = MW.GetXKDevice(XKdevices, devID);
 
             if (xkd != null && xkd.Type == (int)DeviceType.MW2)
             {
                 byte[] write_buffer = new byte[PIEdevices[xkd.DevID].WriteLength];
-                BufferText = "";
-                SortedList<int, SortedList<int, List<string>>> tmp1 = new SortedList<int, SortedList<int, List<string>>>();
 
                 int retries = 0;
-                int datacount = 0;
                 int devdatacounttotal = 0;
                 byte[] read_buffer = new byte[80];
                 tempreadbuffer = new byte[35000];            
 
                 write_buffer[0] = 2;
-                write_buffer[1] = (byte)0xBF;
+                write_buffer[1] = 0xBF;
                 //end of device data is unitid (1 byte) + devid (16 bytes) + footer id (1 byte) + device options (4 bytes) + checksum and terminator (2 bytes) = 24 bytes
                     //round that up to the nearest multiple of 28 bytes, 4060 = (1015 * 4)
                 uint issuestopread = 4060;
@@ -753,7 +742,6 @@ namespace MW3r
         {
             foreach (Form openForm in Application.OpenForms)
             {
-                Type t = openForm.GetType();
                 if (openForm.Text.Equals(formTitle))
                 {
                     return true;
@@ -874,7 +862,6 @@ namespace MW3r
             byte[] inputreportvaluebyte = new byte[2];
             byte[] write_buffer = new byte[PIEdevices[devid].WriteLength];
             byte[] read_buffer = new byte[PIEdevices[devid].ReadLength];
-            SortedDictionary<string, string> tmpDescriptorInfo = new SortedDictionary<string, string>();
 
 
             if (xkd.InputType.InputReport.ContainsKey(InputReport.DescriptorInfo.ToString()))
@@ -980,8 +967,6 @@ namespace MW3r
         /// </summary>
         public static int WriteDeviceData(XKDevice xkd, List<byte> Wdata)
         {
-            int returncode = -1;
-
             if (xkd == null)
                 return -1;
 
@@ -995,9 +980,7 @@ namespace MW3r
             {
                 write_buffer[cnt + 1] = Wdata[cnt];
             }
-            returncode = PIEdevices[devid].WriteData(write_buffer);
-
-            return returncode;
+            return PIEdevices[devid].WriteData(write_buffer);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace MW3r
 			int desc = -1;
 			int timer = 0;
 			byte[] rID = new byte[2];
-			byte[] num = new byte[PIEdevices[DevID].WriteLength];
+			byte[] requestReport = new byte[PIEdevices[DevID].WriteLength];
 			byte[] descVal = new byte[PIEdevices[DevID].ReadLength];
 			SortedDictionary<string, string> UnitIDData = new SortedDictionary<string, string>();
 			List<DescriptorInfo> DescriptorData = new List<DescriptorInfo>();
@@ -47,7 +47,7 @@ namespace MW3r
 			SortedList<byte, byte> outputdata = LookupOutputReport(xkd, OutputReport.SendDescriptor);
 			foreach (var item in outputdata)
 			{
-				num[item.Key] = item.Value;
+				requestReport[item.Key] = item.Value;
 			}
 			// The current flags are saved so they can be put back on every exit path below. Any
 			// new return added after this point must restore them too.
@@ -56,17 +56,17 @@ namespace MW3r
 			// These flags change only for a request starting 0x00 0xD6. Duplicate suppression is
 			// turned off so a reply that matches an earlier report is still delivered to the
 			// blocking read.
-			if (num[0] == 0x00 && num[1] == 0xD6)
+			if (requestReport[0] == 0x00 && requestReport[1] == 0xD6)
 			{
 				PIEdevices[DevID].callNever = true;
 				PIEdevices[DevID].suppressDuplicateReports = false;
 			}
-			PIEdevices[DevID].WriteData(num);
+			PIEdevices[DevID].WriteData(requestReport);
 			// PIEHIDerror is a shared static value, so this checks the result of the write just
 			// made only if WriteData sets it on failure.
 			if (PIEHIDerror == 408)
 			{
-				if (num[0] == 0x00 && num[1] == 0xD6)
+				if (requestReport[0] == 0x00 && requestReport[1] == 0xD6)
 				{
 					PIEdevices[DevID].callNever = originalCallNever;
 					PIEdevices[DevID].suppressDuplicateReports = originalSuppressDup;
@@ -100,7 +100,7 @@ namespace MW3r
 			}
 			if (rstatus == 307 || PIEHIDerror == 309 || PIEHIDerror == 408)
 			{
-				if (num[0] == 0x00 && num[1] == 0xD6)
+				if (requestReport[0] == 0x00 && requestReport[1] == 0xD6)
 				{
 					PIEdevices[DevID].callNever = originalCallNever;
 					PIEdevices[DevID].suppressDuplicateReports = originalSuppressDup;
@@ -111,7 +111,7 @@ namespace MW3r
 			}
 			if (TimedOut)
 			{
-				if (num[0] == 0x00 && num[1] == 0xD6)
+				if (requestReport[0] == 0x00 && requestReport[1] == 0xD6)
 				{
 					PIEdevices[DevID].callNever = originalCallNever;
 					PIEdevices[DevID].suppressDuplicateReports = originalSuppressDup;
@@ -145,7 +145,7 @@ namespace MW3r
 					desc = descVal[xkd.unitIDByte];
 				}
 			}
-			if (num[0] == 0x00 && num[1] == 0xD6)
+			if (requestReport[0] == 0x00 && requestReport[1] == 0xD6)
 			{
 				PIEdevices[DevID].callNever = originalCallNever;
 				PIEdevices[DevID].suppressDuplicateReports = originalSuppressDup;
@@ -194,8 +194,7 @@ namespace MW3r
 						}
 						else
 						{
-							byte val = (byte)(OutputData[ByteAddress] + Bit);
-							OutputData[ByteAddress] = val;
+							OutputData[ByteAddress] = (byte)(OutputData[ByteAddress] + Bit);
 						}
 					}
 				}
@@ -214,8 +213,7 @@ namespace MW3r
 						}
 						else
 						{
-							byte val = (byte)(OutputData[ByteAddress] + Bit);
-							OutputData[ByteAddress] = val;
+							OutputData[ByteAddress] = (byte)(OutputData[ByteAddress] + Bit);
 						}
 					}
 				}
@@ -223,18 +221,18 @@ namespace MW3r
 			//Neighbor LED
 			else if (r == OutputReport.NeighborLED)
 			{
-				XElement xdoc1 = XElement.Load(xkd.ConfigPath);
-				IEnumerable<XElement> xoutput1 =
-				from c in xdoc1.Elements("Output").
+				XElement xdoc = XElement.Load(xkd.ConfigPath);
+				IEnumerable<XElement> xoutput =
+				from c in xdoc.Elements("Output").
 				Elements(r.ToString()).
 				Elements("ControlBytes")
 				select c;
 				// CID is indexed by position, one value per ControlBytes element, each taken as
 				// the whole byte of LED bits. CID must have at least as many entries as there are
 				// elements, or an ArgumentOutOfRangeException is thrown.
-				for (int i = 0; i < xoutput1.Count(); i++)
+				for (int i = 0; i < xoutput.Count(); i++)
 				{
-					byte cbyte = Convert.ToByte(xoutput1.ElementAt(i).Attribute("Byte").Value);
+					byte cbyte = Convert.ToByte(xoutput.ElementAt(i).Attribute("Byte").Value);
 					byte cleds = (byte)CID[i];
 					if (!OutputData.ContainsKey(cbyte))
 					{
@@ -246,15 +244,15 @@ namespace MW3r
 			//Neighbor LED 2
 			else if (r == OutputReport.NeighborLED2)
 			{
-				XElement xdoc1 = XElement.Load(xkd.ConfigPath);
-				IEnumerable<XElement> xoutput1 =
-				from c in xdoc1.Elements("Output").
+				XElement xdoc = XElement.Load(xkd.ConfigPath);
+				IEnumerable<XElement> xoutput =
+				from c in xdoc.Elements("Output").
 				Elements(r.ToString()).
 				Elements("ControlBytes")
 				select c;
-				for (int i = 0; i < xoutput1.Count(); i++)
+				for (int i = 0; i < xoutput.Count(); i++)
 				{
-					byte cbyte = Convert.ToByte(xoutput1.ElementAt(i).Attribute("Byte").Value);
+					byte cbyte = Convert.ToByte(xoutput.ElementAt(i).Attribute("Byte").Value);
 					byte cleds = (byte)CID[i];
 					if (!OutputData.ContainsKey(cbyte))
 					{
@@ -315,10 +313,9 @@ namespace MW3r
 						else if (backlight.CID <= 0)
 						{
 							byte ByteAddress2 = (byte)backlight.Byte;
-							byte val2 = state;
 							if (!OutputData.ContainsKey(ByteAddress2))
 							{
-								OutputData.Add(ByteAddress2, val2);
+								OutputData.Add(ByteAddress2, state);
 							}
 						}
 					}
@@ -347,8 +344,7 @@ namespace MW3r
 							}
 							else
 							{
-								byte val = (byte)(OutputData[ByteAddress] + Bit);
-								OutputData[ByteAddress] = val;
+								OutputData[ByteAddress] = (byte)(OutputData[ByteAddress] + Bit);
 							}
 						}
 					}
@@ -390,9 +386,9 @@ namespace MW3r
 			}
 			if (r == OutputReport.BarLight)
 			{
-				XElement xdoc1 = XElement.Load(xkd.ConfigPath);
-				IEnumerable<XElement> xoutput1 =
-				from c in xdoc1.Elements("Output").
+				XElement xdoc = XElement.Load(xkd.ConfigPath);
+				IEnumerable<XElement> xoutput =
+				from c in xdoc.Elements("Output").
 				Elements(r.ToString()).
 				Elements("ControlBytes")
 				select c;
@@ -401,7 +397,7 @@ namespace MW3r
 				// is already there.
 				if (AllON == 1)
 				{
-					foreach (XElement item in xoutput1)
+					foreach (XElement item in xoutput)
 					{
 						if (item.Attribute("Name").Value == "Color")
 						{
@@ -430,7 +426,7 @@ namespace MW3r
 				}
 				else if (AllON == 0)
 				{
-					foreach (XElement item in xoutput1)
+					foreach (XElement item in xoutput)
 					{
 						if (item.Attribute("Name").Value == "Color")
 						{
@@ -506,13 +502,13 @@ namespace MW3r
 			}
 			else if (r == OutputReport.EncoderLed)
 			{
-				XElement xdoc1 = XElement.Load(xkd.ConfigPath);
-				IEnumerable<XElement> xoutput1 =
-				from c in xdoc1.Elements("Output").
+				XElement xdoc = XElement.Load(xkd.ConfigPath);
+				IEnumerable<XElement> xoutput =
+				from c in xdoc.Elements("Output").
 				Elements(r.ToString()).
 				Elements("ControlBytes")
 				select c;
-				foreach (XElement item in xoutput1)
+				foreach (XElement item in xoutput)
 				{
 					// Only 1 sets each configured bit and only 0 clears its byte. Other values add
 					// nothing. Two elements that share a byte make Add throw, because bits are not
@@ -551,13 +547,13 @@ namespace MW3r
 			}
 			else if (r == OutputReport.ActiveBarLight)
 			{
-				XElement xdoc1 = XElement.Load(xkd.ConfigPath);
-				IEnumerable<XElement> xoutput1 =
-				from c in xdoc1.Elements("Output").
+				XElement xdoc = XElement.Load(xkd.ConfigPath);
+				IEnumerable<XElement> xoutput =
+				from c in xdoc.Elements("Output").
 				Elements(r.ToString()).
 				Elements("ControlBytes")
 				select c;
-				foreach (XElement item in xoutput1)
+				foreach (XElement item in xoutput)
 				{
 					OutputData.Add(Convert.ToByte(item.Attribute("Byte").Value), val);
 				}
@@ -565,9 +561,9 @@ namespace MW3r
 			else if (r == OutputReport.DisplayEnable)
 			{
 				byte ByteAddress = 0x00;
-				byte val1 = 0x00;
+				byte optionValue = 0x00;
 				string option = null;
-				// Any value other than 1 selects "Disable". If the option name is not found, val1
+				// Any value other than 1 selects "Disable". If the option name is not found, optionValue
 				// stays 0x00 and is written at the "Option" offset.
 				if (val == 1)
 					option = "Enable";
@@ -585,23 +581,23 @@ namespace MW3r
 							}
 							if (ctl.Name == option)
 							{
-								val1 = (byte)ctl.Value;
+								optionValue = (byte)ctl.Value;
 							}
 						}
 					}
 				}
-				OutputData.Add(ByteAddress, val1);
+				OutputData.Add(ByteAddress, optionValue);
 			}
 				//Display image
 			else if (r == OutputReport.ImageFragment)
 			{
-				XElement xdoc1 = XElement.Load(xkd.ConfigPath);
-				IEnumerable<XElement> xoutput1 =
-				from c in xdoc1.Elements("Output").
+				XElement xdoc = XElement.Load(xkd.ConfigPath);
+				IEnumerable<XElement> xoutput =
+				from c in xdoc.Elements("Output").
 				Elements(r.ToString()).
 				Elements("ControlBytes")
 				select c;
-				foreach (XElement item in xoutput1)
+				foreach (XElement item in xoutput)
 				{
 					OutputData.Add(Convert.ToByte(item.Attribute("Byte").Value), val);
 				}
@@ -637,12 +633,12 @@ namespace MW3r
 		private static SortedList<byte, byte> LookupOutputReport(int PID, List<string> HIDcodes, byte modifier, OutputReport r)
 		{
 			SortedList<byte, byte> OutputData = new SortedList<byte, byte>();
-			List<string> HID = new List<string>();
-			sbyte MediaByte = -1;
+			List<string> HIDoffsets = new List<string>();
+			sbyte ModifierByte = -1;
 			foreach (XKDevice xkd in XKdevices)
 			{
 				// Only the first connected device with this PID is used. If none matches,
-				// OutputData stays empty and MediaByte stays -1, which becomes offset 255 when
+				// OutputData stays empty and ModifierByte stays -1, which becomes offset 255 when
 				// cast below.
 				if (xkd.PID == PID && xkd.DevID >= 0)
 				{
@@ -675,23 +671,23 @@ namespace MW3r
 								// Offsets for HID key codes are collected in config order. Any
 								// other control byte is taken as the modifier offset, and the last
 								// one wins.
-								HID.Add(item.Attribute("Byte").Value);
+								HIDoffsets.Add(item.Attribute("Byte").Value);
 							}
 							else
 							{
-								MediaByte = Convert.ToSByte(item.Attribute("Byte").Value);
+								ModifierByte = Convert.ToSByte(item.Attribute("Byte").Value);
 							}
 						}
 					}
 					break;
 				}
 			}
-			OutputData.Add((byte)MediaByte, modifier);
+			OutputData.Add((byte)ModifierByte, modifier);
 			// HIDcodes are paired with the HID offsets by position. More codes than offsets throws
 			// ArgumentOutOfRangeException, and each code must parse as a decimal byte.
 			for (int i = 0; i < HIDcodes.Count(); i++)
 			{
-				OutputData.Add(Convert.ToByte(HID[i]), Convert.ToByte(HIDcodes[i]));
+				OutputData.Add(Convert.ToByte(HIDoffsets[i]), Convert.ToByte(HIDcodes[i]));
 			}
 			return OutputData;
 		}
@@ -726,7 +722,7 @@ namespace MW3r
 				{
 					if (ctlbyt.Cid == CID)
 					{
-						byte ByteAddress = (byte)ctlbyt.Byte;
+						byte ByteAddress = ctlbyt.Byte;
 						byte Bit = (byte)Math.Pow(2, ctlbyt.Bit);
 						// Only an LED that is on adds its bit. An LED that is off adds nothing, so
 						// its byte stays zero in the report the caller builds.
@@ -751,7 +747,7 @@ namespace MW3r
 				foreach (ControlByte ctlbyt in device.output.SetUID.ControlBytes)
 				{
 					// The same unit ID value is written at every SetUID control byte offset.
-					OutputData.Add((byte)ctlbyt.Byte, val);
+					OutputData.Add(ctlbyt.Byte, val);
 				}
 			}
 			return OutputData;
@@ -792,7 +788,7 @@ namespace MW3r
             PIEdevices[DevID].WriteData(num);
 			if (PIEHIDerror == 408)
 			{
-				testme = "1 408";
+				descriptorReadError = "1 408";
 				if (num[0] == 0x00 && num[1] == 0xD6)
 				{
 					PIEdevices[DevID].callNever = originalCallNever;
@@ -820,7 +816,7 @@ namespace MW3r
 			}
 			if (rstatus == 307 || PIEHIDerror == 309 || PIEHIDerror == 408)
 			{
-				testme = "2 307";
+				descriptorReadError = "2 307";
 				if (num[0] == 0x00 && num[1] == 0xD6)
 				{
 					PIEdevices[DevID].callNever = originalCallNever;
@@ -830,7 +826,7 @@ namespace MW3r
 			}
 			else if (TimedOut)
 			{
-				testme = "3 timed out";
+				descriptorReadError = "3 timed out";
 				if (num[0] == 0x00 && num[1] == 0xD6)
 				{
 					PIEdevices[DevID].callNever = originalCallNever;

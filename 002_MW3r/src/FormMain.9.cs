@@ -25,7 +25,7 @@ namespace MW3r
     public partial class FormMain : Form, PIEDataHandler, PIEErrorHandler, MW3
     {
         private static string globaltext2 = "";
-        public static string testme = "";
+        public static string descriptorReadError = "";
 
 
         public struct MACRO_TABLE
@@ -65,7 +65,7 @@ namespace MW3r
 
         public static MWLib.XKDevice LastConvertedDevice = null;
         public static MWLib.XKDevice NewConvertedDevice = null;
-        public static bool ignoreMe = false;
+        public static bool ledFlashActive = false;
         public static List<string> lastdevices = new List<string>();
         public static int pattifirstdevice = -1;
         public static int pattifversion = -1;
@@ -155,12 +155,12 @@ namespace MW3r
         private void txtThreadSafe_TextChanged(object sender, EventArgs e)
         {
             //fetch device PID_UID string
-            int dummyint = txtThreadSafe.Text.IndexOf("_");
+            int underscoreIndex = txtThreadSafe.Text.IndexOf("_");
             // The text must hold "PID_..." form. Without an underscore, IndexOf returns -1 and
             // Substring throws.
-            string tempUID = txtThreadSafe.Text.Substring(0, dummyint);
-            int PIDasUID = Convert.ToInt16(tempUID);
-            OnDeviceRemoved2(PIDasUID);
+            string pidText = txtThreadSafe.Text.Substring(0, underscoreIndex);
+            int pid = Convert.ToInt16(pidText);
+            OnDeviceRemoved2(pid);
         }
 
         #endregion
@@ -204,10 +204,10 @@ namespace MW3r
                         break;
                     }
                     sbyte[] axes = { x, y, zr, z, slider };
-                    byte[] axaVals = new byte[axes.Length];
+                    byte[] axisBytes = new byte[axes.Length];
                     // BlockCopy keeps each signed axis value's two's-complement bit pattern.
                     // Example: -1 becomes 0xFF and -128 becomes 0x80.
-                    Buffer.BlockCopy(axes, 0, axaVals, 0, axes.Length);
+                    Buffer.BlockCopy(axes, 0, axisBytes, 0, axes.Length);
                     // The axis, button and hat offsets are read from the device's XML config file
                     // on every call, not from the loaded device object.
                     XElement xe = XElement.Load(device.ConfigPath);
@@ -218,27 +218,27 @@ namespace MW3r
                     {
                         if (e.Attribute("Name").Value == "X")
                         {
-                            value.Add(Convert.ToByte(e.Attribute("Byte").Value), axaVals[0]);
+                            value.Add(Convert.ToByte(e.Attribute("Byte").Value), axisBytes[0]);
                             continue;
                         }
                         if (e.Attribute("Name").Value == "Y")
                         {
-                            value.Add(Convert.ToByte(e.Attribute("Byte").Value), axaVals[1]);
+                            value.Add(Convert.ToByte(e.Attribute("Byte").Value), axisBytes[1]);
                             continue;
                         }
                         if (e.Attribute("Name").Value == "Z Rotation")
                         {
-                            value.Add(Convert.ToByte(e.Attribute("Byte").Value), axaVals[2]);
+                            value.Add(Convert.ToByte(e.Attribute("Byte").Value), axisBytes[2]);
                             continue;
                         }
                         if (e.Attribute("Name").Value == "Z")
                         {
-                            value.Add(Convert.ToByte(e.Attribute("Byte").Value), axaVals[3]);
+                            value.Add(Convert.ToByte(e.Attribute("Byte").Value), axisBytes[3]);
                             continue;
                         }
                         if (e.Attribute("Name").Value == "Slider")
                         {
-                            value.Add(Convert.ToByte(e.Attribute("Byte").Value), axaVals[4]);
+                            value.Add(Convert.ToByte(e.Attribute("Byte").Value), axisBytes[4]);
                             continue;
                         }
                         if (e.Attribute("Name").Value.Contains("Button"))
@@ -260,28 +260,28 @@ namespace MW3r
             }
             // This runs after the device loop, so for a non-mouse report or an unmatched PID the
             // button lists are empty and any requested button throws.
-            foreach (byte bu in buttons)
+            foreach (byte buttonNumber in buttons)
             {
                 // Button numbers are 1-based: button 1 maps to the first Button control byte read
                 // from the config. A number of zero or one past the end throws.
-                byte bByte = cBytes[bu - 1];
-                byte bBit = (byte)Math.Pow(2, cBits[bu - 1]);
+                byte bByte = cBytes[buttonNumber - 1];
+                byte bBit = (byte)Math.Pow(2, cBits[buttonNumber - 1]);
                 // Each pressed button adds its bit to the byte already present. Example: the byte
                 // holds 0x04 and button bit 1 gives 2, so the byte becomes 0x06. Addition only
                 // matches OR while no two buttons share a bit.
                 if (value.ContainsKey(bByte))
                 {
-                    byte newbb = 0;
+                    byte newByteValue = 0;
                     for (int ii = 0; ii < value.Count; ii++)
                     {
                         if (value.Keys[ii] == bByte)
                         {
-                            newbb = (byte)(bBit + value.Values[ii]);
+                            newByteValue = (byte)(bBit + value.Values[ii]);
                             // SortedList values cannot be replaced while iterating by index, so
                             // the entry is removed and re-added under the same key and the loop
                             // exits at once.
                             value.Remove(value.Keys[ii]);
-                            value.Add(bByte, newbb);
+                            value.Add(bByte, newByteValue);
                             break;
                         }
                     }
@@ -328,7 +328,7 @@ namespace MW3r
 
         private static int GetDevIDbyUID(int PID, int UID, bool connected)
         {
-            int iret = -1;
+            int unitIdOffset = -1;
             XKDevice xkd = MW.GetXKDevice(FormMain.XKdevices, PID, UID, connected);
             if (xkd == null || xkd.DevID == -1)
             {
@@ -336,27 +336,27 @@ namespace MW3r
             }
             // The unit ID byte offset taken from the device definition is read from every device
             // with the same PID to find the one whose unit ID matches.
-            iret = xkd.unitIDByte;
+            unitIdOffset = xkd.unitIDByte;
             for (int i = 0; i < FormMain.PIEdevices.Count(); i++)
             {
                 if (FormMain.PIEdevices[i].Pid == PID)
                 {
                     byte[] data = new byte[FormMain.PIEdevices[i].ReadLength];
                     int tried = 0;
-                    int iret2 = 1;
+                    int readStatus = 1;
                     int suid = 0;
                     // This polls up to 3000 times. If nothing arrives, the unit ID read stays zero
                     // from the empty buffer.
-                    while (iret2 != 0)
+                    while (readStatus != 0)
                     {
-                        iret2 = FormMain.PIEdevices[i].ReadLast(ref data);
+                        readStatus = FormMain.PIEdevices[i].ReadLast(ref data);
                         tried++;
                         if (tried > 3000)
                         {
                             break;
                         }
                     }
-                    suid = data[iret];
+                    suid = data[unitIdOffset];
                     if (suid == UID)
                     {
                         // The return value is the index into PIEdevices, not the device's own
@@ -439,20 +439,20 @@ namespace MW3r
                 if (Regex.IsMatch(line, "-m[0-9]+m-") && line.Contains("Case "))
                 {
                     Match mat = Regex.Match(line, "-m[0-9]+m-");
-                    string inst = line.Substring(mat.Index, mat.Length);
+                    string multiKeyTag = line.Substring(mat.Index, mat.Length);
                     int cid = Convert.ToInt16(line.Substring(line.IndexOf("Case ") + 5, 4));
                     XKButton xb = MW.GetXKButton(xkd, (ushort)cid);
                     if (xb != null)
-                        xb.MultiKey = inst;
+                        xb.MultiKey = multiKeyTag;
                 }
                 if (Regex.IsMatch(line, "-m[0-9]+-") && line.Contains("Case "))
                 {
                     Match mat = Regex.Match(line, "-m[0-9]+-");
-                    string inst = line.Substring(mat.Index, mat.Length);
+                    string multiKeyTag = line.Substring(mat.Index, mat.Length);
                     int cid = Convert.ToInt16(line.Substring(line.IndexOf("Case ") + 5, 4));
                     XKButton xb = MW.GetXKButton(xkd, (ushort)cid);
                     if (xb != null)
-                        xb.MultiKey = inst;
+                        xb.MultiKey = multiKeyTag;
                 }
             }
         }
@@ -491,7 +491,7 @@ namespace MW3r
             {
                 data = new byte[FormMain.PIEdevices[xkd.DevID].ReadLength];
             }
-            if ((xkd.Type == 1) || (xkd.Type == 0))
+            if ((xkd.Type == DeviceTypes.Macroworks) || (xkd.Type == DeviceTypes.Unrecognized))
             {
 
                 if (xkd.DevID >= 0)
@@ -538,7 +538,7 @@ namespace MW3r
             }
             // A type 2 device reports its unit ID through a descriptor instead of a command round
             // trip.
-            if (xkd.Type == 2)
+            if (xkd.Type == DeviceTypes.Macroworks2)
             {
                 result = FormMain.GetDeviceDescriptor(xkd, "UnitID");
             }
@@ -578,13 +578,11 @@ namespace MW3r
 
         public static CompilerResults CompileScript(string ScriptSource)
         {
-            CompilerResults results = null;
             List<string> references = new List<string>();
             references.Add(Path.Combine(MW.STARTDIR, "Interfaces.dll"));
             // Scripts are compiled as VB and can only reference Interfaces.dll from the start
             // folder.
-            results = Scripting.CompileScript(ScriptSource, references, Scripting.Languages.VB, true);
-            return results;
+            return Scripting.CompileScript(ScriptSource, references, Scripting.Languages.VB, true);
         }
 
         public static void CloseInterfaceAll()
@@ -603,22 +601,22 @@ namespace MW3r
 
             // All reader quotas and message sizes are raised to the maximum so that large scripts
             // and device configs pass over the pipe.
-            XmlDictionaryReaderQuotas myQ = new System.Xml.XmlDictionaryReaderQuotas();
+            XmlDictionaryReaderQuotas readerQuotas = new System.Xml.XmlDictionaryReaderQuotas();
 
-            myQ.MaxStringContentLength = Int32.MaxValue;
-            myQ.MaxArrayLength = Int32.MaxValue;
-            myQ.MaxDepth = Int32.MaxValue;
-            myQ.MaxBytesPerRead = Int32.MaxValue;
-            myQ.MaxNameTableCharCount = Int32.MaxValue;
+            readerQuotas.MaxStringContentLength = Int32.MaxValue;
+            readerQuotas.MaxArrayLength = Int32.MaxValue;
+            readerQuotas.MaxDepth = Int32.MaxValue;
+            readerQuotas.MaxBytesPerRead = Int32.MaxValue;
+            readerQuotas.MaxNameTableCharCount = Int32.MaxValue;
 
             FormMain.MW3rHost = new ServiceHost(typeof(MW3rPipe), new Uri("net.pipe://localhost/MW3r"));
             NetNamedPipeBinding bind = new NetNamedPipeBinding();
             // A one-day receive timeout keeps an idle editor session from being dropped.
             bind.ReceiveTimeout = TimeSpan.FromDays(1);
 
-            bind.ReaderQuotas = myQ;
-            bind.MaxReceivedMessageSize = 2147483647;
-            bind.MaxBufferPoolSize = 2147483647;
+            bind.ReaderQuotas = readerQuotas;
+            bind.MaxReceivedMessageSize = Int32.MaxValue;
+            bind.MaxBufferPoolSize = Int32.MaxValue;
             bind.MaxBufferSize = Int32.MaxValue;
             bind.TransferMode = TransferMode.Streamed;
 
@@ -679,14 +677,12 @@ namespace MW3r
         }
         public int[] GetAnalogVal()
         {
-            int[] Value;
             XKDevice xkd = MW.GetXKDevice(FormMain.XKdevices, _DevInfo[0], _DevInfo[2], true);
             foreach (XKAnalog xka in xkd.XKControl.XKanalog)
             {
                 if (xka.CID == _CID)
                 {
-                    Value = xka.Value;
-                    return Value;
+                    return xka.Value;
                 }
             }
             // Returns null when no analog control has this CID.

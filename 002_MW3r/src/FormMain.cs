@@ -85,7 +85,7 @@ namespace MW3r
         /// Static storage, shared across instances.
         /// </summary>
         private static int[] PackedMacros;
-        private Control c;
+        private Control textTarget;
         private bool running;
 
         /// <summary>
@@ -109,16 +109,16 @@ namespace MW3r
 
         /// <summary>
         /// Builds keyboard reports from comma-separated "hidcode:state" pairs and sends one report
-        /// through the keypad after each change. DevInfo[0] is read as the vendor value and
-        /// DevInfo[2] as the product value. The modifier byte and the pressed-key list are local,
+        /// through the keypad after each change. DevInfo[0] is read as the PID and DevInfo[2]
+        /// as the UID. The modifier byte and the pressed-key list are local,
         /// so every call starts with nothing held and keys never carry over from one call to the
         /// next.
         /// </summary>
         public void sendReflectorHidCode(int[] DevInfo, string HidCodeAndKeyState)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            int devIDReturn = GetDevIDbyUID(vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            int devID = GetDevIDbyUID(pid, uid, true);
 
             // Counts keys added during this call. While it stays at zero, a release of a key that
             // was never pressed falls into the all-zero report below.
@@ -230,7 +230,7 @@ namespace MW3r
                 if ((keyState == "1") && (!currentNonModifiers.Contains(hidCode)))
                 {
                     currentNonModifiers.Add(hidCode);
-                    SendReflectorKBReport(vidReturn, devIDReturn, currentNonModifiers, modifierReportByte);
+                    SendReflectorKBReport(pid, devID, currentNonModifiers, modifierReportByte);
                     nonModifierCount++;
                 }
 
@@ -239,7 +239,7 @@ namespace MW3r
                 {
                     int index = currentNonModifiers.IndexOf(hidCode);
                     currentNonModifiers[index] = "0";
-                    SendReflectorKBReport(vidReturn, devIDReturn, currentNonModifiers, modifierReportByte);
+                    SendReflectorKBReport(pid, devID, currentNonModifiers, modifierReportByte);
                     currentNonModifiers.RemoveAt(index);
                 }
 
@@ -254,7 +254,7 @@ namespace MW3r
                     {
                         currentNonModifiers.Add("0");
                     }
-                    SendReflectorKBReport(vidReturn, devIDReturn, currentNonModifiers, modifierReportByte);
+                    SendReflectorKBReport(pid, devID, currentNonModifiers, modifierReportByte);
                 }
             }
         }
@@ -266,11 +266,11 @@ namespace MW3r
         /// </summary>
         public void sendJoystickButton(int[] DevInfo, byte Button, byte State)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
 
             // Button numbers start at 1, matching the position in Buttons: the first entry is
@@ -304,7 +304,7 @@ namespace MW3r
             sbyte Z = device.XKControl.XKJoystick.Z;
             sbyte Slider = device.XKControl.XKJoystick.Slider;
             byte Hat = device.XKControl.XKJoystick.Hat;
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             // LookupOutputReport returns (offset, value) pairs. Bytes it does not mention stay
             // zero in a buffer sized to the device's write length.
             foreach (KeyValuePair<byte, byte> pair in writeArray)
@@ -337,11 +337,11 @@ namespace MW3r
         /// </summary>
         public void sendJoystickXYZ(int[] DevInfo, sbyte X, sbyte Y, sbyte Z)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -358,7 +358,7 @@ namespace MW3r
             byte Hat = device.XKControl.XKJoystick.Hat;
             sbyte Zr = device.XKControl.XKJoystick.Zr;
             sbyte Slider = device.XKControl.XKJoystick.Slider;
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;
@@ -379,11 +379,11 @@ namespace MW3r
         /// </summary>
         public void sendJoystickX(int[] DevInfo, sbyte X)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -403,7 +403,7 @@ namespace MW3r
             sbyte Z = device.XKControl.XKJoystick.Z;
             sbyte Slider = device.XKControl.XKJoystick.Slider;
             byte Hat = device.XKControl.XKJoystick.Hat;
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;
@@ -419,11 +419,11 @@ namespace MW3r
         /// </summary>
         public void sendJoystickDeltaX(int[] DevInfo, sbyte dX)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -449,7 +449,7 @@ namespace MW3r
             // value is both sent and stored.
             sbyte X = (sbyte)(device.XKControl.XKJoystick.X + dX);
 
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;
@@ -462,11 +462,11 @@ namespace MW3r
 
         public void sendJoystickY(int[] DevInfo, sbyte Y)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -486,7 +486,7 @@ namespace MW3r
             sbyte Z = device.XKControl.XKJoystick.Z;
             sbyte Slider = device.XKControl.XKJoystick.Slider;
             byte Hat = device.XKControl.XKJoystick.Hat;
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;
@@ -499,11 +499,11 @@ namespace MW3r
 
         public void sendJoystickDeltaY(int[] DevInfo, sbyte dY)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -528,7 +528,7 @@ namespace MW3r
             // end of the range.
             sbyte Y = (sbyte)(device.XKControl.XKJoystick.Y + dY);
 
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;
@@ -541,11 +541,11 @@ namespace MW3r
 
         public void sendJoystickZr(int[] DevInfo, sbyte Zr)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -565,7 +565,7 @@ namespace MW3r
             sbyte Z = device.XKControl.XKJoystick.Z;
             sbyte Slider = device.XKControl.XKJoystick.Slider;
             byte Hat = device.XKControl.XKJoystick.Hat;
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;
@@ -578,11 +578,11 @@ namespace MW3r
 
         public void sendJoystickDeltaZr(int[] DevInfo, sbyte dZr)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -606,7 +606,7 @@ namespace MW3r
             // Zr wraps in the same way when the sum goes outside -128..127.
             sbyte Zr = (sbyte)(device.XKControl.XKJoystick.Zr + dZr);
 
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;
@@ -619,11 +619,11 @@ namespace MW3r
 
         public void sendJoystickZ(int[] DevInfo, sbyte Z)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -643,7 +643,7 @@ namespace MW3r
             sbyte X = device.XKControl.XKJoystick.X;
             sbyte Slider = device.XKControl.XKJoystick.Slider;
             byte Hat = device.XKControl.XKJoystick.Hat;
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;
@@ -656,11 +656,11 @@ namespace MW3r
 
         public void sendJoystickDeltaZ(int[] DevInfo, sbyte dZ)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -684,7 +684,7 @@ namespace MW3r
             // Z wraps in the same way when the sum goes outside -128..127.
             sbyte Z = (sbyte)(device.XKControl.XKJoystick.Z + dZ);
 
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;
@@ -697,11 +697,11 @@ namespace MW3r
 
         public void sendJoystickSlider(int[] DevInfo, sbyte Slider)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -721,7 +721,7 @@ namespace MW3r
             sbyte Z = device.XKControl.XKJoystick.Z;
             sbyte X = device.XKControl.XKJoystick.X;
             byte Hat = device.XKControl.XKJoystick.Hat;
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;
@@ -734,11 +734,11 @@ namespace MW3r
 
         public void sendJoystickDeltaSlider(int[] DevInfo, sbyte dSlider)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -762,7 +762,7 @@ namespace MW3r
             // The slider wraps in the same way when the sum goes outside -128..127.
             sbyte Slider = (sbyte)(device.XKControl.XKJoystick.Slider + dSlider);
 
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;
@@ -779,11 +779,11 @@ namespace MW3r
         /// </summary>
         public void sendJoystickReset(int[] DevInfo)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -796,7 +796,7 @@ namespace MW3r
             // 8 is the hat value stored when centred. sendJoystickHat maps an input of 0 to this
             // same value.
             byte Hat = 8;
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, Hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;
@@ -825,11 +825,11 @@ namespace MW3r
         /// </summary>
         public void sendJoystickHat(int[] DevInfo, byte hat)
         {
-            int vidReturn = DevInfo[0];
-            int pidReturn = DevInfo[2];
-            XKDevice device = MW.GetXKDevice(XKdevices, vidReturn, pidReturn, true);
+            int pid = DevInfo[0];
+            int uid = DevInfo[2];
+            XKDevice device = MW.GetXKDevice(XKdevices, pid, uid, true);
             if (device == null) { return; }
-            if (device.Type != 2) { return; }
+            if (device.Type != DeviceTypes.Macroworks2) { return; }
 
             var buttonList = new List<byte> { };
             var writeBuffer = new byte[FormMain.PIEdevices[device.DevID].WriteLength];
@@ -861,7 +861,7 @@ namespace MW3r
                 hat =(byte)(hat - 1);
             }
 
-            var writeArray = LookupOutputReport(vidReturn, X, Y, Zr, Z, Slider, buttonList, hat, OutputReport.Absolute);
+            var writeArray = LookupOutputReport(pid, X, Y, Zr, Z, Slider, buttonList, hat, OutputReport.Absolute);
             foreach (KeyValuePair<byte, byte> pair in writeArray)
             {
                 writeBuffer[pair.Key] = pair.Value;

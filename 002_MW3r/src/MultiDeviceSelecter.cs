@@ -111,18 +111,18 @@ namespace MW3r
                 + "Click the link to display the file in its folder.";
 
             Size rbsize = new Size(314, 17);
-            int x = 10, y = 5, i = 5;
+            int x = 10, y = 5, rowGap = 5;
 
             foreach (string path in RCs)
             {
                 // Goes three directory levels up and strips that prefix for display. For example,
                 // C:\a\b\c\d\f.mwc shows as ...\c\d\f.mwc.
                 string userprofilepart = Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(path)));
-                string r = "..." + path.Replace(userprofilepart, "");
+                string displayPath = "..." + path.Replace(userprofilepart, "");
 
                 RadioButton rb = new RadioButton();
                 rb.Tag = path;
-                rb.Text = r;
+                rb.Text = displayPath;
                 rb.Checked = false;
                 rb.Location = new Point(x, y);
                 rb.Size = rbsize;
@@ -132,7 +132,7 @@ namespace MW3r
 
 
                 LinkLabel LL = new LinkLabel();
-                LL.Tag = r;
+                LL.Tag = displayPath;
                 LL.AutoSize = true;
                 // The link sits 20 px to the right of the fixed-width (314 px) radio button, so
                 // all links line up in one column.
@@ -145,7 +145,7 @@ namespace MW3r
 
                 // Each row is 17 + 5 = 22 px below the previous one. panel1 auto-scrolls once the
                 // rows pass its 77 px height.
-                y += rbsize.Height + i;
+                y += rbsize.Height + rowGap;
 
 
 
@@ -178,8 +178,7 @@ namespace MW3r
        private void LL_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
 
-            LinkLabel tempLL = new LinkLabel();
-            tempLL = (LinkLabel)sender;
+            LinkLabel tempLL = (LinkLabel)sender;
             tempLL.Links[tempLL.Links.IndexOf(e.Link)].Visited = true;
             Process.Start(Path.GetDirectoryName(e.Link.LinkData.ToString()));
 
@@ -191,8 +190,7 @@ namespace MW3r
         /// </summary>
         private void radioButton_CheckedChanged(object sender, EventArgs e)
         {
-            RadioButton tempRB = new RadioButton();
-            tempRB = (RadioButton)sender;
+            RadioButton tempRB = (RadioButton)sender;
 
             buttonOK.Enabled = true;
             selectedRCpath = tempRB.Tag.ToString();

@@ -62,10 +62,10 @@ namespace MW3r
                 {
                     if (TagsIdentical(ScriptLines, StartTagIdx, EndTagIdx))
                     {
-                        string Convert1 = ScriptLines[StartTagIdx + 1];
+                        string bodyLine = ScriptLines[StartTagIdx + 1];
                         // Takes the text between the first pair of parentheses, for example
                         // "30:1,30:0" from a call with that argument.
-                        string KeyCodesStr = Regex.Match(Convert1, @"\(([^)]*)\)").Groups[1].Value;
+                        string KeyCodesStr = Regex.Match(bodyLine, @"\(([^)]*)\)").Groups[1].Value;
                         KeyCodesStr = Util.RemoveDoubleQuotes(KeyCodesStr);
                         string[] SCSArray = KeyCodesStr.Split(',');
                         List<int[]> SCs = new List<int[]>();
@@ -106,8 +106,8 @@ namespace MW3r
         {
             if (Directory.Exists(MW.MyScriptsPath))
             {
-                string[] archives = Directory.GetFiles(MW.MyScriptsPath, "*.mw3", SearchOption.TopDirectoryOnly);
-                foreach (string fileName in archives)
+                string[] scriptFiles = Directory.GetFiles(MW.MyScriptsPath, "*.mw3", SearchOption.TopDirectoryOnly);
+                foreach (string fileName in scriptFiles)
                 {
                     // The first number in the file name selects the device folder through its
                     // config path.
@@ -116,8 +116,8 @@ namespace MW3r
                     {
                         // Convert.ToInt16 throws for values above 32767 even though the pattern
                         // accepts any digits.
-                        short vids = Convert.ToInt16(m.Groups[1].Value);
-                        string cfgPath = FormMain.GetConfigPathFromDevFolder(vids);
+                        short pid = Convert.ToInt16(m.Groups[1].Value);
+                        string cfgPath = FormMain.GetConfigPathFromDevFolder(pid);
                         if (!string.IsNullOrEmpty(cfgPath) && File.Exists(cfgPath))
                         {
                             string devFolder = new DirectoryInfo(Path.GetDirectoryName(cfgPath)).Name;
@@ -135,8 +135,8 @@ namespace MW3r
                                 {
                                     if (TagsIdentical(ScriptLines, StartTagIdx, EndTagIdx))
                                     {
-                                        string Convert1 = ScriptLines[StartTagIdx + 1];
-                                        string KeyCodesStr = Regex.Match(Convert1, @"\(([^)]*)\)").Groups[1].Value;
+                                        string bodyLine = ScriptLines[StartTagIdx + 1];
+                                        string KeyCodesStr = Regex.Match(bodyLine, @"\(([^)]*)\)").Groups[1].Value;
                                         KeyCodesStr = Util.RemoveDoubleQuotes(KeyCodesStr);
                                         string[] SCSArray = KeyCodesStr.Split(',');
                                         List<int[]> SCs = new List<int[]>();
@@ -177,19 +177,19 @@ namespace MW3r
                                 }
                             }
                             //============ Save the converted script
-                            string terminfo = MWLib.Util.BuildFilePath(new string[] { MW.MyScriptsPath, devFolder, m.Value });
-                            string termbak = MWLib.Util.BuildFilePath(new string[] { MW.LOCALAPPDATADIR, "Backup", Directory.GetParent(terminfo).Name });
-                            string termbakname = Path.GetFileNameWithoutExtension(terminfo);
+                            string convertedPath = MWLib.Util.BuildFilePath(new string[] { MW.MyScriptsPath, devFolder, m.Value });
+                            string backupFolder = MWLib.Util.BuildFilePath(new string[] { MW.LOCALAPPDATADIR, "Backup", Directory.GetParent(convertedPath).Name });
+                            string backupName = Path.GetFileNameWithoutExtension(convertedPath);
                             ConvertScript = MW.ScriptLinesToString(ScriptLines);
                             // An existing converted script is never overwritten; the original text
                             // is saved as a .old copy in the backup folder instead.
-                            if (!File.Exists(terminfo))
+                            if (!File.Exists(convertedPath))
                             {
-                                MW.ScriptFileWrite(terminfo, false, System.Text.Encoding.Unicode, ConvertScript, OrgScript, MW.ScriptBackup.None);
+                                MW.ScriptFileWrite(convertedPath, false, System.Text.Encoding.Unicode, ConvertScript, OrgScript, MW.ScriptBackup.None);
                             }
                             else
                             {
-                                MW.SaveScriptAsOld(Path.Combine(termbak, termbakname + ".old"), OrgScript, false, System.Text.Encoding.Unicode);
+                                MW.SaveScriptAsOld(Path.Combine(backupFolder, backupName + ".old"), OrgScript, false, System.Text.Encoding.Unicode);
                             }
                             // The old .mw3 file and its _backup companion are deleted in both
                             // branches, after the write or the backup.

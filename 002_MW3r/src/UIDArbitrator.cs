@@ -152,7 +152,7 @@ namespace MW3r
             {
                 // Setting Text here raises TextChanged again. The second pass finds nothing to
                 // replace, so the recursion stops.
-                tb.Text = Regex.Replace(((TextBox)sender).Text, @"[^0-9]", "");
+                tb.Text = Regex.Replace(tb.Text, @"[^0-9]", "");
             }
             catch (Exception ex)
             {

@@ -37,10 +37,10 @@ namespace MW3r.Tools
 		{
 		}
 
-		public PIKeyEventArgs(Keys data, PIKeyModifiers mods, char c, PIKeyEventTypes type, byte extended)
+		public PIKeyEventArgs(Keys keyData, PIKeyModifiers mods, char keyChar, PIKeyEventTypes type, byte extended)
 			: base()
 		{
-			Reset(data, mods, c, type, extended);
+			Reset(keyData, mods, keyChar, type, extended);
 		}
 
 		#endregion // Constructors
@@ -93,7 +93,7 @@ namespace MW3r.Tools
 		{
 			// Masking with 15 drops the Handled bit, so a handled event still reports its Down,
 			// Press or Up type.
-			get	{ return((PIKeyEventTypes)((short)m_Flags & (short)Flags.EventTypes)); }
+			get	{ return((PIKeyEventTypes)(m_Flags & Flags.EventTypes)); }
 		}
 
 		public bool KeyUp
@@ -149,11 +149,11 @@ namespace MW3r.Tools
 
 		#region IWinForms.KeyEventArgs
 
-		public void Reset(Keys data, PIKeyModifiers mods, char c, PIKeyEventTypes type, byte extended)
+		public void Reset(Keys keyData, PIKeyModifiers mods, char keyChar, PIKeyEventTypes type, byte extended)
 		{
-			m_KeyData = data;
+			m_KeyData = keyData;
 			m_ModifiersEx = mods;
-			m_KeyChar = c;
+			m_KeyChar = keyChar;
 			// Assigning the type overwrites all the flags, which also clears Handled. The next
 			// line makes that explicit.
 			m_Flags = (PIKeyEventArgs.Flags)type;

@@ -80,11 +80,11 @@ namespace MW3r.Tools
             {
                 return sndPlaySoundA(sound_file, flags);
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
                 if (!ignore_errors)
                 {
-                    throw x;
+                    throw ex;
                 }
                 return 0;
             }
