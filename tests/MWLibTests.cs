@@ -197,7 +197,7 @@ namespace Tests
 		[Fact]
 		public void UserSettingsAreReadFromTheSettingsTemplate()
 		{
-			string template = Path.Combine(MW.STARTDIR, "..", "002_MW3r", "AppSettingTemplate.xml");
+			string template = Path.Combine(MW.STARTDIR, "..", "MW3r", "AppSettingTemplate.xml");
 			Font font;
 			string usagePage, logType;
 			bool hwMode, wizards, advEditor;
