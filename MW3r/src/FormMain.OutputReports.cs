@@ -759,7 +759,7 @@ namespace MW3r
 			if (device == null) return -1;
 			int desc = -1, timer = 0;
             byte[] rID = new byte[2];
-			byte[] num = new byte[PIEdevices[DevID].WriteLength];
+			byte[] requestReport = new byte[PIEdevices[DevID].WriteLength];
 			byte[] descVal = new byte[PIEdevices[DevID].ReadLength];
 			SortedDictionary<string, string> UnitIDData = new SortedDictionary<string, string>();
 			SortedList<string, SortedList<byte, string>> inp = new SortedList<string, SortedList<byte, string>>();
@@ -776,20 +776,20 @@ namespace MW3r
 			SortedList<byte, byte> outputdata = LookupOutputReport(device, OutputReport.SendDescriptor);
 			foreach (var item in outputdata)
 			{
-				num[item.Key] = item.Value;
+				requestReport[item.Key] = item.Value;
 			}
 			bool originalCallNever = PIEdevices[DevID].callNever;
 			bool originalSuppressDup = PIEdevices[DevID].suppressDuplicateReports;
-			if (num[0] == 0x00 && num[1] == 0xD6)
+			if (requestReport[0] == 0x00 && requestReport[1] == 0xD6)
 			{
 				PIEdevices[DevID].callNever = true;
 				PIEdevices[DevID].suppressDuplicateReports = false;
 			}
-            PIEdevices[DevID].WriteData(num);
+            PIEdevices[DevID].WriteData(requestReport);
 			if (PIEHIDerror == 408)
 			{
 				descriptorReadError = "1 408";
-				if (num[0] == 0x00 && num[1] == 0xD6)
+				if (requestReport[0] == 0x00 && requestReport[1] == 0xD6)
 				{
 					PIEdevices[DevID].callNever = originalCallNever;
 					PIEdevices[DevID].suppressDuplicateReports = originalSuppressDup;
@@ -817,7 +817,7 @@ namespace MW3r
 			if (rstatus == 307 || PIEHIDerror == 309 || PIEHIDerror == 408)
 			{
 				descriptorReadError = "2 307";
-				if (num[0] == 0x00 && num[1] == 0xD6)
+				if (requestReport[0] == 0x00 && requestReport[1] == 0xD6)
 				{
 					PIEdevices[DevID].callNever = originalCallNever;
 					PIEdevices[DevID].suppressDuplicateReports = originalSuppressDup;
@@ -827,7 +827,7 @@ namespace MW3r
 			else if (TimedOut)
 			{
 				descriptorReadError = "3 timed out";
-				if (num[0] == 0x00 && num[1] == 0xD6)
+				if (requestReport[0] == 0x00 && requestReport[1] == 0xD6)
 				{
 					PIEdevices[DevID].callNever = originalCallNever;
 					PIEdevices[DevID].suppressDuplicateReports = originalSuppressDup;
@@ -863,7 +863,7 @@ namespace MW3r
 					pattifversion = descVal[item.Byte];
 				}
 			}
-			if (num[0] == 0x00 && num[1] == 0xD6)
+			if (requestReport[0] == 0x00 && requestReport[1] == 0xD6)
 			{
 				PIEdevices[DevID].callNever = originalCallNever;
 				PIEdevices[DevID].suppressDuplicateReports = originalSuppressDup;
