@@ -34,24 +34,24 @@ namespace MW3g
                 return null;
             }
 
-            List<string> strArray = new List<string>();
+            List<string> steps = new List<string>();
 
             // Each token is expected to be a two-digit hex byte. All index arithmetic below counts
             // tokens, not characters.
-            string[] strArrayTemp = Regex.Split(rawmacro, " ");
+            string[] tokens = Regex.Split(rawmacro, " ");
 
             // tempBuilder holds the pending step's display text, keyBuilder its scan-code list and
-            // strTempCommand its script line. AddtoMacros flushes all three into strArray.
+            // strTempCommand its script line. AddtoMacros flushes all three into steps.
             StringBuilder tempBuilder = null;
             StringBuilder keyBuilder = null;
             string strTempCommand = null;
 
             // An FB token anywhere in the macro makes the whole result end with an Auto Repeat
             // step.
-            bool blMouseUp = false;
+            bool blAutoRepeat = false;
             // Set by FE and consumed by the next ordinary key, which is then recorded as a release
             // (":0") instead of a press.
-            bool blRepeat = false;
+            bool blRelease = false;
 
             // Text captured by the most recent F1 block. A later F2 block writes it into its Save
             // Buffer step, so the F1 block must come first.
@@ -61,32 +61,32 @@ namespace MW3g
             // decoding early. The steps gathered so far are still flushed and returned below.
             try
             {
-                for (int iIndex = 0; iIndex < strArrayTemp.Count(); iIndex++)
+                for (int iIndex = 0; iIndex < tokens.Count(); iIndex++)
                 {
                     // An FC block is "FC n p1..pn": a count byte followed by n parameter bytes.
                     // Every handled branch skips 1 + n tokens, and the loop's own ++ then steps
                     // past the FC.
-                    if (strArrayTemp[iIndex] == "FC")
+                    if (tokens[iIndex] == "FC")
                     {
                         // Flush any keystrokes typed before this block so they stay in order ahead
                         // of the device step.
                         if (keyBuilder != null)
-                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         // The count is read as a byte, so n is in 0..255. With n = 0, parameter[0]
                         // throws and the catch ends decoding.
-                        byte param = MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]);
+                        byte paramCount = MWLib.Util.HexToBin(tokens[iIndex + 1]);
                         List<string> parameter = new List<string>();
                         // The whole block text is kept so an unrecognised block can be emitted
                         // unchanged as RawHWMacro.
-                        string strTemp1 = "FC " + strArrayTemp[iIndex + 1];
-                        for (int j = 0; j < param; j++)
+                        string strRawBlock = "FC " + tokens[iIndex + 1];
+                        for (int j = 0; j < paramCount; j++)
                         {
-                            parameter.Add(strArrayTemp[iIndex + 2 + j]);
-                            strTemp1 = strTemp1 + " " + strArrayTemp[iIndex + 2 + j];
+                            parameter.Add(tokens[iIndex + 2 + j]);
+                            strRawBlock = strRawBlock + " " + tokens[iIndex + 2 + j];
                         }
 
-                        bool blIsFind = false;
+                        bool blHandled = false;
 
                         int iStartIndex = 0;
 
@@ -100,9 +100,9 @@ namespace MW3g
                                 tempBuilder = new StringBuilder();
                                 tempBuilder.Append("Device Layer_1");
                                 strTempCommand = "HW.LayerToggle(\"green\")";
-                                blIsFind = true;
-                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                iIndex += (1 + param);
+                                blHandled = true;
+                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                iIndex += (1 + paramCount);
                                 continue;
                             }
                             else if (parameter[iStartIndex + 1] == "01")
@@ -110,15 +110,15 @@ namespace MW3g
                                 tempBuilder = new StringBuilder();
                                 tempBuilder.Append("Device Layer_2");
                                 strTempCommand = "HW.LayerToggle(\"red\")";
-                                blIsFind = true;
-                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                iIndex += (1 + param);
+                                blHandled = true;
+                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                iIndex += (1 + paramCount);
                                 continue;
                             }
                         }
                         else if (parameter[iStartIndex] == "AA")//Device BL
                         {
-                            blIsFind = true;
+                            blHandled = true;
                             // The type byte is compared numerically, so "01" and "1" style tokens
                             // both match.
                             if ((MWLib.Util.HexToBin(parameter[iStartIndex + 1]) == 1) || (MWLib.Util.HexToBin(parameter[iStartIndex + 1]) == 3))
@@ -139,7 +139,7 @@ namespace MW3g
                                         }
                                         break;
                                 }
-                                iIndex += (1 + param);
+                                iIndex += (1 + paramCount);
                                 continue;
                             }
                             else if (MWLib.Util.HexToBin(parameter[iStartIndex + 1]) == 2)
@@ -150,16 +150,16 @@ namespace MW3g
                         }
                         else if (parameter[iStartIndex] == "A0")//Device clear keys
                         {
-                            blIsFind = true;
-                            int j = MWLib.Util.HexToBin(parameter[iStartIndex + 1]);
-                            for (int i = 0; i < j; i++)
+                            blHandled = true;
+                            int keyCount = MWLib.Util.HexToBin(parameter[iStartIndex + 1]);
+                            for (int i = 0; i < keyCount; i++)
                             {
                                 if (!LargeKey.Contains(MWLib.Util.HexToBin(parameter[iStartIndex + 2 + i])))
                                 {
                                     LargeKey.Add(MWLib.Util.HexToBin(parameter[iStartIndex + 2 + i]));
                                 }
                             }
-                            iIndex += (1 + param);
+                            iIndex += (1 + paramCount);
                             continue;
                         }
                         else if (parameter[iStartIndex] == "BA")
@@ -169,9 +169,9 @@ namespace MW3g
                                 tempBuilder = new StringBuilder();
                                 tempBuilder.Append("Device LED Green");
                                 strTempCommand = "HW.SetLED(\"green\")";
-                                blIsFind = true;
-                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                iIndex += (1 + param);
+                                blHandled = true;
+                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                iIndex += (1 + paramCount);
                                 continue;
                             }
                             else if (parameter[iStartIndex + 1] == "80")
@@ -179,9 +179,9 @@ namespace MW3g
                                 tempBuilder = new StringBuilder();
                                 tempBuilder.Append("Device LED Red");
                                 strTempCommand = "HW.SetLED(\"red\")";
-                                blIsFind = true;
-                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                iIndex += (1 + param);
+                                blHandled = true;
+                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                iIndex += (1 + paramCount);
                                 continue;
                             }
                         }
@@ -192,9 +192,9 @@ namespace MW3g
                                 tempBuilder = new StringBuilder();
                                 tempBuilder.Append("Set Green LED[" + parameter[iStartIndex + 2].ToString() + "]");
                                 strTempCommand = "HW.SetGreenLED(" + parameter[iStartIndex + 2].ToString() + ")";
-                                blIsFind = true;
-                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                iIndex += (1 + param);
+                                blHandled = true;
+                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                iIndex += (1 + paramCount);
                                 continue;
                             }
                             else if (parameter[iStartIndex + 1] == "07")
@@ -202,9 +202,9 @@ namespace MW3g
                                 tempBuilder = new StringBuilder();
                                 tempBuilder.Append("Set Red LED[" + parameter[iStartIndex + 2].ToString() + "]");
                                 strTempCommand = "HW.SetRedLED(" + parameter[iStartIndex + 2].ToString() + ")";
-                                blIsFind = true;
-                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                iIndex += (1 + param);
+                                blHandled = true;
+                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                iIndex += (1 + paramCount);
                                 continue;
                             }
                         }
@@ -212,9 +212,9 @@ namespace MW3g
                         else if (parameter[iStartIndex] == "CE")//Write LCD
                         {
                             // Any other length falls through to RawHWMacro.
-                            if (param == 16 + 3)
+                            if (paramCount == 16 + 3)
                             {
-                                string str1 = "";
+                                string lcdText = "";
                                 // If every one of the 16 characters is 0x20 (space), the write is
                                 // shown as a Clear LCD of that line and offset.
                                 bool blClear = true;
@@ -226,8 +226,7 @@ namespace MW3g
                                     // Each byte maps directly to the char with the same code, so
                                     // 0x41 becomes 'A'.
                                     char c = Convert.ToChar(temp);
-                                    string d = c.ToString();
-                                    str1 += d;
+                                    lcdText += c.ToString();
                                 }
                                 int lineNum = MWLib.Util.HexToBin(parameter[iStartIndex + 1]);
                                 int offsetLine = MWLib.Util.HexToBin(parameter[iStartIndex + 2]);
@@ -236,8 +235,8 @@ namespace MW3g
                                 string quotation = "\"";
                                 if (blClear == false)
                                 {
-                                    tempBuilder.Append("Write LCD[" + quotation + str1 + quotation + "," + lineNum.ToString() + "," + offsetLine.ToString() + "]");
-                                    strTempCommand = "HW.WriteLCD(" + quotation + str1 + quotation + "," + lineNum.ToString() + "," + offsetLine.ToString() + ")";
+                                    tempBuilder.Append("Write LCD[" + quotation + lcdText + quotation + "," + lineNum.ToString() + "," + offsetLine.ToString() + "]");
+                                    strTempCommand = "HW.WriteLCD(" + quotation + lcdText + quotation + "," + lineNum.ToString() + "," + offsetLine.ToString() + ")";
                                 }
                                 else
                                 {
@@ -245,9 +244,9 @@ namespace MW3g
                                     strTempCommand = "HW.ClearLCD(" + lineNum.ToString() + "," + offsetLine.ToString() + ")";
                                 }
 
-                                blIsFind = true;
-                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                iIndex += (1 + param);
+                                blHandled = true;
+                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                iIndex += (1 + paramCount);
                                 continue;
                             }
                         }
@@ -299,12 +298,12 @@ namespace MW3g
                                             if ((keyCharLast != 0xfe) && (keyCharLast != 0xfd))
                                             {
                                                 int iKeyId = keyShift + keyChar;
-                                                int iVirtualKey = MWLib.Util.HidToAscii(iKeyId);
+                                                int iAsciiCode = MWLib.Util.HidToAscii(iKeyId);
                                                 // This placeholder is shown for codes that
                                                 // HidToAscii cannot map, which it signals by
                                                 // returning -1.
                                                 string strTempKeyChar = "■";
-                                                if (iVirtualKey != -1) 
+                                                if (iAsciiCode != -1) 
                                                 {
                                                     strTempKeyChar = char.ConvertFromUtf32(MWLib.Util.HidToAscii(iKeyId));
                                                 }
@@ -317,10 +316,10 @@ namespace MW3g
                                     keyCharLast = keyChar;
                                 }
                             }
-                            blIsFind = true;
-                            // The F1 block falls through to the end of the if-chain. With blIsFind
+                            blHandled = true;
+                            // The F1 block falls through to the end of the if-chain. With blHandled
                             // set, nothing more is added and the outer loop moves on.
-                            iIndex += (1 + param);
+                            iIndex += (1 + paramCount);
                         }
                         else if (parameter[iStartIndex] == "F2")//Save Buffer
                         {
@@ -352,21 +351,21 @@ namespace MW3g
                             tempBuilder = new StringBuilder();
                             tempBuilder.Append("Save Buffer[" + quotation + strNewKey + quotation + "," + quotation + strBuffer + quotation + "," + iSaveTime + "]");
                             strTempCommand = "HW.SaveBuffer(" + quotation + strNewKey + quotation + "," + quotation + strBuffer + quotation + "," + iSaveTime.ToString() + ")";
-                            blIsFind = true;
-                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                            iIndex += (1 + param);
+                            blHandled = true;
+                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                            iIndex += (1 + paramCount);
                             continue;
                         }
                         else if (parameter[iStartIndex] == "D0")//BufferBackspace
                         {
                             // The count comes from p3, and p2 is not used.
-                            int iBufaberLength = MWLib.Util.HexToBin(parameter[iStartIndex + 2]);
+                            int iBackspaceCount = MWLib.Util.HexToBin(parameter[iStartIndex + 2]);
                             tempBuilder = new StringBuilder();
-                            tempBuilder.Append("Backspace Buffer[" + iBufaberLength.ToString() + "]");
-                            strTempCommand = "HW.BackspaceBuffer(" + iBufaberLength.ToString() + ")";
-                            blIsFind = true;
-                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                            iIndex += (1 + param);
+                            tempBuilder.Append("Backspace Buffer[" + iBackspaceCount.ToString() + "]");
+                            strTempCommand = "HW.BackspaceBuffer(" + iBackspaceCount.ToString() + ")";
+                            blHandled = true;
+                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                            iIndex += (1 + paramCount);
                             continue;
                         }
                         else if (parameter[iStartIndex] == "D1")//Clear buffer
@@ -374,9 +373,9 @@ namespace MW3g
                             tempBuilder = new StringBuilder();
                             tempBuilder.Append("Clear Buffer[]");
                             strTempCommand = "HW.ClearBuffer()";
-                            blIsFind = true;
-                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                            iIndex += (1 + param);
+                            blHandled = true;
+                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                            iIndex += (1 + paramCount);
                             continue;
                         }
                         else if (parameter[iStartIndex] == "CF")//Send Buffer
@@ -384,9 +383,9 @@ namespace MW3g
                             tempBuilder = new StringBuilder();
                             tempBuilder.Append("Send Buffer[]");
                             strTempCommand = "HW.SendBuffer()";
-                            blIsFind = true;
-                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                            iIndex += (1 + param);
+                            blHandled = true;
+                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                            iIndex += (1 + paramCount);
                             continue;
                         }
                         #endregion
@@ -397,9 +396,9 @@ namespace MW3g
                             tempBuilder = new StringBuilder();
                             tempBuilder.Append("Set Flash Frequency[" + iFlashFrequency.ToString() + "]");
                             strTempCommand = "HW.SetFlashFrequency(" + iFlashFrequency.ToString() + ")";
-                            blIsFind = true;
-                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                            iIndex += (1 + param);
+                            blHandled = true;
+                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                            iIndex += (1 + paramCount);
                             continue;
                         }
                         else if (parameter[iStartIndex] == "B6")//Set all backlight
@@ -414,9 +413,9 @@ namespace MW3g
                                     tempBuilder = new StringBuilder();
                                     tempBuilder.Append("Set All Backlights[0, 0]");
                                     strTempCommand = "HW.SetAllBacklightLED(0, 0)";
-                                    blIsFind = true;
-                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                    iIndex += (1 + param);
+                                    blHandled = true;
+                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                    iIndex += (1 + paramCount);
                                     continue;
                                 }
                                 else if (parameter[iStartIndex + 2] == "FF")
@@ -424,9 +423,9 @@ namespace MW3g
                                     tempBuilder = new StringBuilder();
                                     tempBuilder.Append("Set All Backlights[0, 1]");
                                     strTempCommand = "HW.SetAllBacklightLED(0, 1)";
-                                    blIsFind = true;
-                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                    iIndex += (1 + param);
+                                    blHandled = true;
+                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                    iIndex += (1 + paramCount);
                                     continue;
                                 }
                                 else
@@ -435,9 +434,9 @@ namespace MW3g
                                     tempBuilder = new StringBuilder();
                                     tempBuilder.Append("Set Rows Backlights[0, " + strtemp + "]");
                                     strTempCommand = "HW.SetRowsBacklightLED(0, " + strtemp + ")";
-                                    blIsFind = true;
-                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                    iIndex += (1 + param);
+                                    blHandled = true;
+                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                    iIndex += (1 + paramCount);
                                     continue;
                                 }
                             }
@@ -448,9 +447,9 @@ namespace MW3g
                                     tempBuilder = new StringBuilder();
                                     tempBuilder.Append("Set All Backlights[1, 0]");
                                     strTempCommand = "HW.SetAllBacklightLED(1, 0)";
-                                    blIsFind = true;
-                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                    iIndex += (1 + param);
+                                    blHandled = true;
+                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                    iIndex += (1 + paramCount);
                                     continue;
                                 }
                                 else if (parameter[iStartIndex + 2] == "FF")
@@ -458,9 +457,9 @@ namespace MW3g
                                     tempBuilder = new StringBuilder();
                                     tempBuilder.Append("Set All Backlights[1, 1]");
                                     strTempCommand = "HW.SetAllBacklightLED(1, 1)";
-                                    blIsFind = true;
-                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                    iIndex += (1 + param);
+                                    blHandled = true;
+                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                    iIndex += (1 + paramCount);
                                     continue;
                                 }
                                 else
@@ -469,9 +468,9 @@ namespace MW3g
                                     tempBuilder = new StringBuilder();
                                     tempBuilder.Append("Set Rows Backlights[1, " + strtemp + "]");
                                     strTempCommand = "HW.SetRowsBacklightLED(1, " + strtemp + ")";
-                                    blIsFind = true;
-                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                    iIndex += (1 + param);
+                                    blHandled = true;
+                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                    iIndex += (1 + paramCount);
                                     continue;
                                 }
                             }
@@ -486,9 +485,9 @@ namespace MW3g
                                 tempBuilder = new StringBuilder();
                                 tempBuilder.Append("Set Backlight Intensity[" + sID.ToString() + ", " + sIntensity.ToString() + "]");
                                 strTempCommand = "HW.SetBacklightIntensity(" + sID.ToString() + ", " + sIntensity.ToString() + ")";
-                                blIsFind = true;
-                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                iIndex += (1 + param);
+                                blHandled = true;
+                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                iIndex += (1 + paramCount);
                                 continue;
                             }
                         }
@@ -502,9 +501,9 @@ namespace MW3g
                                 tempBuilder = new StringBuilder();
                                 tempBuilder.Append("Incremental Intensity[" + sType.ToString() + ", " + sIntensity.ToString() + ", " + iTime.ToString() + "]");
                                 strTempCommand = "HW.IncrementalIntensity(" + sType.ToString() + ", " + sIntensity.ToString() + ", " + iTime.ToString() + ")";
-                                blIsFind = true;
-                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                iIndex += (1 + param);
+                                blHandled = true;
+                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                iIndex += (1 + paramCount);
                                 continue;
                             }
                         }
@@ -547,69 +546,69 @@ namespace MW3g
                                 tempBuilder = new StringBuilder();
                                 tempBuilder.Append("Single Backlight[" + iBlid.ToString() + ", " + iBltype.ToString() + ", " + sIntensity.ToString() + "]");
                                 strTempCommand = "HW.SetSingleBacklightLED(" + iBlid.ToString() + ", " + iBltype.ToString() + ", " + sIntensity.ToString() + ")";
-                                blIsFind = true;
-                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                                iIndex += (1 + param);
+                                blHandled = true;
+                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                                iIndex += (1 + paramCount);
                                 continue;
                             }
                         }
 
                         // This catches every opcode or sub-value not handled above, so the block
                         // still round-trips as its raw hex.
-                        if (!blIsFind)
+                        if (!blHandled)
                         {
                             tempBuilder = new StringBuilder();
-                            tempBuilder.Append("RawHWMacro(\"" + strTemp1 + "\")");
-                            strTempCommand = "HW.RawHWMacro(\"" + strTemp1 + "\")";
-                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                            iIndex += (1 + param);
+                            tempBuilder.Append("RawHWMacro(\"" + strRawBlock + "\")");
+                            strTempCommand = "HW.RawHWMacro(\"" + strRawBlock + "\")";
+                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                            iIndex += (1 + paramCount);
                             continue;
                         }
                     }
-                    else if (strArrayTemp[iIndex] == "FE")
+                    else if (tokens[iIndex] == "FE")
                     {
                         // FE only sets a flag and does not skip a token. The next key byte is then
                         // treated as a release.
-                        blRepeat = true;
+                        blRelease = true;
                     }
-                    else if (strArrayTemp[iIndex] == "FB")
+                    else if (tokens[iIndex] == "FB")
                     {
                         // FB is recorded here, and the Auto Repeat step is added once at the very
                         // end.
-                        blMouseUp = true;
+                        blAutoRepeat = true;
                         continue;
                     }
-                    else if (strArrayTemp[iIndex] == "FD")//Delay
+                    else if (tokens[iIndex] == "FD")//Delay
                     {
                         // Flush any pending step so the delay is placed after it.
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         // The delay byte is in units of 10 ms. For example, 0x32 (50) gives
                         // Delay[500].
-                        byte iTime = MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]);
+                        byte iTime = MWLib.Util.HexToBin(tokens[iIndex + 1]);
                         if (forScript)
                         {
-                            strArray.Add("<Delay[" + (iTime * 10) + "]>");
-                            strArray.Add("HW.insertDelay(" + (iTime * 10) + ")");
-                            strArray.Add("</Delay[" + (iTime * 10) + "]>");
+                            steps.Add("<Delay[" + (iTime * 10) + "]>");
+                            steps.Add("HW.insertDelay(" + (iTime * 10) + ")");
+                            steps.Add("</Delay[" + (iTime * 10) + "]>");
                         }
                         else
                         {
-                            strArray.Add("Delay[" + (iTime * 10) + "]");
+                            steps.Add("Delay[" + (iTime * 10) + "]");
                         }
 
                         iIndex += 1;
                     }
-                    else if (strArrayTemp[iIndex] == "F0")//Mouse left
+                    else if (tokens[iIndex] == "F0")//Mouse left
                     {
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                         // An FE before the button makes it the release, so it is no release of
                         // the next key.
-                        blRepeat = false;
+                        blRelease = false;
 
                         // Down or up is decided by whether the token just before F0 is FE. At
                         // position 0 there is no prior token, so the click is always a press.
-                        if (strArrayTemp[iIndex + 1] == "00")
+                        if (tokens[iIndex + 1] == "00")
                         {
                             if (tempBuilder == null)
                             {
@@ -617,7 +616,7 @@ namespace MW3g
                             }
                             if (iIndex > 0)
                             {
-                                if (strArrayTemp[iIndex - 1] == "FE")
+                                if (tokens[iIndex - 1] == "FE")
                                 {
                                     tempBuilder.Append("Mouse Left Up");
                                     strTempCommand = "HW.sendMouseClick(\"Left\",false)";
@@ -636,7 +635,7 @@ namespace MW3g
                             }
                             iIndex += 1;
                         }
-                        else if (strArrayTemp[iIndex + 1] == "01")//Mouse right
+                        else if (tokens[iIndex + 1] == "01")//Mouse right
                         {
                             if (tempBuilder == null)
                             {
@@ -644,7 +643,7 @@ namespace MW3g
                             }
                             if (iIndex > 0)
                             {
-                                if (strArrayTemp[iIndex - 1] == "FE")
+                                if (tokens[iIndex - 1] == "FE")
                                 {
                                     tempBuilder.Append("Mouse Right Up");
                                     strTempCommand = "HW.sendMouseClick(\"Right\",false)";
@@ -662,7 +661,7 @@ namespace MW3g
                             }
                             iIndex += 1;
                         }
-                        else if (strArrayTemp[iIndex + 1] == "02")//Mouse middle
+                        else if (tokens[iIndex + 1] == "02")//Mouse middle
                         {
                             if (tempBuilder == null)
                             {
@@ -670,7 +669,7 @@ namespace MW3g
                             }
                             if (iIndex > 0)
                             {
-                                if (strArrayTemp[iIndex - 1] == "FE")
+                                if (tokens[iIndex - 1] == "FE")
                                 {
                                     tempBuilder.Append("Mouse Middle Up");
                                     strTempCommand = "HW.sendMouseClick(\"Middle\",false)";
@@ -688,7 +687,7 @@ namespace MW3g
                             }
                             iIndex += 1;
                         }
-                        else if (strArrayTemp[iIndex + 1] == "03")//Mouse XButton1
+                        else if (tokens[iIndex + 1] == "03")//Mouse XButton1
                         {
                             if (tempBuilder == null)
                             {
@@ -696,7 +695,7 @@ namespace MW3g
                             }
                             if (iIndex > 0)
                             {
-                                if (strArrayTemp[iIndex - 1] == "FE")
+                                if (tokens[iIndex - 1] == "FE")
                                 {
                                     tempBuilder.Append("Mouse XButton1 Up");
                                     strTempCommand = "HW.sendMouseClick(\"XButton1\",false)";
@@ -714,7 +713,7 @@ namespace MW3g
                             }
                             iIndex += 1;
                         }
-                        else if (strArrayTemp[iIndex + 1] == "04")//Mouse XButton2
+                        else if (tokens[iIndex + 1] == "04")//Mouse XButton2
                         {
                             if (tempBuilder == null)
                             {
@@ -722,7 +721,7 @@ namespace MW3g
                             }
                             if (iIndex > 0)
                             {
-                                if (strArrayTemp[iIndex - 1] == "FE")
+                                if (tokens[iIndex - 1] == "FE")
                                 {
                                     tempBuilder.Append("Mouse XButton2 Up");
                                     strTempCommand = "HW.sendMouseClick(\"XButton2\",false)";
@@ -743,11 +742,11 @@ namespace MW3g
 
                         // Unknown button codes output nothing here, because the builder is empty
                         // and the next token is still parsed normally.
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                     }
-                    else if (strArrayTemp[iIndex] == "F3")//Mouse absolute
+                    else if (tokens[iIndex] == "F3")//Mouse absolute
                     {
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         if (tempBuilder == null)
                         {
@@ -757,9 +756,9 @@ namespace MW3g
                         // height are little-endian 16-bit pairs at +6/+7 and +8/+9. For example,
                         // "00 05" gives 5*256 + 0 = 1280. screenXForParams is read but not used in
                         // the output.
-                        byte screenXForParams = MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]);
-                        int screenWidthX = MWLib.Util.HexToBin(strArrayTemp[iIndex + 7]) * 256 + MWLib.Util.HexToBin(strArrayTemp[iIndex + 6]);
-                        int screenHeightY = MWLib.Util.HexToBin(strArrayTemp[iIndex + 9]) * 256 + MWLib.Util.HexToBin(strArrayTemp[iIndex + 8]);
+                        byte screenXForParams = MWLib.Util.HexToBin(tokens[iIndex + 1]);
+                        int screenWidthX = MWLib.Util.HexToBin(tokens[iIndex + 7]) * 256 + MWLib.Util.HexToBin(tokens[iIndex + 6]);
+                        int screenHeightY = MWLib.Util.HexToBin(tokens[iIndex + 9]) * 256 + MWLib.Util.HexToBin(tokens[iIndex + 8]);
                         
                         tempBuilder.Append("Mouse Move Absolute HW[" + screenWidthX + ", " + screenHeightY + ']');
                         strTempCommand = "HW.MouseMoveAbsoluteHW(" + screenWidthX + ", " + screenHeightY + ")";
@@ -776,11 +775,11 @@ namespace MW3g
                         iIndex++;
                         iIndex++;
 
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                     }
-                    else if (strArrayTemp[iIndex] == "F4")//Mouse relative (x)
+                    else if (tokens[iIndex] == "F4")//Mouse relative (x)
                     {
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         int yMove = 0;
                         // This pattern matches a previous relative move with zero x. Its y value
@@ -800,9 +799,9 @@ namespace MW3g
                                     }
                                     else
                                     {
-                                        strArray.Add("<" + tempBuilder.ToString() + '>');
-                                        strArray.Add(strTempCommand);
-                                        strArray.Add("</" + tempBuilder.ToString() + '>');
+                                        steps.Add("<" + tempBuilder.ToString() + '>');
+                                        steps.Add(strTempCommand);
+                                        steps.Add("</" + tempBuilder.ToString() + '>');
                                     }
                                 }
                             }
@@ -814,7 +813,7 @@ namespace MW3g
                                 }
                                 else
                                 {
-                                    strArray.Add(tempBuilder.ToString());
+                                    steps.Add(tempBuilder.ToString());
                                 }
                             }
 
@@ -824,15 +823,15 @@ namespace MW3g
                         if (tempBuilder == null)
                         {
                             tempBuilder = new StringBuilder();
-                            if (iIndex + 2 < strArrayTemp.Count())
+                            if (iIndex + 2 < tokens.Count())
                             {
                                 // A paired move is F4 x ?? F5 y with a byte in between. x and y
                                 // are signed, so 0xFF becomes -1. Eight tokens are consumed: seven
                                 // increments here plus the loop's ++.
-                                if (strArrayTemp[iIndex + 2] == "F5")
+                                if (tokens[iIndex + 2] == "F5")
                                 {
-                                    yMove = (sbyte)MWLib.Util.HexToBin(strArrayTemp[iIndex + 3]);
-                                    sbyte xMove = (sbyte)MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]);
+                                    yMove = (sbyte)MWLib.Util.HexToBin(tokens[iIndex + 3]);
+                                    sbyte xMove = (sbyte)MWLib.Util.HexToBin(tokens[iIndex + 1]);
                                     tempBuilder.Append("Mouse Move Relative[" + xMove + ',' + yMove + ']');
                                     strTempCommand = "HW.MouseMoveRelative(" + xMove + ',' + yMove + ")";
 
@@ -844,80 +843,80 @@ namespace MW3g
                                     iIndex++;
                                     iIndex++;
                                 }
-                                else if (iIndex + 1 < strArrayTemp.Count())
+                                else if (iIndex + 1 < tokens.Count())
                                 {
-                                    string strTemp = "F4 " + strArrayTemp[iIndex + 1];
+                                    string strTemp = "F4 " + tokens[iIndex + 1];
                                     tempBuilder = new StringBuilder();
                                     tempBuilder.Append("RawHWMacro(\"" + strTemp + "\")");
                                     strTempCommand = "HW.RawHWMacro(\"" + strTemp + "\")";
-                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                                    AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                                     iIndex += 1;
                                 }
                             }
-                            else if (iIndex + 1 < strArrayTemp.Count())
+                            else if (iIndex + 1 < tokens.Count())
                             {
-                                string strTemp = "F4 " + strArrayTemp[iIndex + 1];
+                                string strTemp = "F4 " + tokens[iIndex + 1];
                                 tempBuilder = new StringBuilder();
                                 tempBuilder.Append("RawHWMacro(\"" + strTemp + "\")");
                                 strTempCommand = "HW.RawHWMacro(\"" + strTemp + "\")";
-                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                                AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                                 iIndex += 1;
                             }
                         }
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                     }
-                    else if (strArrayTemp[iIndex] == "F5")//Mouse relative (y)
+                    else if (tokens[iIndex] == "F5")//Mouse relative (y)
                     {
                         // A lone F5, or one not reached through an F4 pairing, is output raw.
-                        if (iIndex + 1 < strArrayTemp.Count())
+                        if (iIndex + 1 < tokens.Count())
                         {
-                            string strTemp = "F5 " + strArrayTemp[iIndex + 1];
+                            string strTemp = "F5 " + tokens[iIndex + 1];
                             tempBuilder = new StringBuilder();
                             tempBuilder.Append("RawHWMacro(\"" + strTemp + "\")");
                             strTempCommand = "HW.RawHWMacro(\"" + strTemp + "\")";
-                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                             iIndex += 1;
                         }
                     }
-                    else if (strArrayTemp[iIndex] == "F6")//Mouse left-right
+                    else if (tokens[iIndex] == "F6")//Mouse left-right
                     {
-                        if (iIndex + 1 < strArrayTemp.Count())
+                        if (iIndex + 1 < tokens.Count())
                         {
-                            string strTemp = "F6 " + strArrayTemp[iIndex + 1];
+                            string strTemp = "F6 " + tokens[iIndex + 1];
                             tempBuilder = new StringBuilder();
                             tempBuilder.Append("RawHWMacro(\"" + strTemp + "\")");
                             strTempCommand = "HW.RawHWMacro(\"" + strTemp + "\")";
-                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                             iIndex += 1;
                         }
                     }
-                    else if (strArrayTemp[iIndex] == "F7")//Mouse scroll
+                    else if (tokens[iIndex] == "F7")//Mouse scroll
                     {
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         if (tempBuilder == null)
                         {
                             tempBuilder = new StringBuilder();
                         }
-                        sbyte moveNum = (sbyte)MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]);
+                        sbyte moveNum = (sbyte)MWLib.Util.HexToBin(tokens[iIndex + 1]);
                         tempBuilder.Append("Mouse Scroll[" + moveNum + ']');
                         strTempCommand = "HW.sendMouseWheel(" + moveNum + ")";
                         iIndex += 1;
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                     }
-                    else if (strArrayTemp[iIndex] == "E8")//Mouse joystick button
+                    else if (tokens[iIndex] == "E8")//Mouse joystick button
                     {
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         // Values below 128 press button n+1, and values from 128 release button
                         // n-127. For example, 0x00 presses button 1 and 0x81 releases button 2.
-                        if (MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]) < 128)
+                        if (MWLib.Util.HexToBin(tokens[iIndex + 1]) < 128)
                         {
                             if (tempBuilder == null)
                             {
                                 tempBuilder = new StringBuilder();
                             }
-                            sbyte buttonNum = (sbyte)(MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]) + 1);
+                            sbyte buttonNum = (sbyte)(MWLib.Util.HexToBin(tokens[iIndex + 1]) + 1);
                             tempBuilder.Append("Game Button[" + buttonNum + ", 1]");
                             strTempCommand = "HW.sendJoystickButton(" + buttonNum + ", 1)";
                         }
@@ -927,52 +926,52 @@ namespace MW3g
                             {
                                 tempBuilder = new StringBuilder();
                             }
-                            sbyte buttonNum = (sbyte)(MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]) - 128 + 1);
+                            sbyte buttonNum = (sbyte)(MWLib.Util.HexToBin(tokens[iIndex + 1]) - 128 + 1);
                             tempBuilder.Append("Game Button[" + buttonNum + ", 0]");
                             strTempCommand = "HW.sendJoystickButton(" + buttonNum + ", 0)";
                         }
                         iIndex += 1;
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                     }
-                    else if (strArrayTemp[iIndex] == "E9")//Joystick XY
+                    else if (tokens[iIndex] == "E9")//Joystick XY
                     {
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         if (tempBuilder == null)
                         {
                             tempBuilder = new StringBuilder();
                         }
-                        sbyte x = (sbyte)MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]);
-                        sbyte y = (sbyte)MWLib.Util.HexToBin(strArrayTemp[iIndex + 2]);
+                        sbyte x = (sbyte)MWLib.Util.HexToBin(tokens[iIndex + 1]);
+                        sbyte y = (sbyte)MWLib.Util.HexToBin(tokens[iIndex + 2]);
                         tempBuilder.Append("Joystick XY[" + x + ", " + y + ']');
                         strTempCommand = "HW.sendJoystickXY(" + x + ", " + y + ")";
                         iIndex += 2;
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                     }
-                    else if (strArrayTemp[iIndex] == "EA")//Joystick Zr
+                    else if (tokens[iIndex] == "EA")//Joystick Zr
                     {
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         if (tempBuilder == null)
                         {
                             tempBuilder = new StringBuilder();
                         }
-                        sbyte angle = (sbyte)MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]);
+                        sbyte angle = (sbyte)MWLib.Util.HexToBin(tokens[iIndex + 1]);
                         tempBuilder.Append("Joystick Zr[" + angle + ']');
                         strTempCommand = "HW.sendJoystickZr(" + angle + ")";
                         iIndex += 1;
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                     }
-                    else if (strArrayTemp[iIndex] == "EB")//Joystick Direction
+                    else if (tokens[iIndex] == "EB")//Joystick Direction
                     {
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         if (tempBuilder == null)
                         {
                             tempBuilder = new StringBuilder();
                         }
                         // The device direction 8 maps to hat 0, and 0..7 map to 1..8.
-                        sbyte direction = (sbyte)MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]);
+                        sbyte direction = (sbyte)MWLib.Util.HexToBin(tokens[iIndex + 1]);
                         if (direction == 8)
                         {
                             direction = 0;
@@ -985,12 +984,12 @@ namespace MW3g
                         strTempCommand = "HW.sendJoystickHat(" + direction + ")";
                         iIndex += 1;
 
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                     }
-                    else if (strArrayTemp[iIndex] == "EC")//Joystick move (x)
+                    else if (tokens[iIndex] == "EC")//Joystick move (x)
                     {
-                        sbyte deltaX = (sbyte)MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]);
-                        sbyte deltaY = (sbyte)MWLib.Util.HexToBin(strArrayTemp[iIndex + 2]);
+                        sbyte deltaX = (sbyte)MWLib.Util.HexToBin(tokens[iIndex + 1]);
+                        sbyte deltaY = (sbyte)MWLib.Util.HexToBin(tokens[iIndex + 2]);
 
                         // A move with both axes nonzero is dropped without output, but its two
                         // bytes are still consumed.
@@ -1000,7 +999,7 @@ namespace MW3g
                             continue;
                         }
 
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         if (tempBuilder == null)
                         {
@@ -1019,49 +1018,49 @@ namespace MW3g
                             strTempCommand = "HW.sendJoystickDeltaY(" + deltaY + ")";
                         }
                         iIndex += 2;
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                     }
-                    else if (strArrayTemp[iIndex] == "ED")//Joystick slider relative
+                    else if (tokens[iIndex] == "ED")//Joystick slider relative
                     {
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         if (tempBuilder == null)
                         {
                             tempBuilder = new StringBuilder();
                         }
-                        sbyte deltaSlider = (sbyte)MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]);
+                        sbyte deltaSlider = (sbyte)MWLib.Util.HexToBin(tokens[iIndex + 1]);
                         tempBuilder.Append("Joystick Delta Slider[" + deltaSlider + ']');
                         strTempCommand = "HW.sendJoystickDeltaSlider(" + deltaSlider + ")";
                         iIndex += 1;
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                     }
-                    else if (strArrayTemp[iIndex] == "EE")//Joystick Z
+                    else if (tokens[iIndex] == "EE")//Joystick Z
                     {
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         if (tempBuilder == null)
                         {
                             tempBuilder = new StringBuilder();
                         }
-                        sbyte z = (sbyte)MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]);
+                        sbyte z = (sbyte)MWLib.Util.HexToBin(tokens[iIndex + 1]);
                         tempBuilder.Append("Joystick Z[" + z + ']');
                         strTempCommand = "HW.sendJoystickZ(" + z + ")";
                         iIndex += 1;
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                     }
-                    else if (strArrayTemp[iIndex] == "EF")//Joystick slider
+                    else if (tokens[iIndex] == "EF")//Joystick slider
                     {
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
                         if (tempBuilder == null)
                         {
                             tempBuilder = new StringBuilder();
                         }
-                        sbyte slider = (sbyte)MWLib.Util.HexToBin(strArrayTemp[iIndex + 1]);
+                        sbyte slider = (sbyte)MWLib.Util.HexToBin(tokens[iIndex + 1]);
                         tempBuilder.Append("Joystick Slider[" + slider + ']');
                         strTempCommand = "HW.sendJoystickSlider(" + slider + ")";
                         iIndex += 1;
-                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+                        AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
                     }
                     else
                     {
@@ -1069,7 +1068,7 @@ namespace MW3g
                         // Any other byte is treated as a HID usage and looked up in hidtoscan. A
                         // lookup of 0 or less means it is not a key, and the whole macro is then
                         // output raw.
-                        int keyScanCode = MWLib.MW.hidtoscan[MWLib.Util.HexToBin(strArrayTemp[iIndex])];
+                        int keyScanCode = MWLib.MW.hidtoscan[MWLib.Util.HexToBin(tokens[iIndex])];
 
                         if (keyScanCode > 0)
                         {
@@ -1078,7 +1077,7 @@ namespace MW3g
                                 tempBuilder = new StringBuilder();
                             }
 
-                            PIKeyVirtualCodes keyVirtural = (PIKeyVirtualCodes)PISendInput.ScanCodeToVK(Convert.ToInt32(keyScanCode));//virtual code
+                            PIKeyVirtualCodes keyVirtural = (PIKeyVirtualCodes)PISendInput.ScanCodeToVK(keyScanCode);//virtual code
 
                             string keyString = string.Empty;
 
@@ -1197,7 +1196,7 @@ namespace MW3g
                             // A press adds the key text and "scancode:1," to the pending step.
                             // Consecutive keys accumulate into one step until something flushes
                             // it.
-                            if (!blRepeat)
+                            if (!blRelease)
                             {
                                 tempBuilder.Append(keyString);
                                 if (keyBuilder == null)
@@ -1208,7 +1207,7 @@ namespace MW3g
                             }
                             else
                             {
-                                blRepeat = false;
+                                blRelease = false;
                                 try
                                 {
                                     // A release adds the key text only if it differs from the last
@@ -1236,21 +1235,20 @@ namespace MW3g
                             // The entire macro string, not just this byte, becomes a single
                             // RawHWMacro, the only step: the steps decoded so far are dropped and
                             // decoding ends.
-                            strArray.Clear();
-                            int iMacroLength = strArrayTemp.Count();
+                            steps.Clear();
+                            int iMacroLength = tokens.Count();
                             string strConsolidationCommand = "";
                             for (int n = 0; n < iMacroLength; n++)
                             {
-                                strConsolidationCommand = strConsolidationCommand + strArrayTemp[n] + " ";
+                                strConsolidationCommand = strConsolidationCommand + tokens[n] + " ";
                             }
 
                             strConsolidationCommand = strConsolidationCommand.Trim();
                             tempBuilder = new StringBuilder();
-                            string strTemp = "RawHWMacro(\"" + strConsolidationCommand + "\")";
-                            tempBuilder.Append(strTemp);
+                            tempBuilder.Append("RawHWMacro(\"" + strConsolidationCommand + "\")");
                             strTempCommand = "HW.RawHWMacro(\"" + strConsolidationCommand + "\")";
-                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
-                            return strArray;
+                            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
+                            return steps;
                         }
                     }
                 }
@@ -1258,23 +1256,23 @@ namespace MW3g
             catch { }
             // Flush whatever step is still pending, including after an early exit caused by an
             // exception.
-            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref strArray);
+            AddtoMacros(ref tempBuilder, ref keyBuilder, ref strTempCommand, forScript, ref steps);
 
-            if (blMouseUp)
+            if (blAutoRepeat)
             {
                 if (forScript)
                 {
-                    strArray.Add("<Auto Repeat>");
-                    strArray.Add("HW.Repeat");
-                    strArray.Add("</Auto Repeat>");
+                    steps.Add("<Auto Repeat>");
+                    steps.Add("HW.Repeat");
+                    steps.Add("</Auto Repeat>");
                 }
                 else
                 {
-                    strArray.Add("Auto Repeat");
+                    steps.Add("Auto Repeat");
                 }
             }
 
-            return strArray;
+            return steps;
 
         }
 

@@ -111,14 +111,14 @@ namespace MW3g
                 saveAsToolStripMenuItem_Click(this, null);
             if (btnChoice1 == "2" || btnChoice1 == "3")
             {
-                OpenFileDialog fbd = new OpenFileDialog();
-                fbd.Filter = "MW3 Script|*.mw3";
-                fbd.InitialDirectory = xd.DeviceFolderPath;
-                DialogResult result = fbd.ShowDialog();
+                OpenFileDialog ofd = new OpenFileDialog();
+                ofd.Filter = "MW3 Script|*.mw3";
+                ofd.InitialDirectory = xd.DeviceFolderPath;
+                DialogResult result = ofd.ShowDialog();
 
                 if (result == DialogResult.OK)
                 {
-                    LorvarioLoadScript(fbd.FileName);
+                    LorvarioLoadScript(ofd.FileName);
                 }
                 return;
             }
@@ -382,7 +382,7 @@ namespace MW3g
         {
             if (xd == null) return;
 
-            List<int> list = new List<int>();
+            List<int> usedUnitIDs = new List<int>();
             List<string> choices = new List<string>();
 
             for (int i = 0; i < comboBoxDevice.Items.Count; i++)
@@ -391,18 +391,18 @@ namespace MW3g
                 if (i != comboBoxDevice.SelectedIndex)
                     if (dev.Pid == xd.PID)
                     {
-                        list.Add(dev.UnitID);
+                        usedUnitIDs.Add(dev.UnitID);
                     }
             }
 
-            list.Add(xd.UID);
+            usedUnitIDs.Add(xd.UID);
 
             for (int i = 0; i < 127; i++)
-                if (!list.Contains(i))
+                if (!usedUnitIDs.Contains(i))
                     choices.Add(i.ToString());
 
             string msgText = "This action will reinitialize MW3.1.  This action may result in a new script if one does not exist for the chosen Unit ID.  Select desired Unit ID from the list of those available and wait for New device plugged message.";
-            if (xd.Type == 1 || xd.Type == 0) msgText = "This action requires MW3.1 to be restarted.  This action may result in a new script if one does not exist for the chosen Unit ID.  Select desired Unit ID from the list of those available.";
+            if (xd.Type == (int)DeviceType.MW2 || xd.Type == (int)DeviceType.Unrecognized) msgText = "This action requires MW3.1 to be restarted.  This action may result in a new script if one does not exist for the chosen Unit ID.  Select desired Unit ID from the list of those available.";
 
             string choice = choices[0];
             string btnChoice = MyMessageBox.ShowBox(msgText, "Change Unit ID", "", "", "&OK", "&Cancel", choices, ref choice);
@@ -410,19 +410,19 @@ namespace MW3g
             {
                 List<byte> pData = new List<byte>();
                 pData.Clear();
-                if (xd.Type == 2)
+                if (xd.Type == (int)DeviceType.PI3_uCot)
                 {
                     pData.Add(0xBD); //189           
                     pData.Add(Convert.ToByte(choice));
                 }
-                else if (xd.Type == 1)
+                else if (xd.Type == (int)DeviceType.MW2)
                 {
                     pData.Add(0xBD);
                     pData.Add(Convert.ToByte(choice));
                     string mText = "Move program switch up, red dot showing.";
                     MyMessageBox.ShowBox(mText, "Change Unit ID", "", "", "", "&Continue");
                 }
-                else if (xd.Type == 0)
+                else if (xd.Type == (int)DeviceType.Unrecognized)
                 {
                     pData.Add(0x89); //137           
                     pData.Add(0x89); //137           
@@ -434,7 +434,7 @@ namespace MW3g
                     pData.Add(0x10); //16
                 }
                 WriteDeviceDatas(xd, pData);
-                if (xd.Type == 2)
+                if (xd.Type == (int)DeviceType.PI3_uCot)
                 {
                     pData.Clear();
                     pData.Add(0xEE);
@@ -470,13 +470,13 @@ namespace MW3g
 
             int certPID = xd.PID;//as in ignore 4th endpoint
             certPID.ToString();
-            int otherEP4PID = Delete4thPID(xd.PID, xd.FVersion);
+            int otherEP4PID = GetOtherEP4PID(xd.PID, xd.FVersion);
 
             List<int> pidcol = new List<int>();
             pidcol.Clear();
 
             int curidx = -1;
-            int q = 0;
+            int choiceIndex = 0;
             if (xd.PID == 1027
                 || xd.PID == 1029)
             {
@@ -496,13 +496,13 @@ namespace MW3g
                         {
                             if (ep.ID == "5" && curidx == -1)
                             {
-                                curidx = q;
+                                curidx = choiceIndex;
                             }
                             str += " | " + ep.Name;
                         }
                     }
                     list.Add(str);
-                    q++;
+                    choiceIndex++;
                 }
 
             }
@@ -517,20 +517,20 @@ namespace MW3g
             {
                 List<byte> pData = new List<byte>();
                 pData.Clear();
-                if (xd.Type == 2)
+                if (xd.Type == (int)DeviceType.PI3_uCot)
                 {
                     pData.Add(0xCC);
-                    int istring = Convert.ToInt32(choice.Substring(0, choice.IndexOf("|") - 1));
+                    int chosenPID = Convert.ToInt32(choice.Substring(0, choice.IndexOf("|") - 1));
                     for (int i = 0; i < pidcol.Count; i++)
                     {
-                        if (istring == pidcol[i])
+                        if (chosenPID == pidcol[i])
                         {
                             pData.Add((byte)(i));
                             break;
                         }
                     }
                 }
-                else if (xd.Type == 1)
+                else if (xd.Type == (int)DeviceType.MW2)
                 {
                     String str1 = "Move program switch up, red dot showing.";
                     String btnChoice1 = MyMessageBox.ShowBox(str1, "Change PID & Endpoints", "", "", "&OK", "&Cancel");
@@ -572,9 +572,9 @@ namespace MW3g
                 List<byte> pData = new List<byte>();
                 pData.Clear();
                 pData.Add(0xB6);
-                pData.Add((byte)0);
-                if (checkBoxBank1.Checked) pData.Add((byte)0xFF);
-                else pData.Add((byte)0x00);
+                pData.Add(0);
+                if (checkBoxBank1.Checked) pData.Add(0xFF);
+                else pData.Add(0x00);
                 WriteDeviceDatas(xd, pData);
             }
         }
@@ -586,9 +586,9 @@ namespace MW3g
                 List<byte> pData = new List<byte>();
                 pData.Clear();
                 pData.Add(0xB6);
-                pData.Add((byte)1);
-                if (checkBoxBank2.Checked) pData.Add((byte)0xFF);
-                else pData.Add((byte)0x00);
+                pData.Add(1);
+                if (checkBoxBank2.Checked) pData.Add(0xFF);
+                else pData.Add(0x00);
                 WriteDeviceDatas(xd, pData);
             }
         }
@@ -632,7 +632,7 @@ namespace MW3g
         {
             if (!BlinkDevicetoolStripMenuItem.Checked)
             {
-                ignoreMe = true;
+                blinkingDevice = true;
                 // Execute callback after 500ms and repeat every 300ms to blink light.
                 FlashLedTimer = new System.Threading.Timer(new TimerCallback(FlashLEDTimerEvent2), // Here is where you add the callback routine
                     new Flasher3(xd, 3001, 0x00), // Pass in the device            
@@ -642,7 +642,7 @@ namespace MW3g
             else
             {
                 FlashLedTimer.Dispose();
-                ignoreMe = false;
+                blinkingDevice = false;
                 BlinkDevicetoolStripMenuItem.Checked = false;
             }
         }
@@ -650,7 +650,7 @@ namespace MW3g
         // Timer callback that toggles the LED state on each tick
         private void FlashLEDTimerEvent2(object obj)
         {
-            if (ignoreMe)
+            if (blinkingDevice)
             {
                 Flasher3 fl = (Flasher3)obj;
                 MWLib.XKDevice dev = fl.xkdevice;
@@ -692,7 +692,7 @@ namespace MW3g
         {
             if (xd != null)
             {
-                if (xd.Type != 0)
+                if (xd.Type != (int)DeviceType.Unrecognized)
                 {
                     bool cmpresult = false;
                     bool blockcmpresult = false;
@@ -728,7 +728,7 @@ namespace MW3g
                                         cmpresult = true;
                             }
                         }
-                        if (xd.Type == 2)
+                        if (xd.Type == (int)DeviceType.PI3_uCot)
                         {
                             if (xd.XKControl.XKbutton[i].Blocked != xd.XKControl.XKbutton[i].BlockedHW)
                             {

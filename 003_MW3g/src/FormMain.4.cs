@@ -45,7 +45,7 @@ namespace MW3g
                 /// When loading is false, the stored rotation is also advanced and written back to
                 /// the script.
                 /// </summary>
-                private void RotateCoordinates(XKDevice xkd, bool loading, int imageBoxwidth, int imageBoxheight)
+                private void RotateDeviceImages(XKDevice xkd, bool loading, int imageBoxwidth, int imageBoxheight)
                 {
                         if (xkd != null && xkd.Rotatable)
                         {
@@ -175,7 +175,7 @@ namespace MW3g
                 {
                         if (xd != null)
                         {
-                                RotateCoordinates(xd, false, IM.Width, IM.Height);
+                                RotateDeviceImages(xd, false, IM.Width, IM.Height);
                                 // For 90° and 270°, the key widths and heights are swapped so the
                                 // keys match the turned picture. For 0° and 180°, they are left as
                                 // they are.
@@ -188,7 +188,7 @@ namespace MW3g
                                                 keywidths[i] = tmp;
                                         }
                                 }
-                                SetKeySizes2();
+                                SetKeySizes();
                                 LoadDeviceGUI(xd, false);
                         }
                 }
@@ -675,7 +675,7 @@ namespace MW3g
                                         // group. With the 7 in budget in FindMaxCols, a 0.709 in
                                         // key gives 9.
                                         int maxcols=FindMaxCols(sortedbysize[matchsizesortedindex]);
-                                        int test=0;
+                                        int keysInRow=0;
                                         left=0;
                                         // Each new size group starts one key height plus one
                                         // border below the last key placed, so the height used is
@@ -698,20 +698,20 @@ namespace MW3g
                                                 {
                                                         printpanellayouts[0].left[index] = left;
                                                         left = left + printpanellayouts[0].width[index] + borderwidth;
-                                                        test++;
-                                                        // test counts the keys in the current row. When it
+                                                        keysInRow++;
+                                                        // keysInRow counts the keys in the current row. When it
                                                         // passes maxcols, the key wraps to the start of a
                                                         // new row and the count restarts at 1 for that key.
                                                         // This means a row holds maxcols + 1 keys before
                                                         // wrapping.
-                                                        if(test > maxcols)
+                                                        if(keysInRow > maxcols)
                                                         {
                                                                 //new row
                                                                 left=0;
                                                                 printpanellayouts[0].left[index] = left;
                                                                 top = top + printpanellayouts[0].height[prev] + borderwidth;
                                                                 left = left + printpanellayouts[0].width[index] + borderwidth;
-                                                                test=1;
+                                                                keysInRow=1;
                                                                 printpanellayouts[0].top[index] = top;
                                                         }
                                                         else
@@ -833,7 +833,7 @@ namespace MW3g
                                 float left=0;
                                 float top=0;
                                 int prev=0;
-                                int numrows=FindMaxCols((float)newwidth);
+                                int maxcols=FindMaxCols((float)newwidth);
                                 int numcols=0;
                                 float borderhorizoffset=0.055511810966999996f*scale;
                                 float borderverticoffset=0.033070866107999995f*scale;
@@ -846,16 +846,15 @@ namespace MW3g
                                 {
                                         if((panellabels[0].keywidth[index] == cardwidth) && (panellabels[0].keyheight[index] == cardheight) && (panellabels[0].labelexisits[index]))
                                         {
-                                                // numrows is used as the column count: after as
-                                                // many cells as fit across 7 in (12 singles) the
-                                                // row wraps, and the next row is moved
+                                                // After maxcols cells, as many as fit across 7 in
+                                                // (12 singles), the row wraps, and the next row is moved
                                                 // down by one cell height plus printtobacks.
-                                                if(numcols == numrows)
+                                                if(numcols == maxcols)
                                                 {
                                                         left=0;
                                                         printpanellayouts[0].left[index] = left;
-                                                        top=top+printpanellayouts[0].height[prev] + (float)printtobacks;
-                                                        left = left + printpanellayouts[0].width[index] + (float)borderhorizoffset;
+                                                        top=top+printpanellayouts[0].height[prev] + printtobacks;
+                                                        left = left + printpanellayouts[0].width[index] + borderhorizoffset;
                                                         numcols=0;
                                                         printpanellayouts[0].top[index] = top;
                                                 }
@@ -863,13 +862,13 @@ namespace MW3g
                                                 {
                                                         printpanellayouts[0].top[index] = top;
                                                         printpanellayouts[0].left[index] = left;
-                                                        left = left + printpanellayouts[0].width[index] + (float)borderverticoffset;
+                                                        left = left + printpanellayouts[0].width[index] + borderverticoffset;
                                                 }
                                                 else
                                                 {
                                                         printpanellayouts[0].top[index] = top;
                                                         printpanellayouts[0].left[index] = left;
-                                                        left = left + printpanellayouts[0].width[index] + (float)borderhorizoffset;
+                                                        left = left + printpanellayouts[0].width[index] + borderhorizoffset;
                                                 }
                                                 numcols+=1;
 
@@ -898,8 +897,7 @@ namespace MW3g
                 /// </summary>
                 private int FindMaxCols(float width)
                 {
-                        int maxcols = (int)(7 / width);
-                        return maxcols;
+                        return (int)(7 / width);
                 }
         }
 }

@@ -143,11 +143,11 @@ namespace MW3g {
                                             // next to the script's folder. E.g. script in
                                             // "C:\A\Scripts" and value "*\Pics\k.png" give
                                             // "C:\A\Pics\k.png".
-                                            string testpath = Path.GetDirectoryName(xd.ScriptPath);
-                                            string parentdir = testpath.Substring(0, testpath.LastIndexOf("\\"));
-                                            string onlydirname2 = Path.GetDirectoryName(value);
-                                            onlydirname2 = onlydirname2.Substring(onlydirname2.LastIndexOf("\\") + 1);
-                                            string imgfilestring = parentdir + "\\" + onlydirname2 + "\\" + Path.GetFileName(value);
+                                            string scriptDir = Path.GetDirectoryName(xd.ScriptPath);
+                                            string parentdir = scriptDir.Substring(0, scriptDir.LastIndexOf("\\"));
+                                            string imageDirName = Path.GetDirectoryName(value);
+                                            imageDirName = imageDirName.Substring(imageDirName.LastIndexOf("\\") + 1);
+                                            string imgfilestring = parentdir + "\\" + imageDirName + "\\" + Path.GetFileName(value);
                                             panellabels[0].imagepath[keynum] = imgfilestring;
                                         }
                                     }
@@ -234,9 +234,6 @@ namespace MW3g {
             if (xd.PID != 210) {
                 for (int key_index = 0; key_index < xd.XKControl.XKbutton.Count; key_index++) {
                     if (panellabels[0].labelexisits[key_index] == false) {
-                        if (xd.XKControl.XKbutton[key_index].MacroSW == null) {
-                            List<Macro> tmp = xd.XKControl.XKbutton[key_index].MacroHW_scr;
-                        }
 
                         // main_key is the key that receives the size. It stays -1 when a group has
                         // no main key, and then no size is set.
@@ -248,16 +245,16 @@ namespace MW3g {
                         string dsize = "Standard Single";
                         if (m.Success) {
                             List<int> keylist = new List<int>();
-                            string tmpstr = m.Groups[1].Value;
+                            string groupTag = m.Groups[1].Value;
                             for (int i = 0; i < xd.XKControl.XKbutton.Count; i++) {
                                 // "m3m-" marks the group's main key, and "m3-" marks the other
                                 // members. Both go into keylist, in index order.
-                                if (System.Text.RegularExpressions.Regex.IsMatch(xd.XKControl.XKbutton[i].MultiKey, tmpstr + "m-")) {
+                                if (System.Text.RegularExpressions.Regex.IsMatch(xd.XKControl.XKbutton[i].MultiKey, groupTag + "m-")) {
                                     main_key = i;
                                     keylist.Add(i);
                                 }
                                 else {
-                                    if (System.Text.RegularExpressions.Regex.IsMatch(xd.XKControl.XKbutton[i].MultiKey, tmpstr + "-")) {
+                                    if (System.Text.RegularExpressions.Regex.IsMatch(xd.XKControl.XKbutton[i].MultiKey, groupTag + "-")) {
                                         keylist.Add(i);
                                     }
                                 }
@@ -297,9 +294,6 @@ namespace MW3g {
             else {
                 for (int key_index = 0; key_index < xd.XKControl.XKbutton.Count; key_index++) {
                     if (panellabels[0].labelexisits[key_index] == false) {
-                        if (xd.XKControl.XKbutton[key_index].MacroSW == null) {
-                            List<Macro> tmp = xd.XKControl.XKbutton[key_index].MacroHW_scr;
-                        }
                         panellabels[0].alignments[0, key_index] = ContentAlignment.TopCenter;
                         panellabels[0].alignments[1, key_index] = ContentAlignment.MiddleCenter;
                         panellabels[0].alignments[2, key_index] = ContentAlignment.BottomCenter;
@@ -364,7 +358,7 @@ namespace MW3g {
         /// Same grouping rules as the default-size pass in ReadLegendFile, but it never dissolves
         /// groups without a main key and does not recheck the main key's own legend.
         /// </summary>
-        private void SetKeySizes2() {
+        private void SetKeySizes() {
             for (int key_index = 0; key_index < xd.XKControl.XKbutton.Count; key_index++) {
                 if (panellabels[0].labelexisits[key_index] == false) {
                     int main_key = -1;
@@ -373,14 +367,14 @@ namespace MW3g {
                     string dsize = "Standard Single";
                     if (m.Success) {
                         List<int> keylist = new List<int>();
-                        string tmpstr = m.Groups[1].Value;
+                        string groupTag = m.Groups[1].Value;
                         for (int i = 0; i < xd.XKControl.XKbutton.Count; i++) {
-                            if (System.Text.RegularExpressions.Regex.IsMatch(xd.XKControl.XKbutton[i].MultiKey, tmpstr + "m-")) {
+                            if (System.Text.RegularExpressions.Regex.IsMatch(xd.XKControl.XKbutton[i].MultiKey, groupTag + "m-")) {
                                 main_key = i;
                                 keylist.Add(i);
                             }
                             else {
-                                if (System.Text.RegularExpressions.Regex.IsMatch(xd.XKControl.XKbutton[i].MultiKey, tmpstr + "-")) {
+                                if (System.Text.RegularExpressions.Regex.IsMatch(xd.XKControl.XKbutton[i].MultiKey, groupTag + "-")) {
                                     keylist.Add(i);
                                 }
                             }
@@ -415,8 +409,7 @@ namespace MW3g {
             blue = rgb.Substring(0, COLORpos);
             rgb = rgb.Remove(0, COLORpos + 1);
             green = rgb;
-            Color colorvalue = Color.FromArgb(Convert.ToInt32(red), Convert.ToInt32(green), Convert.ToInt32(blue));
-            return colorvalue;
+            return Color.FromArgb(Convert.ToInt32(red), Convert.ToInt32(green), Convert.ToInt32(blue));
         }
 
         /// <summary>
@@ -458,8 +451,7 @@ namespace MW3g {
                 COMMApos = keyval.IndexOf(",");
                 // The style is a FontStyle flag value, e.g. "Arial,9.5,1" gives Arial 9.5 bold.
                 FontStyle fontstyle = (FontStyle)Convert.ToInt32(keyval);
-                Font fontvalue = new Font(Familyvalue, size, fontstyle);
-                return fontvalue;
+                return new Font(Familyvalue, size, fontstyle);
             }
             if (numcommas == 3) {
                 int COMMApos = keyval.IndexOf(",");
@@ -478,8 +470,7 @@ namespace MW3g {
                 size = sizeint + (float)dsize;
                 COMMApos = keyval.IndexOf(",");
                 FontStyle fontstyle = (FontStyle)Convert.ToInt32(keyval);
-                Font fontvalue = new Font(Familyvalue, size, fontstyle);
-                return fontvalue;
+                return new Font(Familyvalue, size, fontstyle);
             }
             return returnfont;
         }
@@ -660,8 +651,7 @@ namespace MW3g {
         /// </summary>
         private string GetLegendFilename() {
             if (xd == null) { return ""; }
-            string filename_test = Path.GetDirectoryName(xd.ScriptPath) + "\\Legends_" + xd.PID + "_" + xd.UID + ".lgd";
-            return filename_test;
+            return Path.GetDirectoryName(xd.ScriptPath) + "\\Legends_" + xd.PID + "_" + xd.UID + ".lgd";
         }
 
     }

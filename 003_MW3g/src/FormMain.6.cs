@@ -42,7 +42,7 @@ namespace MW3g
 			// address; e.g. with layer2offset 40 the table spans 160 bytes after keymapstart.
 			int nextAvailAddr = 4 * layer2offset + keymapstart;
 			int memoryLength = xd.MemoryCapacity;
-			int newsize = 512;
+			int addressSlots = 512;
 
 			int firstStop = layer2offset;
 			int xbInc = 16;
@@ -53,7 +53,7 @@ namespace MW3g
 				nextAvailAddr = 16 * (maxcols + 1) + keymapstart; // because each row has (maxcols + 1) number of buttons (1 extra button per row)
 				firstStop = 8 * (maxcols + 1) / 2; // because each row has (maxcols + 1) number of buttons (1 extra button per row) and since 8 rows, 8 / 2
 			}
-			int[] addresses = Enumerable.Repeat(0, newsize).ToArray();
+			int[] addresses = Enumerable.Repeat(0, addressSlots).ToArray();
 			for (int i = 0; i < xd.XKControl.XKbutton.Count(); i++)
 			{
 				if (xd.XKControl.XKbutton[i].HWModeProgrammable)
@@ -315,7 +315,7 @@ namespace MW3g
 			byte[] wb = new byte[PIdevices[xd.DevID].WriteLength];
 			int endbut = 2 * firstStop;
 			bool memoryExceeded = false;
-			int memoryValue = 0;
+			int lastMacroLength = 0;
 			int dataStart = nextAvailAddr;
 			for (int i = 0; i < endbut; i++)
 			{
@@ -326,7 +326,7 @@ namespace MW3g
 					// of n bytes is 3n-1 characters and (Length + 1) / 3 gives n; e.g. "0A 1B 2C"
 					// is 8 characters, which is 3 bytes.
 					nextAvailAddr += (returnStrings[i].Length + 1) / 3;
-					memoryValue = (returnStrings[i].Length + 1) / 3;
+					lastMacroLength = (returnStrings[i].Length + 1) / 3;
 				}
 				else
 				{
@@ -354,19 +354,19 @@ namespace MW3g
 				return false;
 			}
 
-			int index;
+			int writeAddress;
 
-			if (xd.MemoryCapacity == HWND_BROADCAST)
+			if (xd.MemoryCapacity == MEMORY_CAPACITY_64K)
 			{
 				wb[0] = 0;
 				wb[1] = 0xe4;
 				// The end address goes out low byte first, followed by the high byte.
-				wb[2] = (byte)(nextAvailAddr + memoryValue);
-				wb[3] = (byte)((nextAvailAddr + memoryValue) >> 8);
+				wb[2] = (byte)(nextAvailAddr + lastMacroLength);
+				wb[3] = (byte)((nextAvailAddr + lastMacroLength) >> 8);
 				// WriteData is retried for as long as it returns 404; any other return value ends
 				// the retry.
 				do { ret = PIdevices[xd.DevID].WriteData(wb); } while (ret == 404);
-				MaxAddressToRead = (nextAvailAddr + memoryValue);
+				MaxAddressToRead = (nextAvailAddr + lastMacroLength);
 				System.Threading.Thread.Sleep(50);
 			}
 
@@ -408,7 +408,7 @@ namespace MW3g
 
 
 
-			string multioutNew2 = "";
+			string macroData = "";
 			for (int i = 0; i < endbut; i++)
 			{
 				if (addresses[i] != 0)
@@ -416,11 +416,11 @@ namespace MW3g
 					// The macro strings are joined in button order, which is the same order used
 					// to assign the addresses above, so each byte lands at the address recorded
 					// for its button.
-					multioutNew2 += returnStrings[i].Trim().ToUpper() + " ";
+					macroData += returnStrings[i].Trim().ToUpper() + " ";
 				}
 			}
 
-			index = dataStart;
+			writeAddress = dataStart;
 			for (int i = 1; ; i++)
 			{
 				bool exitloop = false;
@@ -430,36 +430,36 @@ namespace MW3g
 				}
 				wb[0] = 0x00;
 				wb[1] = 0xbc;
-				wb[2] = (byte)index;
-				wb[3] = (byte)(index >> 8);
-				multioutNew2 = multioutNew2.Trim();
-				int len = multioutNew2.Length;
+				wb[2] = (byte)writeAddress;
+				wb[3] = (byte)(writeAddress >> 8);
+				macroData = macroData.Trim();
+				int len = macroData.Length;
 				// Anything longer than 6 * xbInc characters fills a whole 32-byte report; the
 				// remainder goes into a final, shorter report and ends the loop.
 				if (len > 6 * xbInc)
 				{
 					for (int j = 0; j < 32; j++)
 					{
-						string val = multioutNew2.Substring(0, 2);
+						string val = macroData.Substring(0, 2);
 						wb[j + 4] = Util.HexToBin(val);
-						multioutNew2 = multioutNew2.Remove(0, 2);
-						multioutNew2 = multioutNew2.Trim();
+						macroData = macroData.Remove(0, 2);
+						macroData = macroData.Trim();
 					}
 				}
 				else
 				{
 					for (int j = 0; j < ((len + 1) / 3); j++)
 					{
-						string val = multioutNew2.Substring(0, 2);
+						string val = macroData.Substring(0, 2);
 						wb[j + 4] = Util.HexToBin(val);
-						multioutNew2 = multioutNew2.Remove(0, 2);
-						multioutNew2 = multioutNew2.Trim();
+						macroData = macroData.Remove(0, 2);
+						macroData = macroData.Trim();
 					}
 					exitloop = true;
 				}
 				do { ret = PIdevices[xd.DevID].WriteData(wb); } while (ret == 404);
 				// The address moves forward by 32 bytes, matching one full report of data.
-				index += 2 * xbInc;
+				writeAddress += 2 * xbInc;
 				if (exitloop) { break; }
 			}
 
@@ -502,8 +502,7 @@ namespace MW3g
 			if (xd.Type != (int)DeviceType.iNavigationKeypad) return;
 			if (xd != null)
 			{
-				byte[] wb = null;
-				wb = new byte[PIdevices[xd.DevID].WriteLength];
+				byte[] wb = new byte[PIdevices[xd.DevID].WriteLength];
 				for (int i = 0; i < PIdevices[xd.DevID].WriteLength; i++) { wb[i] = 0; }
 
 				wb[0] = 0;
@@ -537,12 +536,11 @@ namespace MW3g
 		}
 		private void WriteDeviceDatas(XKDevice thisxd, List<byte> thiswdata)
 		{
-			byte[] thiswb = null;
-			thiswb = new byte[PIdevices[thisxd.DevID].WriteLength];
+			byte[] thiswb = new byte[PIdevices[thisxd.DevID].WriteLength];
 			for (int i = 0; i < PIdevices[thisxd.DevID].WriteLength; i++) { thiswb[i] = 0; }
 			// The data starts at index 1, leaving index 0 as zero; data longer than WriteLength -
 			// 1 bytes does not fit.
-			for (int i = 0; i < (int)thiswdata.Count; i++) { thiswb[i + 1] = thiswdata[i]; }
+			for (int i = 0; i < thiswdata.Count; i++) { thiswb[i + 1] = thiswdata[i]; }
 			int ret = 404;
 			while (ret == 404)
 			{ ret = PIdevices[thisxd.DevID].WriteData(thiswb); }
@@ -565,7 +563,7 @@ namespace MW3g
 					xd.ConfigPath = iniR.IniReadValue("XKDevices" + DevID.ToString(), "ConfigPath");
 					xd.DeviceFolderPath = iniR.IniReadValue("XKDevices" + DevID.ToString(), "DeviceFolderPath");
 					xd.DevID = DevID;
-					xd.FVersion = (int)Convert.ToInt16(iniR.IniReadValue("XKDevices" + DevID.ToString(), "FVersion"));
+					xd.FVersion = Convert.ToInt16(iniR.IniReadValue("XKDevices" + DevID.ToString(), "FVersion"));
 					xd.Online = true;
 					string online = iniR.IniReadValue("XKDevices" + DevID.ToString(), "Online").ToUpper();
 					if (online == "FALSE") xd.Online = false;
@@ -589,9 +587,9 @@ namespace MW3g
 						return;
 					}
 
-					LoadDeviceElements_1(ref xd, device);
+					LoadDeviceProperties(ref xd, device);
 					// The second loader runs only when the first one did not set an image path.
-					if (string.IsNullOrEmpty(xd.DeviceImgPath)) LoadDeviceElements_2(ref xd, device);
+					if (string.IsNullOrEmpty(xd.DeviceImgPath)) LoadDeviceControls(ref xd, device);
 
 					MW.GetScriptRotation(ref xd);
 					InitializeMultiKeys(ref xd);
@@ -646,7 +644,7 @@ namespace MW3g
 			}
 			return retPath;
 		}
-		private void LoadDeviceElements_1(ref XKDevice xkd, Device device)
+		private void LoadDeviceProperties(ref XKDevice xkd, Device device)
 		{
 			SortedList<string, SortedList<byte, string>> inputReports = new SortedList<string, SortedList<byte, string>>();
 			SortedList<string, OutputBytes> outputReports = new SortedList<string, OutputBytes>();

@@ -91,7 +91,7 @@ namespace MW3g
         public static FormMain fm = null;
 
         private static int progfrmwidth = 0;
-        public static bool ignoreMe = false;
+        public static bool blinkingDevice = false;
 
         public static bool resized = false;
 
@@ -134,7 +134,7 @@ namespace MW3g
             unitdata
         }
 
-        private void LoadDeviceElements_2(ref XKDevice xkd, Device device)
+        private void LoadDeviceControls(ref XKDevice xkd, Device device)
         {
             //create our background image
 
@@ -230,13 +230,13 @@ namespace MW3g
 
                 // add up the image paths for this XK control and it's included in device.Output.images
 
-                SortedDictionary<string, string> buttonImages = new SortedDictionary<string, string>();
+                SortedDictionary<string, string> analogImages = new SortedDictionary<string, string>();
                 foreach (XKImage i in device.images)
                 {
                     if (i.groupID == a.Image)
                     {
                         string thePath = MW.ValidateImagePath2(i.path, xkd.DeviceFolderPath);
-                        buttonImages.Add(i.name, thePath);
+                        analogImages.Add(i.name, thePath);
                         AddDeviceImages(ref xkd, thePath);
                     }
                     else if (a.Image.Contains('/'))
@@ -248,37 +248,37 @@ namespace MW3g
                         if ((i.groupID == group) && (i.name == name))
                         {
                             string thePath = MW.ValidateImagePath2(i.path, xkd.DeviceFolderPath);
-                            buttonImages.Add(i.name, thePath);
+                            analogImages.Add(i.name, thePath);
                             AddDeviceImages(ref xkd, thePath);
                         }
                     }
                 }
-                newXKanalog.ImagePaths = buttonImages;
+                newXKanalog.ImagePaths = analogImages;
                 xkd.XKControl.XKanalog.Add(newXKanalog);
             }
 
             foreach (Scroller s in device.input.generalData.scrollers)
             {
-                XKScroller newXKanalog = new XKScroller();
+                XKScroller newXKScroller = new XKScroller();
 
-                newXKanalog.CID = s.CID;
-                newXKanalog.Byte = s.Byte;
-                newXKanalog.GUI = s.GUIinterface;
-                newXKanalog.Val = s.Val;
-                newXKanalog.Name = s.Name;
+                newXKScroller.CID = s.CID;
+                newXKScroller.Byte = s.Byte;
+                newXKScroller.GUI = s.GUIinterface;
+                newXKScroller.Val = s.Val;
+                newXKScroller.Name = s.Name;
 
-                newXKanalog.Coordinates = new List<ushort>(4) { s.x1, s.y1, s.x2, s.y2 };
-                newXKanalog.Macro = null;
+                newXKScroller.Coordinates = new List<ushort>(4) { s.x1, s.y1, s.x2, s.y2 };
+                newXKScroller.Macro = null;
 
                 // add up the image paths for this XK control and it's included in device.Output.images
 
-                SortedDictionary<string, string> buttonImages = new SortedDictionary<string, string>();
+                SortedDictionary<string, string> scrollerImages = new SortedDictionary<string, string>();
                 foreach (XKImage i in device.images)
                 {
                     if (i.groupID == s.Image)
                     {
                         string thePath = MW.ValidateImagePath2(i.path, xkd.DeviceFolderPath);
-                        buttonImages.Add(i.name, thePath);
+                        scrollerImages.Add(i.name, thePath);
                         AddDeviceImages(ref xkd, thePath);
                     }
                     else if (s.Image.Contains('/'))
@@ -288,13 +288,13 @@ namespace MW3g
                         if ((i.groupID == group) && (i.name == name))
                         {
                             string thePath = MW.ValidateImagePath2(i.path, xkd.DeviceFolderPath);
-                            buttonImages.Add(i.name, thePath);
+                            scrollerImages.Add(i.name, thePath);
                             AddDeviceImages(ref xkd, thePath);
                         }
                     }
                 }
-                newXKanalog.ImagePaths = buttonImages;
-                xkd.XKControl.XKscroller.Add(newXKanalog);
+                newXKScroller.ImagePaths = scrollerImages;
+                xkd.XKControl.XKscroller.Add(newXKScroller);
             }
             #endregion
             #region string data
@@ -366,13 +366,13 @@ namespace MW3g
                 newXKDigiOut.Coordinates = new List<ushort>(4) { c.x1, c.y1, c.x2, c.y2 };
                 // add up the image paths for this XK led and it's included in device.Output.images
 
-                SortedDictionary<string, string> LedImages = new SortedDictionary<string, string>();
+                SortedDictionary<string, string> digiOutImages = new SortedDictionary<string, string>();
                 foreach (XKImage i in device.images)
                 {
                     if (i.groupID == c.Image)
                     {
                         string thePath = MW.ValidateImagePath2(i.path, xkd.DeviceFolderPath);
-                        LedImages.Add(i.name, thePath);
+                        digiOutImages.Add(i.name, thePath);
                         AddDeviceImages(ref xkd, thePath);
                     }
                     else if (c.Image.Contains('/'))
@@ -382,12 +382,12 @@ namespace MW3g
                         if ((i.groupID == group) && (i.name == name))
                         {
                             string thePath = MW.ValidateImagePath2(i.path, xkd.DeviceFolderPath);
-                            LedImages.Add(i.name, thePath);
+                            digiOutImages.Add(i.name, thePath);
                             AddDeviceImages(ref xkd, thePath);
                         }
                     }
                 }
-                newXKDigiOut.ImagePaths = LedImages;
+                newXKDigiOut.ImagePaths = digiOutImages;
 
                 xkd.XKControl.XKdigiout.Add(newXKDigiOut);
             }
@@ -459,7 +459,7 @@ namespace MW3g
             #region controlbytes Backlight
             // Type selects which backlight report is read: 0 and 1 use SetBacklight, 2 uses
             // SetBacklightP3, and any other type gets no backlight entries.
-            if (xkd.Type == 1 || xkd.Type == 0)
+            if (xkd.Type == DeviceTypes.Macroworks || xkd.Type == DeviceTypes.Unrecognized)
             {
                 foreach (ControlByte c in ((OutputReportType)device.output.SetBacklight).ControlBytes)
                 {
@@ -475,7 +475,7 @@ namespace MW3g
                     xkd.XKControl.XKbacklight.Add(newXKBacklight);
                 }
             }
-            else if (xkd.Type == 2)
+            else if (xkd.Type == DeviceTypes.Macroworks2)
             {
                 foreach (ControlByte c in ((OutputReportType)device.output.SetBacklightP3).ControlBytes)
                 {
@@ -538,7 +538,7 @@ namespace MW3g
         {
             int counter = 0;
 
-            int NofBytesRead = 1;
+            int readResult = 1;
             // ReadLength sizes the buffer, so the button Byte offsets used below must stay within
             // it.
             byte[] InputReportBuffer = new byte[PIEdevices[xkd.DevID].ReadLength];
@@ -546,9 +546,9 @@ namespace MW3g
             // Drain queued reports until ReadLast returns 0, capped at 1000 reads, so the buffer
             // holds the latest report. The loop assumes ReadLast reports 0 once nothing new is
             // queued.
-            while(NofBytesRead != 0)
+            while(readResult != 0)
             {
-                NofBytesRead = PIEdevices[xkd.DevID].ReadLast(ref InputReportBuffer);
+                readResult = PIEdevices[xkd.DevID].ReadLast(ref InputReportBuffer);
                 counter++;
                 if (counter > 1000) break;
             }
@@ -752,9 +752,9 @@ namespace MW3g
                     {
                         // Count is parsed as Int16, so values above 32767 throw. The empty catch
                         // then leaves the request unhandled, and mewriting is not set.
-                        int num = Convert.ToInt16(strVal);
+                        int deviceCount = Convert.ToInt16(strVal);
                         List<DevItem> devItems = new List<DevItem>();
-                        for (int i = 0; i < num; i++)
+                        for (int i = 0; i < deviceCount; i++)
                         {
                             // Every entry i from 0 to Count-1 must have numeric PID, UID and
                             // DevID. Any missing or non-numeric value aborts the whole batch

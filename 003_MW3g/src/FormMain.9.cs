@@ -46,7 +46,7 @@ namespace MW3g
         int keymapstart = 0;
         int maxcols = 0;
         int MaxAddressToRead = 0;
-        const int HWND_BROADCAST = 0xFFFF;
+        const int MEMORY_CAPACITY_64K = 0xFFFF;
         DeviceWriteState DevWriteState = DeviceWriteState.WriteOK;
 
         bool mewriting = false;
@@ -561,7 +561,7 @@ namespace MW3g
         /// The PID of the mode whose endpoints, endpoint 4 aside, are those of the mode pid: it
         /// would offer the same endpoints again. -1 when there is none.
         /// </summary>
-        private int Delete4thPID(int pid, int fversion)
+        private int GetOtherEP4PID(int pid, int fversion)
         {
             Mode current = xd.Modes.FirstOrDefault(m => m.PID == pid);
             if (current == null)

@@ -89,7 +89,7 @@ namespace MW3g
         /// Assign Script: another script of the device's script folder becomes the device's
         /// script.
         /// </summary>
-        private void AppytoolStripMenuItem_Click(object sender, EventArgs e)
+        private void AssignScrtoolStripMenuItem_Click(object sender, EventArgs e)
         {
             if (xd == null) return;
 

@@ -343,7 +343,7 @@ namespace MW3g
                 if (k >= 0)
                     ClearOutLegends(k);
             }
-            SetKeySizes2();
+            SetKeySizes();
             WriteLegendFile("");
             IMFull.Invalidate();
         }
@@ -358,9 +358,9 @@ namespace MW3g
             if (xd == null || keys.Count < 2)
                 return;
             XKButton main = xd.XKControl.XKbutton.First(keys.Contains);
-            int n = 1 + xd.XKControl.XKbutton.Select(xkb => xkb.MultiKey == "" ? 0 : Convert.ToInt32(Regex.Match(xkb.MultiKey, "[0-9]+").Value)).Max();
-            MarkKeys(keys, LargeKeyMarker, k => "-m" + n + (k == main ? "m-" : "-"));
-            SetKeySizes2();
+            int groupNumber = 1 + xd.XKControl.XKbutton.Select(xkb => xkb.MultiKey == "" ? 0 : Convert.ToInt32(Regex.Match(xkb.MultiKey, "[0-9]+").Value)).Max();
+            MarkKeys(keys, LargeKeyMarker, k => "-m" + groupNumber + (k == main ? "m-" : "-"));
+            SetKeySizes();
         }
 
         /// <summary>
@@ -379,7 +379,7 @@ namespace MW3g
                     ClearMultikeyFromScript(ref xd, xkb.CID);
                 }
             }
-            SetKeySizes2();
+            SetKeySizes();
             KeysChanged();
         }
 
@@ -403,7 +403,7 @@ namespace MW3g
         private void dgwList_CellMouseDoubleClick(object sender, DataGridViewCellMouseEventArgs e)
         {
             if (e.RowIndex >= 0)
-                OpenProgInterface((int)(ushort)dgwList.Rows[e.RowIndex].Tag);
+                OpenProgInterface((ushort)dgwList.Rows[e.RowIndex].Tag);
         }
 
         private void dgwList_RowHeaderMouseDoubleClick(object sender, DataGridViewCellMouseEventArgs e)

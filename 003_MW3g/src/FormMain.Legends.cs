@@ -62,12 +62,12 @@ namespace MW3g
                     writer.WriteLine(k + "_ButtonName=" + pl.buttonname[k]);
                     for (int i = 0; i < 3; i++)
                     {
-                        string text = k + "_Text" + (i + 1);
+                        string prefix = k + "_Text" + (i + 1);
                         Font font = pl.fonts[i, k];
-                        writer.WriteLine(text + "Text=" + pl.lines[i, k]);
-                        writer.WriteLine(text + "Color=" + ColorToRGB(pl.textcolors[i, k]));
-                        writer.WriteLine(text + "Align=" + (int)pl.alignments[i, k]);
-                        writer.WriteLine(text + "Font=" + font.Name + "," + font.SizeInPoints.ToString(CultureInfo.InvariantCulture) + "," + (int)font.Style);
+                        writer.WriteLine(prefix + "Text=" + pl.lines[i, k]);
+                        writer.WriteLine(prefix + "Color=" + ColorToRGB(pl.textcolors[i, k]));
+                        writer.WriteLine(prefix + "Align=" + (int)pl.alignments[i, k]);
+                        writer.WriteLine(prefix + "Font=" + font.Name + "," + font.SizeInPoints.ToString(CultureInfo.InvariantCulture) + "," + (int)font.Style);
                     }
                     writer.WriteLine(k + "_NumLines=" + pl.numlines[k]);
                     writer.WriteLine(k + "_BorderColor=" + ColorToRGB(pl.bordercolor[k]));
@@ -145,7 +145,7 @@ namespace MW3g
                 {
                     if (string.IsNullOrEmpty(pl.lines[i, k]))
                         continue;
-                    int a = (int)pl.alignments[i, k];
+                    int alignment = (int)pl.alignments[i, k];
                     // The font in pixels of the legend's resolution, whatever resolution the
                     // graphics assumes.
                     Font f = pl.fonts[i, k];
@@ -155,17 +155,17 @@ namespace MW3g
                     {
                         // ContentAlignment: bits 0-2 top, 4-6 middle, 8-10 bottom; left, center,
                         // right within each.
-                        sf.Alignment = (a & 0x111) != 0 ? StringAlignment.Near : (a & 0x222) != 0 ? StringAlignment.Center : StringAlignment.Far;
-                        sf.LineAlignment = (a & 0x7) != 0 ? StringAlignment.Near : (a & 0x70) != 0 ? StringAlignment.Center : StringAlignment.Far;
+                        sf.Alignment = (alignment & 0x111) != 0 ? StringAlignment.Near : (alignment & 0x222) != 0 ? StringAlignment.Center : StringAlignment.Far;
+                        sf.LineAlignment = (alignment & 0x7) != 0 ? StringAlignment.Near : (alignment & 0x70) != 0 ? StringAlignment.Center : StringAlignment.Far;
                         g.DrawString(pl.lines[i, k], font, b, key, sf);
                     }
                 }
 
                 if (pl.penwidth[k] > 0)
                 {
-                    float pen = pl.penwidth[k] / 2540f * dpi;
-                    using (Pen p = new Pen(pl.bordercolor[k], pen))
-                        g.DrawRectangle(p, pen / 2, pen / 2, width - pen, height - pen);
+                    float penWidth = pl.penwidth[k] / 2540f * dpi;
+                    using (Pen p = new Pen(pl.bordercolor[k], penWidth))
+                        g.DrawRectangle(p, penWidth / 2, penWidth / 2, width - penWidth, height - penWidth);
                 }
             }
             return legend;
@@ -298,7 +298,7 @@ namespace MW3g
                 return;
             ClearOutLegends(-1);
             FillDefaultLegendLines(-1);
-            SetKeySizes2();
+            SetKeySizes();
             WriteLegendFile("");
             IMFull.Invalidate();
         }

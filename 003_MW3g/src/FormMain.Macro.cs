@@ -32,18 +32,18 @@ namespace MW3g
                 }
             }
 
-            int cnt = -1;
+            int firstNamedLayer = -1;
             for (int i = 0; i < LayerApps.Count(); i++)
             {
                 if (!LayerApps.Keys[i].DisplayName.Equals(Scope.LayerDefault_SW.DisplayName))
                 {
-                    if (cnt == -1)
+                    if (firstNamedLayer == -1)
                     {
                         // The first named layer opens the chain at the top. Every later layer is
                         // inserted at position 1, just under the opening "If", so the layers after
                         // the first one end up in reverse key order.
                         skeleton.Insert(0, ("If " + LayerApps.Keys[i].VarName + " = 1 'Layer Check [MWTAG16]").AddTabTo(3));
-                        cnt = i;
+                        firstNamedLayer = i;
                     }
                     else
                     {
@@ -115,16 +115,15 @@ namespace MW3g
 
         private List<string> GetPressReleaseBlock(int tabCnt)
         {
-            List<string> state = new List<string>()
+            return new List<string>()
             {
                 "If State 'Pressed          [MWTAG10]".AddTabTo(tabCnt),
                 "Else 'Released             [MWTAG11]".AddTabTo(tabCnt),
                 "End If 'Press-Release      [/MWTAG10/MWTAG11]".AddTabTo(tabCnt)
             };
-            return state;
         }
 
-        private void FormCoreMacro(MacroElement _me, MacroState _mstate, ref List<string> core_sw, bool swmode)
+        private void FormCoreMacro(MacroElement _me, MacroState _mstate, ref List<string> core, bool swmode)
         {
             // keycapture is for both hardswitch and softswitch macros
             if (_me.isKeycaptureMacro)
@@ -132,39 +131,36 @@ namespace MW3g
                 // Keycapture output is framed by comment tags that use the full description. The
                 // text macro below uses the truncated description for its tags.
                 string kc = "'<" + _me.Description + ">";
-                core_sw.Add(kc);
-                core_sw.Add(BuildScanCodeStr(_me.ScanCodes, swmode));                
+                core.Add(kc);
+                core.Add(BuildScanCodeStr(_me.ScanCodes, swmode));                
                 kc = "'</" + _me.Description + ">";
-                core_sw.Add(kc);
+                core.Add(kc);
                 return;
             }
 
             if (_me.isTextMacro)
             {
-                string tx1 = ("'<" + _me.Description.TruncateTag() + ">");
-                string tx2 = ("MW3.sendUnicodeString(\"" + _me.Text + "\")");
-                string tx3 = ("'</" + _me.Description.TruncateTag() + ">");
-                core_sw.Add(tx1);
-                core_sw.Add(tx2);
-                core_sw.Add(tx3);
+                core.Add("'<" + _me.Description.TruncateTag() + ">");
+                core.Add("MW3.sendUnicodeString(\"" + _me.Text + "\")");
+                core.Add("'</" + _me.Description.TruncateTag() + ">");
                 return;
             }
 
             if (_me.isShortcutMacro)
             {
-                core_sw.Add("'" + "<" + _me.Description + ">");
+                core.Add("'" + "<" + _me.Description + ">");
                 if (string.IsNullOrEmpty(_me.URL))
                 {
-                    core_sw.Add("MW3.RunApp(\"" + _me.ShortcutPath + "\",\"\")");
+                    core.Add("MW3.RunApp(\"" + _me.ShortcutPath + "\",\"\")");
                 }
                 else
                 {
                     // The browser path is wrapped in quotes unless it already starts with one.
                     if (!_me.WebBrowser.StartsWith("\""))
                         _me.WebBrowser = "\"" + _me.WebBrowser + "\"";
-                    core_sw.Add("MW3.RunApp(" + _me.WebBrowser + ",\"" + _me.URL + "\")");
+                    core.Add("MW3.RunApp(" + _me.WebBrowser + ",\"" + _me.URL + "\")");
                 }
-                core_sw.Add("'" + "</" + _me.Description + ">");
+                core.Add("'" + "</" + _me.Description + ">");
                 return;
             }
 
@@ -172,18 +168,18 @@ namespace MW3g
             // added here.
             if (_me.Scriplet != null)
             {
-                core_sw.AddRange(GetScripletCode(_me, _mstate, swmode));
+                core.AddRange(GetScripletCode(_me, _mstate, swmode));
                 return;
             }
 
             if (_me.CustomMacro.Count > 0)
             {
-                core_sw.Add("'" + "<" + _me.Description + ">");
+                core.Add("'" + "<" + _me.Description + ">");
                 for (int i = 0; i < _me.CustomMacro.Count; i++)
                 {
-                    core_sw.Add(_me.CustomMacro[i]);
+                    core.Add(_me.CustomMacro[i]);
                 }
-                core_sw.Add("'" + "</" + _me.Description + ">");
+                core.Add("'" + "</" + _me.Description + ">");
             }
         }
 
@@ -195,14 +191,14 @@ namespace MW3g
         {
             // Hardware scope markers have the form "'<layer name><tab>[HWTAG1]". If the layer
             // marker is missing, index keeps the value the caller passed in.
-            int sL = skeleton.FindIndex(0, new stringMatcher('\'' + L.DisplayName + '\t' + "[HWTAG1]").Match);
+            int layerMarkerIndex = skeleton.FindIndex(0, new stringMatcher('\'' + L.DisplayName + '\t' + "[HWTAG1]").Match);
 
-            if (sL > -1)
+            if (layerMarkerIndex > -1)
             {
                 if(MS == MacroState.Press)
-                    index = skeleton.FindIndex(sL, new stringMatcher("[HWTAG2]").Match);
+                    index = skeleton.FindIndex(layerMarkerIndex, new stringMatcher("[HWTAG2]").Match);
                 else
-                    index = skeleton.FindIndex(sL, new stringMatcher("[HWTAG3]").Match);
+                    index = skeleton.FindIndex(layerMarkerIndex, new stringMatcher("[HWTAG3]").Match);
             }
             // The returned index points to the line after the state marker, so the macro lines go
             // inside that branch. tabcnt is one deeper than the marker line.
@@ -237,7 +233,7 @@ namespace MW3g
                     else // "named layour to named layout" path
                     {
                         layerIndex = skeleton.FindIndex(0, new stringMatcher(L.VarName + " = 1 'Layer Check [MWTAG16]").Match);
-                        int _lstart = skeleton.FindIndex(0, new stringMatcher("Else 'Layer Check          [MWTAG16]").Match);
+                        int defaultLayerIndex = skeleton.FindIndex(0, new stringMatcher("Else 'Layer Check          [MWTAG16]").Match);
 
                         if (A.ProcessName == Scope.AppDefault_SW.ProcessName)
                         {
@@ -247,7 +243,7 @@ namespace MW3g
                             // but exists in the default layer.  Therefore, it's not cased inside this layer
                             // so just set this macro to nothing to be scoped to the apps in the default
                             // layer. Without a default layer there is no such Else line.
-                            if (_lstart > -1 && appIndex > _lstart) appIndex = -1;
+                            if (defaultLayerIndex > -1 && appIndex > defaultLayerIndex) appIndex = -1;
                         }
                         else
                             appIndex = skeleton.FindIndex(layerIndex, new stringMatcher(A.ProcessName + "\" 'App Check [MWTAG15]").Match);
@@ -402,22 +398,22 @@ namespace MW3g
             #endregion
 
             #region Create a Hardswitch Scheme
-            int n = 0;
+            int hwInsertAt = 0;
 
             foreach (KeyValuePair<Layer, List<MacroState>> kvp in LayerStates)
             {
                 // Hardware markers go at the top, in layer order, ahead of the software skeleton.
-                // n moves forward so the layer marker is followed by its state markers.
-                skeleton.Insert(n++, (kvp.Key.DisplayName + '\t' + "[HWTAG1]").AddTabTo(2, true));
+                // hwInsertAt moves forward so the layer marker is followed by its state markers.
+                skeleton.Insert(hwInsertAt++, (kvp.Key.DisplayName + '\t' + "[HWTAG1]").AddTabTo(2, true));
                 foreach (MacroState ms in kvp.Value)
                 {
                     if (ms == MacroState.Press)
                     {
-                        skeleton.Insert(n++, ("Press" + '\t' + "[HWTAG2]").AddTabTo(2, true));
+                        skeleton.Insert(hwInsertAt++, ("Press" + '\t' + "[HWTAG2]").AddTabTo(2, true));
                     }
                     else if (ms == MacroState.Release)
                     {
-                        skeleton.Insert(n++, (ms.ToString() + '\t' + "[HWTAG3]").AddTabTo(2, true));
+                        skeleton.Insert(hwInsertAt++, (ms.ToString() + '\t' + "[HWTAG3]").AddTabTo(2, true));
                     }
                 }
             }
@@ -491,21 +487,21 @@ namespace MW3g
                                 }
                             }
                             
-                            if (xd.Type == 2)
+                            if (xd.Type == (int)DeviceType.PI3_uCot)
                             {
                                 // This takes only the hex produced by the current element,
                                 // measured from hex_start.
-                                string x = hex.Substring(hex_start, (hex.Length - hex_start));
-                                if (x.Length > 1)
+                                string elementHex = hex.Substring(hex_start, (hex.Length - hex_start));
+                                if (elementHex.Length > 1)
                                 {
                                     // This matches an element whose hex starts with FC and has FE
                                     // at character offset 6, and is longer than 8 characters.
-                                    if ((x.Substring(0, 2).ToUpper() == "FC") && (x.Length > 8) && (x.Substring(6, 2).ToUpper() == "FE")) //check for password entry
+                                    if ((elementHex.Substring(0, 2).ToUpper() == "FC") && (elementHex.Length > 8) && (elementHex.Substring(6, 2).ToUpper() == "FE")) //check for password entry
                                     {
                                         passwordmacro = true;
                                         MessageBox.Show("Error detected in macro. Macro not written. See error log.", "Error in macro", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                         Exception passerr = new Exception();
-                                        passerr.Source = "Bad macro: " + x + " Macroelement: " + m.MacroElements[i].Description.ToString() + " Element#: " + i.ToString();
+                                        passerr.Source = "Bad macro: " + elementHex + " Macroelement: " + m.MacroElements[i].Description.ToString() + " Element#: " + i.ToString();
                                         MWLib.ErrorLog.ErrorRoutine("1", passerr, true);
                                         // Removing the element shifts later elements down by one,
                                         // so i steps back to take the next one at this index.
@@ -549,22 +545,22 @@ namespace MW3g
         {
             if (me.isKeycaptureMacro)
             {
-                if (xd.Type == 2)
+                if (xd.Type == (int)DeviceType.PI3_uCot)
                 {
                     MW.BuildMacroHex(me, ref hex);
                 }
-                else if (xd.Type == 1)
+                else if (xd.Type == (int)DeviceType.MW2)
                 {
                     MW.BuildMacroHexMWII(me, ref hex);
                 }
             }
             else
             {
-                if (xd.Type == 2)
+                if (xd.Type == (int)DeviceType.PI3_uCot)
                 {
                     MW.HWMacroToHex(core, null, ref hex, start, stop, xd);
                 }
-                else if (xd.Type == 1)
+                else if (xd.Type == (int)DeviceType.MW2)
                 {
                     MW.HWMacroToHexMWII(core, null, ref hex, start, stop, xd);
                 }                

@@ -24,7 +24,7 @@ namespace MW3g
         /// lists its errors with their lines; Save compiles it too and, without errors, saves it and
         /// has the runtime load it again.
         /// </summary>
-        private void advancedToolStripMenuItem_Click(object sender, EventArgs e)
+        private void ScrCodeToolStripMenuItem_Click(object sender, EventArgs e)
         {
             if (xd == null)
                 return;
@@ -65,14 +65,14 @@ namespace MW3g
         private bool CompileScriptCode(TextBox code, ListBox errors)
         {
             errors.Items.Clear();
-            List<string[]> list = MW3rProxy.AdvEditorScrCompile(xd.DeviceName, xd.PID, xd.UID, xd.Online,
+            List<string[]> compileErrors = MW3rProxy.AdvEditorScrCompile(xd.DeviceName, xd.PID, xd.UID, xd.Online,
                 MW.ScriptLinesToString(new List<string>(code.Lines)));
-            if (list == null)
+            if (compileErrors == null)
             {
                 errors.Items.Add("Compiled without errors");
                 return true;
             }
-            foreach (string[] error in list)
+            foreach (string[] error in compileErrors)
                 errors.Items.Add("Line " + error[1] + ": " + error[0]);
             return false;
         }

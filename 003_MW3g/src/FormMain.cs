@@ -293,7 +293,7 @@ public partial class FormMain : Form
         // 
         resources.ApplyResources(this.AssignScrtoolStripMenuItem, "AssignScrtoolStripMenuItem");
         this.AssignScrtoolStripMenuItem.Name = "AssignScrtoolStripMenuItem";
-        this.AssignScrtoolStripMenuItem.Click += new System.EventHandler(this.AppytoolStripMenuItem_Click);
+        this.AssignScrtoolStripMenuItem.Click += new System.EventHandler(this.AssignScrtoolStripMenuItem_Click);
         // 
         // toolStripSeparator9
         // 
@@ -736,7 +736,7 @@ public partial class FormMain : Form
         // 
         this.ScrCodeToolStripMenuItem.Name = "ScrCodeToolStripMenuItem";
         resources.ApplyResources(this.ScrCodeToolStripMenuItem, "ScrCodeToolStripMenuItem");
-        this.ScrCodeToolStripMenuItem.Click += new System.EventHandler(this.advancedToolStripMenuItem_Click);
+        this.ScrCodeToolStripMenuItem.Click += new System.EventHandler(this.ScrCodeToolStripMenuItem_Click);
         // 
         // toolStripSeparator8
         // 
